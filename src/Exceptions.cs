@@ -69,5 +69,17 @@ public class MissingConstructorException : Exception
 
 
 
+/// <summary>
+/// Thrown when a type or member looked up by reflection is missing or does not fit.
+/// </summary>
+public class TypeReflectionException : Exception
+{
+	public TypeReflectionException( string message )
+		: this( message, null ) { }
+
+	public TypeReflectionException( string message, Exception innerException )
+		: base( message, innerException ) { }
+}
+
 #endregion
 #pragma warning restore 1591 // Re-enable warning

@@ -57,6 +57,47 @@ namespace Brivizo
     }
 
     /// <summary>
+    /// Drains the key and mouse events gathered since the last call into the real-time states,
+    /// reads the mouse position in desktop coordinates and polls the gamepads.
+    /// </summary>
+    public unsafe void UpdateState()
+    {
+      foreach (FNAEvent.Event e in keyEvent)
+      {
+        var evt = e.Evt;
+        if (evt.type == SDL.SDL_EventType.SDL_KEYDOWN)
+          KeyDown(evt.key);
+        else if (evt.type == SDL.SDL_EventType.SDL_KEYUP)
+          KeyUp(evt.key);
+        else
+        {
+          // The text is UTF-8, ending at the first zero byte.
+          int length = 0;
+          while (length < SDL.SDL_TEXTINPUTEVENT_TEXT_SIZE && evt.text.text[length] != 0)
+            length++;
+          foreach (char c in System.Text.Encoding.UTF8.GetString(evt.text.text, length))
+            KeyPress(c);
+        }
+      }
+      foreach (FNAEvent.Event e in mouseEvent)
+      {
+        var evt = e.Evt;
+        var down = evt.type == SDL.SDL_EventType.SDL_MOUSEBUTTONDOWN;
+        if (down)
+          MouseClick(evt.button.button);
+        else
+          MouseUp(evt.button.button);
+        var button = mouse.ButtonFromIndex(evt.button.button);
+        if (button != null)
+          button.RealTimeState = down ? ButtonState.Down : ButtonState.Up;
+      }
+      SDL.SDL_GetGlobalMouseState(out int x, out int y);
+      mouse.RealTimeX = x;
+      mouse.RealTimeY = y;
+      PollGamepads();
+    }
+
+    /// <summary>
     /// Adds the window's left and top border sizes, turning client coordinates into outer-window
     /// coordinates. Example: with borders of 30 on top and 8 on the left, (10, 20) becomes (18,
     /// 50). Needs a live GameWindow.
@@ -102,7 +143,7 @@ namespace Brivizo
             // name.
             if (controlName == "XInput Controller")
               controlName = "XInput Gamepad";
-            GamepadTypes.AddName(Platform.OS, gpGuid, controlName);
+            GamepadTypes.AddName(Platform.OS, gpGuid, controlName, false);
           }
           catch
           {
@@ -184,7 +225,7 @@ namespace Brivizo
 
       // One event object is created lazily and reused for every key-down, so handlers must not
       // keep a reference to it past the call.
-      keyDownEvent = keyDownEvent ?? new KeyInputEvent();
+      keyDownEvent = keyDownEvent ?? new KeyInputEvent(k);
       keyDownEvent.Reset(k);
 
       inputHandler.TriggerKeyDown(keyDownEvent);
@@ -226,7 +267,7 @@ namespace Brivizo
       var k = inputHandler.GetKey(CodeFromKey(key));
       k.RealTimeState = KeyState.Up;
 
-      keyUpEvent = keyUpEvent ?? new KeyInputEvent();
+      keyUpEvent = keyUpEvent ?? new KeyInputEvent(k);
       keyUpEvent.Reset(k);
 
       inputHandler.TriggerKeyUp(keyUpEvent);

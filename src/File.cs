@@ -130,6 +130,40 @@ namespace Brivizo
 		}
 
 		/// <summary>
+		/// Whether a file exists on disk at the given path
+		/// </summary>
+		public static bool Exists(string path)
+		{
+			return System.IO.File.Exists(path);
+		}
+
+		/// <summary>
+		/// Reads all bytes of the virtual file at the given full path, or else of the file on disk
+		/// </summary>
+		public static byte[] ReadAllBytes(string path)
+		{
+			BinFileEntry entry = GetVirtualFile(path);
+			return entry != null ? (byte[])entry.Read() : System.IO.File.ReadAllBytes(path);
+		}
+
+		/// <summary>
+		/// Opens the virtual file at the given full path, or else the file on disk, for reading
+		/// </summary>
+		public static Stream OpenRead(string path)
+		{
+			BinFileEntry entry = GetVirtualFile(path);
+			return entry != null ? new MemoryStream((byte[])entry.Read(), false) : System.IO.File.OpenRead(path);
+		}
+
+		/// <summary>
+		/// The time the file on disk was last written, in UTC
+		/// </summary>
+		public static DateTime GetLastWriteTimeUtc(string path)
+		{
+			return System.IO.File.GetLastWriteTimeUtc(path);
+		}
+
+		/// <summary>
 		/// Transforms the location of a file from a relative path to a fully qualified path based on the given FileLocation
 		/// </summary>
 		/// <param name="location"></param>
@@ -172,6 +206,14 @@ namespace Brivizo
 			}
 
 			throw new NotImplementedException("Unknown FileLocation type " + locType.GetName<FileLocation>()+" in File.TransformPath");
+		}
+
+		/// <summary>
+		/// Loads a file from the given AppContent location as a T; poll the result's Loaded.
+		/// </summary>
+		public static FileResult<T> Load<T>(string location) where T : class, IFileResult
+		{
+			return Load<T>(location, null, null, FileLocation.AppContent, null);
 		}
 
 		/// <summary>
@@ -293,8 +335,8 @@ namespace Brivizo
 				}
 			}
 
-			// The result is registered before the file is queued. The existence check inside the
-			// Load* helpers throws to the caller of Load, not through onError.
+			// The result is registered before the file is queued. A missing file fails the result
+			// through the queue, so it reaches onError like any other load error.
 			FileResult<T> res = new FileResult<T>(c, type, location, name, onLoad, onError);
 			loadingList.Add(res);
 
@@ -605,21 +647,21 @@ namespace Brivizo
 
 		private static void LoadCanvas<T>(FileResult<T> res, string location, FileLoadedDelegate onLoad, string name = null) where T : class, IFileResult
 		{
-			CheckExistsFile(location);
+			if (!CheckExistsFile(location, res)) return;
 
 			QueueItem(LoadImage, res);
 		}
 
 		private static void LoadBinary<T>(FileResult<T> res, string location, FileLoadedDelegate onLoad, string name = null) where T : class, IFileResult
 		{
-			CheckExistsFile(location);
+			if (!CheckExistsFile(location, res)) return;
 			
 			QueueItem(LoadBytes, res);
 		}
 
 		private static void LoadText<T>(FileResult<T> res, string location, FileLoadedDelegate onLoad, string name = null) where T : class, IFileResult
 		{
-			CheckExistsFile(location);
+			if (!CheckExistsFile(location, res)) return;
 
 			QueueItem(LoadString, res);
 		}
@@ -628,36 +670,39 @@ namespace Brivizo
 		{
 			// Sound and music are stored without their extension. AudioContext.AudioExtension is
 			// appended both here and when reading.
-			CheckExistsFile(location + AudioContext.AudioExtension);
+			if (!CheckExistsFile(location + AudioContext.AudioExtension, res)) return;
 
 			QueueItem(LoadSound, res);
 		}
 
 		private static void LoadMusic<T>(FileResult<T> res, string location, FileLoadedDelegate onLoad, string name = null) where T : class, IFileResult
 		{
-			CheckExistsFile(location + AudioContext.AudioExtension);
+			if (!CheckExistsFile(location + AudioContext.AudioExtension, res)) return;
 
 			QueueItem(LoadMusic, res);
 		}
 
 		private static void LoadGif<T>(FileResult<T> res, string location, FileLoadedDelegate onLoad, string name = null) where T : class, IFileResult
 		{
-			CheckExistsFile(location);
+			if (!CheckExistsFile(location, res)) return;
 
 			QueueItem(LoadGif, res);
 		}
 
 		/// <summary>
-		/// Checks if the given file exists
+		/// Checks if the given file exists, on disk or as a virtual file; if not, res fails with a FileLoadException
 		/// </summary>
 		/// <param name="file"></param>
-		/// <exception cref="FileLoadException"></exception>
-		private static void CheckExistsFile(string file)
+		/// <param name="res"></param>
+		private static bool CheckExistsFile(string file, FileResult res)
 		{
-			if (!System.IO.File.Exists(file))
+			if (!System.IO.File.Exists(file) && GetVirtualFile(file) == null)
 			{
-				throw new FileLoadException(file, true, "File not found '" + file + "'");
+				res.Error = new FileLoadException(file, true, "File not found '" + file + "'");
+				finishedFiles.Enqueue(res);
+				return false;
 			}
+			return true;
 		}
 
 		//Delegate to match the file loading functions
@@ -748,7 +793,7 @@ namespace Brivizo
 		/// </summary>
 		private static void LoadBytes(FileResult res)
 		{
-			byte[] fileData = System.IO.File.ReadAllBytes(res.Location);
+			byte[] fileData = ReadAllBytes(res.Location);
 			res.IntermediateValue = fileData;
 			finishedFiles.Enqueue(res);
 		}
@@ -758,7 +803,11 @@ namespace Brivizo
 		/// </summary>
 		private static void LoadString(FileResult res)
 		{
-			string file = System.IO.File.ReadAllText(res.Location);
+			string file;
+			using (var reader = new StreamReader(OpenRead(res.Location)))
+			{
+				file = reader.ReadToEnd();
+			}
 			res.IntermediateValue = file;
 			finishedFiles.Enqueue(res);
 		}
@@ -794,7 +843,7 @@ namespace Brivizo
 		/// </summary>
 		private static void LoadGif(FileResult res)
 		{
-			byte[] fileData = System.IO.File.ReadAllBytes(res.Location);
+			byte[] fileData = ReadAllBytes(res.Location);
 			// The AnimatedGif is built here on the pool thread, and FileLoaded only casts it back.
 			res.IntermediateValue = new AnimatedGif(new BinaryData(fileData));
 			finishedFiles.Enqueue(res);

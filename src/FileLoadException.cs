@@ -8,24 +8,24 @@ using System;
 /// </summary>
 public class FileLoadException : Exception
 {
-    public FileLoadException(string path, bool fileNotFound)
+    public FileLoadException(string path, bool isFileMissing)
     {
         this.Path = path;
-        this.FileNotFound = fileNotFound;
+        this.FileNotFound = isFileMissing;
     }
 
-    public FileLoadException(string path, bool fileNotFound, string message)
+    public FileLoadException(string path, bool isFileMissing, string message)
         : base(message)
     {
         this.Path = path;
-        this.FileNotFound = fileNotFound;
+        this.FileNotFound = isFileMissing;
     }
 
-    public FileLoadException(string path, bool fileNotFound, string message, Exception innerException)
+    public FileLoadException(string path, bool isFileMissing, string message, Exception innerException)
         : base(message, innerException)
     {
         this.Path = path;
-        this.FileNotFound = fileNotFound;
+        this.FileNotFound = isFileMissing;
     }
 
     public string Path { get; private set; }

@@ -166,8 +166,8 @@ namespace Brivizo {
 
         internal void CheckResolution() {
             // A change made by the user or the OS is turned into a switch to the window's present
-            // size and state.
-            if (Window.CheckResolutionChanged() != null) {
+            // size and state, unless a SetResolution (or Alt+Enter) request is waiting.
+            if (Window.CheckResolutionChanged() != null && newResolution == null) {
                 newResolution = new ResolutionSwitch(ScreenState, Width, Height);
             }
 
@@ -356,6 +356,7 @@ namespace Brivizo {
                 // The graphics device is disposed without a null check, so disposing a container
                 // before Init throws here.
                 graphicsDevice.Dispose();
+                window.Dispose();
                 // AudioContext.Exit and the font clearing act on static, shared state, not just on
                 // this container.
                 AudioContext.Exit();

@@ -266,7 +266,7 @@ namespace Brivizo
                 // Runs every frame on all four slots, whether or not a pad is connected. The
                 // processor receives copies and only writes back through ref, so a custom delegate
                 // must assign every value it wants to change.
-                deadzoneProcessor(gamepad, ref leftX, ref leftY, ref rightX, ref rightY, ref leftTrigger, ref rightTrigger);
+                deadzoneProcessor?.Invoke(gamepad, ref leftX, ref leftY, ref rightX, ref rightY, ref leftTrigger, ref rightTrigger);
 
                 gamepad.LeftX = leftX;
                 gamepad.LeftY = leftY;
@@ -767,7 +767,7 @@ namespace Brivizo
                 { GamepadButtons.Left, $"Base64Images.NintendoSwitch.Switch_Left"},
                 { GamepadButtons.Right, $"Base64Images.NintendoSwitch.Switch_Right"},
                 { GamepadButtons.Down, $"Base64Images.NintendoSwitch.Switch_Down"},
-                { GamepadButtons.LStick, $"Base64Images.NintendoSwitch.Switch_Left-Stick"},
+                { GamepadButtons.LStick, $"Base64Images.NintendoSwitch.Switch_Left_Stick"},
                 { GamepadButtons.RStick, $"Base64Images.NintendoSwitch.Switch_Right_Stick"},
                 { GamepadButtons.Select, $"Base64Images.NintendoSwitch.Switch_Minus"},
                 { GamepadButtons.Start, $"Base64Images.NintendoSwitch.Switch_Plus"},
@@ -802,7 +802,7 @@ namespace Brivizo
                 { GamepadButtons.B, $"Base64Images.PlayStation4.PS4_Circle"},
                 { GamepadButtons.A, $"Base64Images.PlayStation4.PS4_Cross"},
                 { GamepadButtons.L, $"Base64Images.PlayStation4.PS4_L1"},
-                { GamepadButtons.R, $"Base64Images.PlayStation4.PS4_R2"},
+                { GamepadButtons.R, $"Base64Images.PlayStation4.PS4_R1"},
                 { GamepadButtons.LTrigger, $"Base64Images.PlayStation4.PS4_L2"},
                 { GamepadButtons.RTrigger, $"Base64Images.PlayStation4.PS4_R2"},
                 { GamepadButtons.Up, $"Base64Images.PlayStation4.PS4_Dpad_Up"},
@@ -823,7 +823,7 @@ namespace Brivizo
                 { GamepadButtons.B, $"Base64Images.PlayStationVita.Vita_Circle"},
                 { GamepadButtons.A, $"Base64Images.PlayStationVita.Vita_Cross"},
                 { GamepadButtons.L, $"Base64Images.PlayStationVita.Vita_L1"},
-                { GamepadButtons.R, $"Base64Images.PlayStationVita.Vita_R2"},
+                { GamepadButtons.R, $"Base64Images.PlayStationVita.Vita_R1"},
                 { GamepadButtons.LTrigger, null},
                 { GamepadButtons.RTrigger, null},
                 { GamepadButtons.Up, $"Base64Images.PlayStationVita.Vita_Dpad_Up"},
@@ -866,7 +866,7 @@ namespace Brivizo
             const char Null = '\0';
 
             // Check and set modifier state
-            Key keyCode = KeyboardButton.KeyFromKeyCode(key.Code, strict: false);
+            Key keyCode = KeyboardButton.KeyFromKeyCode(key.Code, physical: false);
             if (control)
             {
                 switch (keyCode)
@@ -1032,13 +1032,13 @@ namespace Brivizo
 
                 // Both branches load through the content manager with cache: true. Only the type
                 // lookup is cached in base64TypeCache.
-                return content.LoadBase64Texture(type, cache: true, delay: false);
+                return content.LoadBase64Texture(type);
             }
             else
             {
                 if (type == null)
                     return null;
-                return content.LoadBase64Texture(type, cache: true, delay: false);
+                return content.LoadBase64Texture(type);
             }
         }
 

@@ -250,7 +250,7 @@ public readonly struct GamepadBind : IBind, IEquatable<GamepadBind>
 
 		if( execute )
 		{
-			InputEvent evt = new InputEvent( this, gameTime, InputDevice.Gamepad, info,  mode, mouse, gamepad );
+			InputEvent evt = new InputEvent( this, gameTime, InputDevice.Gamepad, info,  mode, mouse, gamepad, false, false, false );
 			Callback( evt );
 		}
 	}

@@ -1,10 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using Brivizo.Text;
 using Brivizo.Text.UnicodeExtensions;
 
-namespace Brivizo {
+namespace Brivizo.Gui {
 	[Reflectable(false)]
 	public class MultiFont : IFont {
 		List<FontCollection> fonts;
@@ -223,7 +224,7 @@ namespace Brivizo {
 			Dictionary<int, SpriteFontGlyph> d1 = null;
 			// Glyphs marked invalidated, such as ones whose atlas region was taken back, are
 			// rendered again, not reused.
-			if(!d.TryGetValue(chr, out d1) || !d1.TryGetValue(cache, out g) || g.Invalidated) {
+			if(!d.TryGetValue(chr, out d1) || !d1.TryGetValue(cache, out g) || g == null || g.Invalidated) {
 				if(!d.ContainsKey(chr)) {
 					d[chr] = new Dictionary<int, SpriteFontGlyph>();
 				}
@@ -235,7 +236,7 @@ namespace Brivizo {
 						g = Manager.RequestGlyph(f, chr, formatting.Size);
 						// The atlas is full. The batch is ended before least-recently-used regions
 						// are freed so no pending draw uses a freed texture, then started again.
-						if(g == null) {
+						if(g == null && !Manager.IsEmptyGlyph(f, chr, formatting.Size)) {
 							batch.End();
 							Manager.InvalidateRegionLRU();
 							g = Manager.RequestGlyph(f, chr, formatting.Size);
@@ -247,7 +248,7 @@ namespace Brivizo {
 				}
 				f = defaultFont.Get(formatting.Bold, formatting.Italic);
 				g = Manager.RequestGlyph(f, chr, formatting.Size);
-				if(g == null) {
+				if(g == null && !Manager.IsEmptyGlyph(f, chr, formatting.Size)) {
 					batch.End();
 					Manager.InvalidateRegionLRU();
 					g = Manager.RequestGlyph(f, chr, formatting.Size);

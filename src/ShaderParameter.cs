@@ -168,13 +168,13 @@ namespace Brivizo
                         GL.Uniform1(Location, this.floatValue);
                         break;
                     case ValType.Vec2:
-                        GL.Uniform2(Location, this.vec2Value.X, this.vec2Value.Y);
+                        GL.Uniform2(Location, (float)this.vec2Value.X, (float)this.vec2Value.Y);
                         break;
                     case ValType.Vec3:
-                        GL.Uniform3(Location, this.vec3Value.X, this.vec3Value.Y, this.vec3Value.Z);
+                        GL.Uniform3(Location, (float)this.vec3Value.X, (float)this.vec3Value.Y, (float)this.vec3Value.Z);
                         break;
                     case ValType.Vec4:
-                        GL.Uniform4(Location, this.vec4Value.X, this.vec4Value.Y, this.vec4Value.Z, this.vec4Value.W);
+                        GL.Uniform4(Location, (float)this.vec4Value.X, (float)this.vec4Value.Y, (float)this.vec4Value.Z, (float)this.vec4Value.W);
                         break;
                 }
                 // Reset after upload; the stored value stays but is not sent again until a setter

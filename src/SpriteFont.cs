@@ -278,15 +278,21 @@ public class SpriteFont : IAsset
 				{
 					fontGlyph = Manager.RequestGlyph (font, c, baseSize);
 
-					// A null glyph means the cache has no free region. The batch is ended first,
+					// A null glyph that is not an empty one means the cache has no free region; an
+					// empty glyph (no ink, no advance) has nothing to draw. The batch is ended first,
 					// so glyphs already queued are flushed before the least recently used region
 					// is freed, then the glyph is requested again and the batch is reopened.
-					if (fontGlyph == null)
+					if (fontGlyph == null && !Manager.IsEmptyGlyph (font, c, baseSize))
 					{
 						batch.End();
 						Manager.InvalidateRegionLRU();
 						fontGlyph = Manager.RequestGlyph (font, c, baseSize);
 						BeginBatch (batch, scale);
+					}
+
+					if (fontGlyph == null)
+					{
+						continue;
 					}
 
 					glyphsDict[c] = fontGlyph;
@@ -604,7 +610,7 @@ public class SpriteFont : IAsset
 					{
 						fontGlyph = Manager.RequestGlyph (font, c, baseSize);
 
-						if (fontGlyph == null)
+						if (fontGlyph == null && !Manager.IsEmptyGlyph (font, c, baseSize))
 						{
 							// Same eviction sequence as in Draw: flush queued glyphs, free the
 							// least recently used region, retry the request, then resume batching.
@@ -612,6 +618,11 @@ public class SpriteFont : IAsset
 							Manager.InvalidateRegionLRU();
 							fontGlyph = Manager.RequestGlyph (font, c, baseSize);
 							BeginBatch (batch, scale);
+						}
+
+						if (fontGlyph == null)
+						{
+							continue;
 						}
 
 						glyphsDict[c] = fontGlyph;
@@ -773,9 +784,9 @@ public class SpriteFont : IAsset
 
 	public void FinalizeContent()
 	{
-		// Does nothing until the file result is loaded. The Loaded check keeps Init and OnLoad
-		// from running twice.
-		if (fileRes.Loaded && !Loaded)
+		// Does nothing until the file result is loaded, or when a shared font was already loaded
+		// in Load (no file result). The Loaded check keeps Init and OnLoad from running twice.
+		if (fileRes is { Loaded: true } && !Loaded)
 		{
 			var fileFont = fileRes.Value;
 			ContentManager.Fonts[file] = fileRes;

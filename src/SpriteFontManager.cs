@@ -257,6 +257,15 @@ namespace Brivizo {
             return RequestGlyph(font, glyph, StringHelper.FromCodePoint(glyph), fontSize);
         }
 
+        /// <summary>
+        /// True for a glyph with no ink and no advance (such as U+200B): RequestGlyph gives null for
+        /// it although the texture is not full.
+        /// </summary>
+        public bool IsEmptyGlyph(Font font, uint glyph, double fontSize) {
+            GlyphMetrics metrics = font.GetGlyphMetrics(glyph, fontSize);
+            return (metrics.Width <= 0 || metrics.Height <= 0) && metrics.AdvanceWidth <= 0;
+        }
+
         private SpriteFontGlyph RequestGlyph(Font font, uint glyph, string glyphStr, double fontSize) {
             FontMetrics fontMetrics = font.GetFontMetrics(fontSize);
             GlyphMetrics metrics = font.GetGlyphMetrics(glyph, fontSize);

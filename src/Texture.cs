@@ -4,7 +4,7 @@ using Brivizo;
 using Brivizo.OpenGL;
 using Brivizo.Collections;
 using Brivizo.Targa;
-using OpenGL = Brivizo.OpenGL.WebGL.GL;
+using GL = Brivizo.OpenGL.WebGL.GL;
 using OpenGLTexture = Brivizo.OpenGL.WebGL.GLTexture;
 
 namespace Brivizo
@@ -37,7 +37,7 @@ namespace Brivizo
 		}
 
 		protected Texture (int width, int height, bool renderTarget, bool mipmapped,
-			int dataFormat = OpenGL.RGBA, int type = OpenGL.UNSIGNED_BYTE, DepthPrecision depthBits = DepthPrecision.Bpp16, bool stencilBuffer = false)
+			int dataFormat = GL.RGBA, int type = GL.UNSIGNED_BYTE, DepthPrecision depthBits = DepthPrecision.Bpp16, bool stencilBuffer = false)
 		{
 			if(depthBits == DepthPrecision.Bpp24NotSupported)
 				throw new NotImplementedException("24 bit depth buffer on render targets is not supported on this platform");
@@ -95,18 +95,18 @@ namespace Brivizo
 			
 			// Width * height * 4 bytes gives one zeroed RGBA byte quad per pixel, e.g. 64x32 needs
 			// 8192 bytes.
-			LoadFromData(width, height, new ByteArray(width * height * 4), OpenGL.RGBA, OpenGL.RGBA, OpenGL.UNSIGNED_BYTE);
+			LoadFromData(width, height, new ByteArray(width * height * 4), GL.RGBA, GL.RGBA, GL.UNSIGNED_BYTE);
 
 			Loaded = true;
 			
 			graphicsDevice = GraphicsDevice.Current;
 		}
 
-		public Texture(int width, int height, ByteArray data, int dataFormat = OpenGL.RGBA, bool mipmapped = true)
+		public Texture(int width, int height, ByteArray data, int dataFormat = GL.RGBA, bool mipmapped = true)
 		{
 			this.mipmap = mipmapped;
 			
-			LoadFromData(width, height, data, dataFormat, OpenGL.RGBA, OpenGL.UNSIGNED_BYTE);
+			LoadFromData(width, height, data, dataFormat, GL.RGBA, GL.UNSIGNED_BYTE);
 
 			Loaded = true;
 			
@@ -117,7 +117,7 @@ namespace Brivizo
 		{
 			this.mipmap = mipmapped;
 			
-			LoadFromData(width, height, data, srcDataFormat, glDataFormat, OpenGL.UNSIGNED_BYTE);
+			LoadFromData(width, height, data, srcDataFormat, glDataFormat, GL.UNSIGNED_BYTE);
 
 			Loaded = true;
 			
@@ -150,14 +150,14 @@ namespace Brivizo
 				LoadFromCanvas(true);
 			}
 			else
-				LoadFromData(data.Width, data.Height, data.ToByteArray(), OpenGL.RGBA, OpenGL.RGBA, OpenGL.UNSIGNED_BYTE);
+				LoadFromData(data.Width, data.Height, data.ToByteArray(), GL.RGBA, GL.RGBA, GL.UNSIGNED_BYTE);
 
 			Loaded = true;
 			
 			graphicsDevice = GraphicsDevice.Current;
 		}
 		
-		public Texture(int width, int height, FloatArray data, int srcDataFormat = OpenGL.RGBA, int glDataFormat = OpenGL.RGBA, bool mipmapped = true)
+		public Texture(int width, int height, FloatArray data, int srcDataFormat = GL.RGBA, int glDataFormat = GL.RGBA, bool mipmapped = true)
 		{
 			int format, pixelType;
 			PrepFloatFormat(glDataFormat, FloatType.Single, out format, out pixelType);
@@ -175,7 +175,7 @@ namespace Brivizo
 		#region Formats
 		private static void PrepFloatFormat(int inFormat, FloatType type, out int format, out int pixelType)
 		{
-			OpenGL.GetUnclampedFloatingPointFormat(inFormat, type, out format, out pixelType);
+			GL.GetUnclampedFloatingPointFormat(inFormat, type, out format, out pixelType);
 		}
 
 		/// <summary>
@@ -186,15 +186,15 @@ namespace Brivizo
 		{
 			switch(type)
 			{
-				case OpenGL.BYTE:
-				case OpenGL.UNSIGNED_BYTE:
+				case GL.BYTE:
+				case GL.UNSIGNED_BYTE:
 					return 1;
-				case OpenGL.SHORT:
-				case OpenGL.UNSIGNED_SHORT:
+				case GL.SHORT:
+				case GL.UNSIGNED_SHORT:
 					return 2;
-				case OpenGL.FLOAT:
-				case OpenGL.INT:
-				case OpenGL.UNSIGNED_INT:
+				case GL.FLOAT:
+				case GL.INT:
+				case GL.UNSIGNED_INT:
 					return 4;
 				default:
 					throw new ArgumentException("Unknown GL data type: " + type, "type");
@@ -209,28 +209,28 @@ namespace Brivizo
 		{
 			switch(format)
 			{
-				case OpenGL.RGBA:
+				case GL.RGBA:
 					return 4;
-				case OpenGL.RGB:
+				case GL.RGB:
 					return 3;
-				case OpenGL.ALPHA:
-				case OpenGL.LUMINANCE:
-				case OpenGL.DEPTH_COMPONENT:
+				case GL.ALPHA:
+				case GL.LUMINANCE:
+				case GL.DEPTH_COMPONENT:
 					return 1;
-				case OpenGL.LUMINANCE_ALPHA:
-				case OpenGL.DEPTH_STENCIL:
+				case GL.LUMINANCE_ALPHA:
+				case GL.DEPTH_STENCIL:
 					return 2;
-				case OpenGL.RGBA32F:
-				case OpenGL.RGBA16F:
+				case GL.RGBA32F:
+				case GL.RGBA16F:
 					return 4;
-				case OpenGL.RGB32F:
-				case OpenGL.RGB16F:
+				case GL.RGB32F:
+				case GL.RGB16F:
 					return 3;
-				case OpenGL.RG32F:
-				case OpenGL.RG16F:
+				case GL.RG32F:
+				case GL.RG16F:
 					return 2;
-				case OpenGL.R32F:
-				case OpenGL.R16F:
+				case GL.R32F:
+				case GL.R16F:
 					return 1;
 				default:
 					throw new ArgumentException("Unrecognized format: " + format, "format");
@@ -244,12 +244,12 @@ namespace Brivizo
 		/// renderbuffer. The framebuffer must be bound before the texture is attached, and every GL
 		/// object created here is deleted again if any step throws.
 		/// </summary>
-		protected virtual void LoadFromData(int width, int height, TypedArray data, int srcDataFormat = OpenGL.RGBA, int glDataFormat = OpenGL.RGBA, int type = OpenGL.UNSIGNED_BYTE)
+		protected virtual void LoadFromData(int width, int height, TypedArray data, int srcDataFormat = GL.RGBA, int glDataFormat = GL.RGBA, int type = GL.UNSIGNED_BYTE)
 		{
 			if(renderTarget)
 			{
-				framebuffer = OpenGL.CreateFramebuffer();
-				OpenGL.BindFramebuffer(OpenGL.FRAMEBUFFER, framebuffer);
+				framebuffer = GL.CreateFramebuffer();
+				GL.BindFramebuffer(GL.FRAMEBUFFER, framebuffer);
 			}
 			
 			this.width = width;
@@ -263,25 +263,25 @@ namespace Brivizo
 			
 			try
 			{
-				glTexture = OpenGL.CreateTexture();
+				glTexture = GL.CreateTexture();
 				
 				// bind texture, upload data
-				OpenGL.BindTexture(OpenGL.TEXTURE_2D, glTexture);
+				GL.BindTexture(GL.TEXTURE_2D, glTexture);
 				
 				// The array type picks the generic upload overload; any TypedArray other than byte
 				// or float arrays is rejected.
 				if(data is ByteArray)
-					OpenGL.TexImage2D<byte>(OpenGL.TEXTURE_2D, 0, glDataFormat, width, height, srcDataFormat, type, data);
+					GL.TexImage2D<byte>(GL.TEXTURE_2D, 0, glDataFormat, width, height, srcDataFormat, type, data);
 				else if(data is FloatArray)
-					OpenGL.TexImage2D<float>(OpenGL.TEXTURE_2D, 0, glDataFormat, width, height, srcDataFormat, type, data);
+					GL.TexImage2D<float>(GL.TEXTURE_2D, 0, glDataFormat, width, height, srcDataFormat, type, data);
 				else if(data == null)
-					OpenGL.TexImage2D(OpenGL.TEXTURE_2D, 0, glDataFormat, width, height, srcDataFormat, type);
+					GL.TexImage2D(GL.TEXTURE_2D, 0, glDataFormat, width, height, srcDataFormat, type);
 				else
 					throw new NotImplementedException();
 
 				if(renderTarget)
 				{
-					OpenGL.FramebufferTexture2D(OpenGL.FRAMEBUFFER, OpenGL.COLOR_ATTACHMENT0, OpenGL.TEXTURE_2D, glTexture, 0);
+					GL.FramebufferTexture2D(GL.FRAMEBUFFER, GL.COLOR_ATTACHMENT0, GL.TEXTURE_2D, glTexture, 0);
 
 					if(depthPrecision != DepthPrecision.None)
 					{
@@ -290,22 +290,22 @@ namespace Brivizo
 						else if(depthPrecision == DepthPrecision.Bpp32NotSupported)
 							throw new ArgumentException("32 bit per pixel depth precision is not supported on the current platform.");
 						
-						renderbuffer = OpenGL.CreateRenderbuffer();
-						OpenGL.BindRenderbuffer(OpenGL.RENDERBUFFER, renderbuffer);
+						renderbuffer = GL.CreateRenderbuffer();
+						GL.BindRenderbuffer(GL.RENDERBUFFER, renderbuffer);
 
 						// a combined depth/stencil buffer is attached to both attachment points
 						if(stencilBuffer)
 						{
-							OpenGL.RenderbufferStorage(OpenGL.RENDERBUFFER, OpenGL.DEPTH24_STENCIL8, width, height);
-							OpenGL.FramebufferRenderbuffer(OpenGL.FRAMEBUFFER, OpenGL.DEPTH_ATTACHMENT, OpenGL.RENDERBUFFER, renderbuffer);
-							OpenGL.FramebufferRenderbuffer(OpenGL.FRAMEBUFFER, OpenGL.STENCIL_ATTACHMENT, OpenGL.RENDERBUFFER, renderbuffer);
+							GL.RenderbufferStorage(GL.RENDERBUFFER, GL.DEPTH24_STENCIL8, width, height);
+							GL.FramebufferRenderbuffer(GL.FRAMEBUFFER, GL.DEPTH_ATTACHMENT, GL.RENDERBUFFER, renderbuffer);
+							GL.FramebufferRenderbuffer(GL.FRAMEBUFFER, GL.STENCIL_ATTACHMENT, GL.RENDERBUFFER, renderbuffer);
 						}
 						else
 						{
 							// The DepthPrecision value is cast straight to the GL renderbuffer
 							// storage format.
-							OpenGL.RenderbufferStorage(OpenGL.RENDERBUFFER, (int)depthPrecision, width, height);
-							OpenGL.FramebufferRenderbuffer(OpenGL.FRAMEBUFFER, OpenGL.DEPTH_ATTACHMENT, OpenGL.RENDERBUFFER, renderbuffer);
+							GL.RenderbufferStorage(GL.RENDERBUFFER, (int)depthPrecision, width, height);
+							GL.FramebufferRenderbuffer(GL.FRAMEBUFFER, GL.DEPTH_ATTACHMENT, GL.RENDERBUFFER, renderbuffer);
 						}
 					}
 
@@ -313,7 +313,7 @@ namespace Brivizo
 					// Only a complete framebuffer marks the target as readable; any other status
 					// is turned into a named exception so the catch block below frees the partly
 					// built objects.
-					if((ret = OpenGL.CheckFramebufferStatus(OpenGL.FRAMEBUFFER)) == OpenGL.FRAMEBUFFER_COMPLETE)
+					if((ret = GL.CheckFramebufferStatus(GL.FRAMEBUFFER)) == GL.FRAMEBUFFER_COMPLETE)
 						canRead = true;
 					else
 					{
@@ -321,16 +321,16 @@ namespace Brivizo
 
 						switch(ret)
 						{
-							case OpenGL.FRAMEBUFFER_INCOMPLETE_ATTACHMENT:
+							case GL.FRAMEBUFFER_INCOMPLETE_ATTACHMENT:
 								resString = "FRAMEBUFFER_INCOMPLETE_ATTACHMENT";
 								break;
-							case OpenGL.FRAMEBUFFER_INCOMPLETE_DIMENSIONS:
+							case GL.FRAMEBUFFER_INCOMPLETE_DIMENSIONS:
 								resString = "FRAMEBUFFER_INCOMPLETE_DIMENSIONS";
 								break;
-							case OpenGL.FRAMEBUFFER_INCOMPLETE_MISSING_ATTACHMENT:
+							case GL.FRAMEBUFFER_INCOMPLETE_MISSING_ATTACHMENT:
 								resString = "FRAMEBUFFER_INCOMPLETE_MISSING_ATTACHMENT";
 								break;
-							case OpenGL.FRAMEBUFFER_UNSUPPORTED:
+							case GL.FRAMEBUFFER_UNSUPPORTED:
 								resString = "FRAMEBUFFER_UNSUPPORTED";
 								break;
 							default:
@@ -344,10 +344,10 @@ namespace Brivizo
 
 				// Mipmaps are regenerated after every upload so the smaller levels match level 0.
 				if (mipmap)
-					OpenGL.GenerateMipmap(OpenGL.TEXTURE_2D);
+					GL.GenerateMipmap(GL.TEXTURE_2D);
 				
-				OpenGL.ThrowErrors(false);
-				OpenGL.BindTexture(OpenGL.TEXTURE_2D, null);
+				GL.ThrowErrors(false);
+				GL.BindTexture(GL.TEXTURE_2D, null);
 				
 				if(renderTarget)
 				{
@@ -355,18 +355,18 @@ namespace Brivizo
 					// its first contents are transparent black rather than undefined.
 					GraphicsDevice.Current.Clear(Color.TransparentBlack);
 					
-					OpenGL.BindRenderbuffer(OpenGL.RENDERBUFFER, null);
-					OpenGL.BindFramebuffer(OpenGL.FRAMEBUFFER, null);
+					GL.BindRenderbuffer(GL.RENDERBUFFER, null);
+					GL.BindFramebuffer(GL.FRAMEBUFFER, null);
 				}
 			}
 			catch
 			{
-				OpenGL.DeleteTexture(glTexture);
+				GL.DeleteTexture(glTexture);
 				
 				if(renderTarget)
 				{
-					OpenGL.DeleteFramebuffer(framebuffer);
-					OpenGL.DeleteRenderbuffer(renderbuffer);
+					GL.DeleteFramebuffer(framebuffer);
+					GL.DeleteRenderbuffer(renderbuffer);
 				}
 				
 				throw;
@@ -394,21 +394,21 @@ namespace Brivizo
 
 			try
 			{
-				glTexture = OpenGL.CreateTexture();
+				glTexture = GL.CreateTexture();
 				
 				// bind texture, upload canvas
-				OpenGL.BindTexture(OpenGL.TEXTURE_2D, glTexture);
-				OpenGL.TexImage2D(OpenGL.TEXTURE_2D, 0, OpenGL.RGBA, canvas, premultiplyAlpha);
+				GL.BindTexture(GL.TEXTURE_2D, glTexture);
+				GL.TexImage2D(GL.TEXTURE_2D, 0, GL.RGBA, canvas, premultiplyAlpha);
 
 				if (mipmap)
-					OpenGL.GenerateMipmap(OpenGL.TEXTURE_2D);
+					GL.GenerateMipmap(GL.TEXTURE_2D);
 				
-				OpenGL.ThrowErrors(false);
-				OpenGL.BindTexture(OpenGL.TEXTURE_2D, null);
+				GL.ThrowErrors(false);
+				GL.BindTexture(GL.TEXTURE_2D, null);
 			}
 			catch
 			{
-				OpenGL.DeleteTexture(glTexture);
+				GL.DeleteTexture(glTexture);
 				throw;
 			}
 
@@ -486,20 +486,20 @@ namespace Brivizo
 
 			try
 			{
-				OpenGL.BindTexture(OpenGL.TEXTURE_2D, glTexture);
-				OpenGL.TexSubImage2D(OpenGL.TEXTURE_2D, 0, destRect.Left, destRect.Top, data, premultiplyAlpha);
+				GL.BindTexture(GL.TEXTURE_2D, glTexture);
+				GL.TexSubImage2D(GL.TEXTURE_2D, 0, destRect.Left, destRect.Top, data, premultiplyAlpha);
 
 				if (mipmap)
-					OpenGL.GenerateMipmap(OpenGL.TEXTURE_2D);
+					GL.GenerateMipmap(GL.TEXTURE_2D);
 
-				OpenGL.ThrowErrors(false);
-				OpenGL.BindTexture(OpenGL.TEXTURE_2D, null);
+				GL.ThrowErrors(false);
+				GL.BindTexture(GL.TEXTURE_2D, null);
 			}
 			catch
 			{
 				// A failed update deletes the GL texture, so this object is no longer usable after
 				// the exception.
-				OpenGL.DeleteTexture(glTexture);
+				GL.DeleteTexture(glTexture);
 				throw;
 			}
 		}
@@ -533,18 +533,18 @@ namespace Brivizo
 			
 			try
 			{
-				OpenGL.BindTexture(OpenGL.TEXTURE_2D, glTexture);
-				OpenGL.TexSubImage2D(OpenGL.TEXTURE_2D, 0, destRect.Left, destRect.Top, data, premultiplyAlpha);
+				GL.BindTexture(GL.TEXTURE_2D, glTexture);
+				GL.TexSubImage2D(GL.TEXTURE_2D, 0, destRect.Left, destRect.Top, data, premultiplyAlpha);
 
 				if (mipmap)
-					OpenGL.GenerateMipmap(OpenGL.TEXTURE_2D);
+					GL.GenerateMipmap(GL.TEXTURE_2D);
 
-				OpenGL.ThrowErrors(false);
-				OpenGL.BindTexture(OpenGL.TEXTURE_2D, null);
+				GL.ThrowErrors(false);
+				GL.BindTexture(GL.TEXTURE_2D, null);
 			}
 			catch
 			{
-				OpenGL.DeleteTexture(glTexture);
+				GL.DeleteTexture(glTexture);
 				throw;
 			}
 		}
@@ -568,18 +568,18 @@ namespace Brivizo
 			
 			try
 			{
-				OpenGL.BindTexture(OpenGL.TEXTURE_2D, glTexture);
-				OpenGL.TexSubImage2D(OpenGL.TEXTURE_2D, 0, destRect.Left, destRect.Top, width, height, data, premultiplyAlpha);
+				GL.BindTexture(GL.TEXTURE_2D, glTexture);
+				GL.TexSubImage2D(GL.TEXTURE_2D, 0, destRect.Left, destRect.Top, width, height, data, premultiplyAlpha);
 
 				if (mipmap)
-					OpenGL.GenerateMipmap(OpenGL.TEXTURE_2D);
+					GL.GenerateMipmap(GL.TEXTURE_2D);
 
-				OpenGL.ThrowErrors(false);
-				OpenGL.BindTexture(OpenGL.TEXTURE_2D, null);
+				GL.ThrowErrors(false);
+				GL.BindTexture(GL.TEXTURE_2D, null);
 			}
 			catch
 			{
-				OpenGL.DeleteTexture(glTexture);
+				GL.DeleteTexture(glTexture);
 				throw;
 			}
 		}
@@ -691,7 +691,7 @@ namespace Brivizo
 						LoadFromCanvas(true);
 					}
 					else
-						LoadFromData(canvasData.Width, canvasData.Height, canvasData.ToByteArray(), OpenGL.RGBA, OpenGL.RGBA, OpenGL.UNSIGNED_BYTE);
+						LoadFromData(canvasData.Width, canvasData.Height, canvasData.ToByteArray(), GL.RGBA, GL.RGBA, GL.UNSIGNED_BYTE);
 
 					Loaded = true;
 					binaryRes = null;
@@ -729,12 +729,12 @@ namespace Brivizo
 
 			if (disposing)
 			{
-				OpenGL.DeleteTexture(glTexture);
+				GL.DeleteTexture(glTexture);
 				
 				if(renderTarget)
 				{
-					OpenGL.DeleteFramebuffer(framebuffer);
-					OpenGL.DeleteRenderbuffer(renderbuffer);
+					GL.DeleteFramebuffer(framebuffer);
+					GL.DeleteRenderbuffer(renderbuffer);
 				}
 			}
 

@@ -126,7 +126,7 @@ namespace Brivizo
             // Acts on the buffer currently bound to target and does not bind GLBuffer itself. It
             // replaces that buffer's storage with the whole of data, so its size becomes Count
             // elements instead of the maxSize set in InitializeBuffers.
-            GL.BufferData(target, data, usage);
+            GL.BufferData<T>(target, data, usage);
         }
 
         public void Bind(int offset, int itemCount)
@@ -138,7 +138,7 @@ namespace Brivizo
             GL.BufferSubData<T>(target, offset * data.BytesPerElement, itemCount * data.BytesPerElement, data);
         }
 
-        public void EnableVertexAttribute(GLAttributeLocation location, int componentCount, int strideBytes, int offsetBytes)
+        public void EnableVertexAttribute(GLAttributeLocation location, int componentCount, int strideBytes = 0, int offsetBytes = 0)
         {
             GL.BindBuffer(target, GLBuffer);
             // VertexAttribPointer records the buffer bound at the time of the call, so the bind

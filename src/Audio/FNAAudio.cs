@@ -151,7 +151,7 @@ namespace Brivizo.Audio
 				// Decodes as little-endian, 16-bit, signed PCM (bigendianp 0, word 2, sgned 1).
 				// Stops at 0 for end of stream or at a negative result; bytes decoded so far are
 				// kept.
-				while ((result = (int)Vorbisfile.ov_read(vorbisFile, ptr, oggBufferSize, 0, 2, 1, ref bitStream)) > 0)
+				while ((result = (int)Vorbisfile.ov_read(vorbisFile, ptr, oggBufferSize, 0, 2, 1, out bitStream)) > 0)
 				{
 					vorbisStream.Write(buffer, 0, result);
 				}

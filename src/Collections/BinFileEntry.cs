@@ -65,6 +65,18 @@ namespace Brivizo.Collections
 		}
 
 		/// <summary>
+		/// Creates a new uncompressed entry
+		/// </summary>
+		/// <param name="data">The actual content data</param>
+		/// <param name="name">Name of this entry</param>
+		/// <param name="offset">Offset in file</param>
+		/// <param name="size">Size in file</param>
+		public BinFileEntry(BinaryData data, string name, int offset, int size)
+			: this(data, name, offset, size, false)
+		{
+		}
+
+		/// <summary>
 		/// Reads the entry's data
 		/// </summary>
 		/// <returns>The file data</returns>

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using static Brivizo.StringHelper;
 
-using Brivizo.Graphics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using SDL2;

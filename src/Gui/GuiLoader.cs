@@ -193,18 +193,6 @@ namespace Brivizo.Gui
                         }
                     }
                 }
-                // This pass runs before the .flow pass, so a .cs file paired with a .flow may be
-                // added here as a loose .cs while the .flow is also added. The later pass adds
-                // such a file a second time.
-                foreach(var file in Directory.EnumerateFiles(guiPath, "*.cs", SearchOption.AllDirectories))
-                {
-                    string uiFile = RemoveExtension(file) + ".ui";
-                    if (!files.Contains(uiFile))
-                    {
-                        files.Add(file);
-                        dependentFiles.Add(file);
-                    }
-                }
                 foreach (string file in Directory.EnumerateFiles(guiPath, "*.flow", SearchOption.AllDirectories))
                 {
                     string csFile = RemoveExtension(file) + ".cs";

@@ -106,7 +106,7 @@ namespace Brivizo.Gui {
 			base.MouseDown(e, handler);
 			if(e.PreventDefault) return;
 
-			if(CanSelect && e.Button.Type == Mouse.Button.Left) {
+			if(CanSelect && e.Button.Type == MouseButtons.Left) {
 				selecting = true;
 				// Mouse coordinates are moved into text space by removing the padding. Both ends
 				// start at the same index, so a click alone gives an empty selection.
@@ -119,7 +119,7 @@ namespace Brivizo.Gui {
 			base.MouseHoldDown(e, handler);
 			if(e.PreventDefault) return;
 
-			if(CanSelect && e.Button.Type == Mouse.Button.Left) {
+			if(CanSelect && e.Button.Type == MouseButtons.Left) {
 				this.selection.FinalIndex = wrapped.IndexFromPosition(new Vector2(e.X - Padding.Left, e.Y - Padding.Top), this.Align);
 			}
 		}

@@ -57,7 +57,7 @@ namespace Brivizo.Gui
 			
 			if (this.CanSelect)
 			{
-				if (e.Button.Type == MouseButtonType.Left && e.BaseEvent.Shift)
+				if (e.Button.Type == MouseButtons.Left && e.BaseEvent.Shift)
 				{
 					selection.InitialIndex = initial;
 				}

@@ -666,7 +666,7 @@ namespace Brivizo.Mode7 {
 					this.fogTexture.Dispose();
 				} catch {}
 			}
-			this.fogTexture = new Texture(this.fogCanvas, false, prepareGCTexture: false);
+			this.fogTexture = new Texture(this.fogCanvas, false, disposeCanvas: false);
 			this.fogData = this.fogCanvas.GetPixelData();
 		}
 

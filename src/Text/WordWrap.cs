@@ -425,8 +425,8 @@ namespace Brivizo.Text
 				}
 				double newSize = localWidth + metricSize * scale;
 				// The piece so far is emitted and the same character is tried again on a fresh
-				// piece.
-				if (newSize > maxWidth)
+				// piece. A character wider than maxWidth on its own stays in its piece.
+				if (newSize > maxWidth && i > prevIndex)
 				{
 					yield return new WordChunk() { Chunk = text.Substring(prevIndex, i - prevIndex), Width = localWidth };
 					prevIndex = i;

@@ -9,7 +9,7 @@ namespace Brivizo.OpenGL.WebGL
 	/// CanForce and Force members call Init themselves; most other members use the provider without
 	/// that check, so call Init first.
 	/// </summary>
-	public static class GL
+	public static partial class GL
 	{
 		#region Members
 
@@ -160,7 +160,7 @@ namespace Brivizo.OpenGL.WebGL
 		/// </summary>
 		public static void BufferData(int target, IndexBufferData data, int usage)
 		{
-			if (data.Type == IndexBufferData.IndexType.Short)
+			if (data.Type == IndexBufferType.UInt16)
 				BufferData(target, data.Shorts, usage);
 			else
 				BufferData(target, data.Ints, usage);
@@ -172,14 +172,14 @@ namespace Brivizo.OpenGL.WebGL
 		/// </summary>
 		public static void BufferSubData(int target, int offset, IndexBufferData data)
 		{
-			if (data.Type == IndexBufferData.IndexType.Short)
+			if (data.Type == IndexBufferType.UInt16)
 				BufferSubData(target, offset, data.Shorts.ByteLength, data.Shorts);
 			else
 				BufferSubData(target, offset, data.Ints.ByteLength, data.Ints);
 		}
 		public static void BufferSubData(int target, int offset, int size, IndexBufferData data)
 		{
-			if (data.Type == IndexBufferData.IndexType.Short)
+			if (data.Type == IndexBufferType.UInt16)
 				BufferSubData(target, offset, size, data.Shorts);
 			else
 				BufferSubData(target, offset, size, data.Ints);

@@ -36,7 +36,7 @@ namespace Brivizo.OpenGL.WebGL
 		/// this gives "OpenGL errors have occurred: Invalid Enum, Out Of Memory". With nothing left
 		/// it gives "No errors found", whether or not the base text was requested.
 		/// </summary>
-		public string GetMessage(bool addBaseMessage)
+		public string GetMessage(bool addBaseMessage = true)
 		{
 			var builder = new StringBuilder();
 

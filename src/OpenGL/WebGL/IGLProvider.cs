@@ -1,0 +1,137 @@
+using Brivizo.Collections;
+
+namespace Brivizo.OpenGL.WebGL
+{
+	/// <summary>
+	/// The rendering backend behind the static GL front: every call GL forwards.
+	/// </summary>
+	public interface IGLProvider
+	{
+		bool CanForceES3 { get; }
+		void ForceES3();
+		bool CanForceANGLE { get; }
+		void ForceANGLE();
+		string GetShaderHeader();
+		void GetUnclampedFloatingPointFormat(int inFormat, FloatType type, out int format, out int pixelType);
+		void DepthMask(bool writeDepth);
+		void DrawBuffers(params int[] attachments);
+		void DrawArrays(int mode, int first, int count);
+		GLFramebuffer CreateFramebuffer();
+		void BindFramebuffer(int target, GLFramebuffer buffer);
+		GLRenderbuffer CreateRenderbuffer();
+		void BindRenderbuffer(int target, GLRenderbuffer buffer);
+		void RenderbufferStorage(int target, int internalFormat, int width, int height);
+		void FramebufferTexture2D(int target, int attachment, int texTarget, GLTexture texture, int level);
+		void FramebufferRenderbuffer(int target, int attachment, int renderbufferTarget, GLRenderbuffer renderbuffer);
+		int CheckFramebufferStatus(int target);
+		void DeleteFramebuffer(GLFramebuffer framebuffer);
+		void DeleteRenderbuffer(GLRenderbuffer renderbuffer);
+		void CullFace(int mode);
+		void BlendEquation(int mode);
+		void BlendEquationSeparate(int modeRgb, int modeAlpha);
+		void BlendFunc(int src, int dest);
+		void BlendFuncSeparate(int srcRgb, int dstRgb, int srcAlpha, int dstAlpha);
+		void DepthFunc(int func);
+		void Enable(int target);
+		void Disable(int target);
+		void UniformMatrix4(GLUniformLocation location, bool transpose, Matrix4 matrix);
+		void Uniform1(GLUniformLocation location, int value);
+		void Uniform1(GLUniformLocation location, float value);
+		void Uniform2(GLUniformLocation location, int v0, int v1);
+		void Uniform2(GLUniformLocation location, float v0, float v1);
+		void Uniform3(GLUniformLocation location, int v0, int v1, int v2);
+		void Uniform3(GLUniformLocation location, float v0, float v1, float v2);
+		void Uniform4(GLUniformLocation location, int v0, int v1, int v2, int v3);
+		void Uniform4(GLUniformLocation location, float v0, float v1, float v2, float v3);
+		void DrawElements(int mode, int indexCount, int indexType, int indexOffsetBytes);
+		void TexParameter(int target, int pname, int param);
+		void TexParameter(int target, int pname, float param);
+		void ActiveTexture(int unit);
+		void UseProgram(ShaderProgram program);
+		void UseProgram(GLProgram program);
+		void Viewport(Rectangle rectangle);
+		void ClearColor(HdrColor color);
+		void ClearDepth(float depth);
+		void ClearStencil(int stencil);
+		void Clear(int mask);
+		GLShader CreateShader(int type);
+		void ShaderSource(GLShader shader, string source);
+		void CompileShader(GLShader shader);
+		int GetShaderParameter(GLShader shader, int pname);
+		string GetShaderInfoLog(GLShader shader);
+		GLProgram CreateProgram();
+		void AttachShader(GLProgram program, GLShader shader);
+		void LinkProgram(GLProgram program);
+		int GetProgramParameter(GLProgram program, int pname);
+		string GetProgramInfoLog(GLProgram program);
+		GLUniformLocation GetUniformLocation(GLProgram program, string name);
+		GLAttributeLocation GetAttribLocation(GLProgram program, string name);
+		GLTexture CreateTexture();
+		void BindTexture(int target, GLTexture texture);
+		void PixelStore(int pname, int param);
+		void TexSubImage2D<T>(int target, int level, int x, int y, int width, int height, int format, int type, TypedArray pixels) where T : struct;
+		void TexSubImage2D(int target, int level, int x, int y, int width, int height, ByteArray pixels, bool premultiplyAlpha);
+		void TexSubImage2D(int target, int level, int x, int y, CanvasPixelData pixels);
+		void TexSubImage2D(int target, int level, int x, int y, CanvasPixelData pixels, bool premultiplyAlpha);
+		void TexSubImage2D(int target, int level, int x, int y, Canvas canvas, bool premultiplyAlpha);
+		void TexImage2D<T>(int target, int level, int internalFormat, int width, int height, int format, int type, TypedArray pixels) where T : struct;
+		void TexImage2D(int target, int level, int internalFormat, int width, int height, int format, int type);
+		void TexImage2D(int target, int level, int internalFormat, CanvasPixelData pixels);
+		void TexImage2D(int target, int level, int internalFormat, CanvasPixelData pixels, bool premultiplyAlpha);
+		void TexImage2D(int target, int level, int internalFormat, Canvas canvas, bool premultiplyAlpha);
+		void GenerateMipmap(int target);
+		int GetError();
+		void DeleteTexture(GLTexture texture);
+		void DeleteShader(GLShader shader);
+		void DeleteProgram(GLProgram program);
+		void DetachShader(GLProgram program, GLShader shader);
+		GLBuffer CreateBuffer();
+		void DeleteBuffer(GLBuffer buffer);
+		void DeleteBuffers(params GLBuffer[] buffers);
+		void BufferDataNull(int target, int size, int usage);
+		void BufferSubData<T>(int target, int offset, int size, TypedArray data) where T : struct;
+		void BufferSubData(int target, int offset, int size, DoubleArray data);
+		void BufferSubData(int target, int offset, int size, FloatArray data);
+		void BufferSubData(int target, int offset, int size, UIntArray data);
+		void BufferSubData(int target, int offset, int size, IntArray data);
+		void BufferSubData(int target, int offset, int size, UShortArray data);
+		void BufferSubData(int target, int offset, int size, ShortArray data);
+		void BufferSubData(int target, int offset, int size, SByteArray data);
+		void BufferSubData(int target, int offset, int size, ByteArray data);
+		void BufferSubData<T>(int target, int offset, TypedArray data) where T : struct;
+		void BufferSubData(int target, int offset, DoubleArray data);
+		void BufferSubData(int target, int offset, FloatArray data);
+		void BufferSubData(int target, int offset, UIntArray data);
+		void BufferSubData(int target, int offset, IntArray data);
+		void BufferSubData(int target, int offset, UShortArray data);
+		void BufferSubData(int target, int offset, ShortArray data);
+		void BufferSubData(int target, int offset, SByteArray data);
+		void BufferSubData(int target, int offset, ByteArray data);
+		void BufferData<T>(int target, int size, TypedArray data, int usage) where T : struct;
+		void BufferData(int target, int size, DoubleArray data, int usage);
+		void BufferData(int target, int size, FloatArray data, int usage);
+		void BufferData(int target, int size, UIntArray data, int usage);
+		void BufferData(int target, int size, IntArray data, int usage);
+		void BufferData(int target, int size, UShortArray data, int usage);
+		void BufferData(int target, int size, ShortArray data, int usage);
+		void BufferData(int target, int size, SByteArray data, int usage);
+		void BufferData(int target, int size, ByteArray data, int usage);
+		void BufferData<T>(int target, TypedArray data, int usage) where T : struct;
+		void BufferData(int target, DoubleArray data, int usage);
+		void BufferData(int target, FloatArray data, int usage);
+		void BufferData(int target, UIntArray data, int usage);
+		void BufferData(int target, IntArray data, int usage);
+		void BufferData(int target, UShortArray data, int usage);
+		void BufferData(int target, ShortArray data, int usage);
+		void BufferData(int target, SByteArray data, int usage);
+		void BufferData(int target, ByteArray data, int usage);
+		void BindBuffer(int target, GLBuffer buffer);
+		void EnableVertexAttribArray(GLAttributeLocation index);
+		void DisableVertexAttribArray(GLAttributeLocation index);
+		void VertexAttribPointer(GLAttributeLocation index, int size, int type, bool normalized, int stride, int offset);
+		int GetParameter(GLGetParameterInt pname);
+		void StencilMask(uint mask);
+		void StencilFunc(int func, int sref, uint mask);
+		void StencilOp(int fail, int zfail, int zpass);
+	}
+}

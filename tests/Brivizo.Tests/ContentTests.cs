@@ -1,0 +1,263 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Text;
+using System.Threading;
+using Brivizo.Collections;
+using Brivizo.Localization;
+using Brivizo.Text;
+using Xunit;
+
+namespace Brivizo.Tests
+{
+    /// <summary>
+    /// Threaded file loading, BIN archives and virtual files, the ContentManager cache and language files.
+    /// In the GL collection because MainLoop pumps the same static File queues.
+    /// </summary>
+    [Collection("GL")]
+    public class ContentTests : IDisposable
+    {
+        readonly string dir = Path.Combine(Path.GetTempPath(), "brivizo-content-" + Guid.NewGuid().ToString("N"));
+
+        public ContentTests()
+        {
+            Directory.CreateDirectory(dir);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(dir, true);
+        }
+
+        static string DataFile(string name, [CallerFilePath] string source = "")
+        {
+            return Path.Combine(Path.GetDirectoryName(source), "Data", name);
+        }
+
+        string Write(string name, byte[] bytes)
+        {
+            string path = Path.Combine(dir, name);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            System.IO.File.WriteAllBytes(path, bytes);
+            return path;
+        }
+
+        /// <summary>
+        /// What MainLoop does each frame for file loads, until the condition holds.
+        /// </summary>
+        static void Pump(Func<bool> done, Action extra = null)
+        {
+            var clock = Stopwatch.StartNew();
+            while (!done())
+            {
+                Assert.True(clock.Elapsed < TimeSpan.FromSeconds(10), "timed out");
+                File.EmptyQueue();
+                File.Update();
+                extra?.Invoke();
+                Thread.Sleep(2);
+            }
+        }
+
+        static FileResult LoadAndWait<T>(string path, FileLocation location = FileLocation.Direct) where T : class, IFileResult
+        {
+            FileResult loaded = null, failed = null;
+            File.Load<T>(path, r => loaded = r, r => failed = r, location);
+            Pump(() => loaded != null || failed != null);
+            Assert.Null(failed?.Error);
+            return loaded;
+        }
+
+        [Fact]
+        public void LoadCallsOnLoadWithTextBinaryAndImageValues()
+        {
+            string text = Write("a.txt", Encoding.UTF8.GetBytes("héllo\nworld"));
+            string bin = Write("b.dat", new byte[] { 0, 1, 2, 255 });
+
+            var textRes = (FileResult<TextFile>)LoadAndWait<TextFile>(text);
+            Assert.True(textRes.Loaded);
+            Assert.Equal("héllo\nworld", textRes.Value.Contents);
+
+            var binRes = (FileResult<BinaryData>)LoadAndWait<BinaryData>(bin);
+            Assert.Equal(new byte[] { 0, 1, 2, 255 }, (byte[])binRes.Value);
+
+            var imgRes = (FileResult<Canvas>)LoadAndWait<Canvas>(DataFile("content_image.png"));
+            var pixels = imgRes.Value.GetPixelData();
+            Assert.Equal((2, 2), (pixels.Width, pixels.Height));
+            Assert.Equal((255, 0, 0, 255), Rgba(pixels.GetPixel(0, 0)));
+            Assert.Equal((0, 255, 0, 255), Rgba(pixels.GetPixel(1, 0)));
+            Assert.Equal((0, 0, 255, 255), Rgba(pixels.GetPixel(0, 1)));
+        }
+
+        static (int, int, int, int) Rgba(Color c) => (c.R, c.G, c.B, c.A);
+
+        [Fact]
+        public void MissingFileCallsOnErrorAndWithoutHandlerThrowsFromUpdate()
+        {
+            string missing = Path.Combine(dir, "missing.txt");
+            FileResult failed = null;
+            var res = File.Load<TextFile>(missing, r => throw new Exception("onLoad called"), r => failed = r, FileLocation.Direct);
+            Pump(() => failed != null);
+            Assert.Same(res, failed);
+            Assert.False(res.Loaded);
+            var error = Assert.IsType<FileLoadException>(res.Error);
+            Assert.True(error.FileNotFound);
+
+            // No onError: the error escapes File.Update, as MainLoop would see it.
+            File.Load<TextFile>(missing, (FileLoadedDelegate)null, FileLocation.Direct);
+            File.EmptyQueue();
+            Assert.Throws<FileLoadException>(() => File.Update());
+        }
+
+        [Fact]
+        public void PathsMapToTheirFileLocations()
+        {
+            Assert.Equal(Path.Combine(Platform.AppContentPath, "img", "a.png"), File.TransformPath("img/a.png", FileLocation.AppContent));
+            Assert.Equal(Path.Combine(Platform.GetStoragePath(), "save.dat"), File.TransformPath("save.dat", FileLocation.Storage));
+            Assert.Equal(Platform.GetStoragePath("OtherGame", "slot1/a.bin"), File.TransformPath("OtherGame/slot1/a.bin", FileLocation.SpecificStorage));
+            // A rooted path ignores the location; SpecificStorage needs a base folder.
+            Assert.Equal(Path.Combine(dir, "x.txt"), File.TransformPath(Path.Combine(dir, "x.txt"), FileLocation.Storage));
+            Assert.Throws<InvalidFormatException>(() => File.TransformPath("nofolder.bin", FileLocation.SpecificStorage));
+        }
+
+        [Theory]
+        [InlineData("content_image.png", "image/png")]
+        [InlineData("content_anim.gif", "image/gif")]
+        [InlineData("tone.ogg", "audio/ogg")]
+        public void MimeTypeComesFromTheNameAndTheBytes(string file, string mime)
+        {
+            Assert.Equal(mime, File.MimeTypeFromFile(file.ToUpperInvariant()));
+            Assert.Equal(mime, File.MimeTypeFromBinary(new BinaryData(System.IO.File.ReadAllBytes(DataFile(file)))));
+        }
+
+        [Fact]
+        public void PackedArchiveReadsBackStoredAndCompressedEntries()
+        {
+            byte[] compressible = Encoding.ASCII.GetBytes(string.Concat(Enumerable.Repeat("brivizo ", 500)));
+            byte[] random = new byte[300];
+            new Random(7).NextBytes(random);
+            string a = Write(Path.Combine("pack", "text.txt"), compressible);
+            string b = Write(Path.Combine("pack", "sub", "noise.bin"), random);
+            string archive = Path.Combine(dir, "out.bin");
+
+            BinFileCollection.PackToFile(archive, Path.Combine(dir, "pack"), true, a, b);
+            var bin = new BinFileCollection(System.IO.File.ReadAllBytes(archive));
+
+            Assert.Equal(2, bin.Count());
+            var text = bin["text.txt"];
+            var noise = bin[Path.Combine("sub", "noise.bin")];
+            Assert.True(text.Compressed);
+            Assert.True(text.Size < compressible.Length);
+            Assert.False(noise.Compressed);
+            Assert.Equal(compressible, (byte[])text.Read());
+            Assert.Equal(random, (byte[])noise.Read());
+
+            // Repacking the read entries gives an archive with the same contents.
+            string repacked = Path.Combine(dir, "re.bin");
+            BinFileCollection.Repack(repacked, bin);
+            var again = new BinFileCollection(System.IO.File.ReadAllBytes(repacked));
+            Assert.Equal(compressible, (byte[])again["text.txt"].Read());
+            Assert.Equal(random, (byte[])again[Path.Combine("sub", "noise.bin")].Read());
+        }
+
+        [Fact]
+        public void StepByStepDecompressCompletesEveryEntry()
+        {
+            byte[] one = Encoding.ASCII.GetBytes(string.Concat(Enumerable.Repeat("one ", 3000)));
+            byte[] two = Encoding.ASCII.GetBytes(string.Concat(Enumerable.Repeat("two ", 3000)));
+            string a = Write(Path.Combine("steps", "one.txt"), one);
+            string b = Write(Path.Combine("steps", "two.txt"), two);
+            string archive = Path.Combine(dir, "steps.bin");
+            BinFileCollection.PackToFile(archive, Path.Combine(dir, "steps"), true, a, b);
+            var bin = new BinFileCollection(System.IO.File.ReadAllBytes(archive));
+            Assert.All(bin, e => Assert.True(e.Compressed && !e.Decompressed));
+
+            var job = bin.Decompress();
+            bool finished = false;
+            job.OnFinish += r => finished = true;
+            int ticks = 0;
+            while (job.Tick())
+            {
+                ticks++;
+                Assert.False(finished);
+            }
+
+            Assert.True(finished);
+            Assert.True(ticks >= 2);
+            Assert.True(job.Value.Completed);
+            Assert.Equal(1.0, job.Value.Progress);
+            Assert.All(bin, e => Assert.True(e.Decompressed));
+            Assert.Equal(one, (byte[])bin["one.txt"].Read());
+            Assert.Equal(two, (byte[])bin["two.txt"].Read());
+        }
+
+        [Fact]
+        public void RegisteredVirtualFileLoadsThroughFileLoad()
+        {
+            // A unique folder inside the archive keeps the name apart from other registrations.
+            string folder = "virtual" + Guid.NewGuid().ToString("N");
+            string a = Write(Path.Combine("vroot", folder, "hello.txt"), Encoding.UTF8.GetBytes("from the archive"));
+            string archive = Path.Combine(dir, "v.bin");
+            BinFileCollection.PackToFile(archive, Path.Combine(dir, "vroot"), true, a);
+            System.IO.File.Delete(a);
+
+            string name = folder + "/hello.txt";
+            Assert.False(File.IsVirtualFile(name));
+            File.AddVirtualFiles(new BinFileCollection(System.IO.File.ReadAllBytes(archive)));
+            Assert.True(File.IsVirtualFile(name));
+
+            var res = (FileResult<TextFile>)LoadAndWait<TextFile>(name, FileLocation.AppContent);
+            Assert.Equal("from the archive", res.Value.Contents);
+        }
+
+        [Fact]
+        public void ContentManagerLoadsOnceServesTheCacheAndUnloads()
+        {
+            Write("strings.tsv", Encoding.UTF8.GetBytes("key\tEnglish\nhello\tHello\n"));
+            var content = new ContentManager(new GraphicsDevice(null, 1, 1), dir);
+
+            var lang = content.LoadLanguage("strings.tsv");
+            Assert.Same(lang, content.LoadLanguage("strings.tsv"));
+            Assert.True(content.HasAsset<GameLanguage>("strings.tsv"));
+            Assert.True(content.LoadingContent);
+            Assert.False(content.IsContentReady);
+
+            IAsset reported = null;
+            lang.OnLoad += a => reported = a;
+            Pump(() => lang.Loaded, content.FinalizeContent);
+            Assert.Same(lang, reported);
+            Assert.False(content.LoadingContent);
+            Assert.True(content.IsContentReady);
+            Assert.Equal("Hello", lang["hello"]);
+
+            // A loaded asset from the cache calls onLoad at once.
+            IAsset cached = null;
+            Assert.Same(lang, content.Load<GameLanguage>("strings.tsv", a => cached = a, null, true));
+            Assert.Same(lang, cached);
+
+            content.Unload(lang);
+            Assert.False(content.HasAsset<GameLanguage>("strings.tsv"));
+            var again = content.LoadLanguage("strings.tsv");
+            Assert.NotSame(lang, again);
+            Pump(() => again.Loaded, content.FinalizeContent);
+        }
+
+        [Theory]
+        [InlineData("French", true, "Bonjour")]
+        [InlineData(null, true, "Hello")]
+        [InlineData(null, false, "Hello")]
+        public void LanguageFileGivesTheStringOfItsColumn(string language, bool hasHeader, string expected)
+        {
+            string table = "key\tEnglish\tFrench\r\nhello\tHello\tBonjour\r\nbye\tBye\tAu revoir\r\n";
+            Write("lang.tsv", Encoding.UTF8.GetBytes(hasHeader ? table : table.Substring(table.IndexOf('\n') + 1)));
+            var content = new ContentManager(new GraphicsDevice(null, 1, 1), dir);
+
+            var lang = content.LoadLanguage("lang.tsv", language, hasHeader);
+            Pump(() => lang.Loaded, content.FinalizeContent);
+
+            Assert.Equal(expected, lang["hello"]);
+            Assert.Equal(language == "French" ? "Au revoir" : "Bye", lang["bye"]);
+        }
+    }
+}

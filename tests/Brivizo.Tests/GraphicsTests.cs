@@ -1,0 +1,264 @@
+using System;
+using System.IO;
+using System.Runtime.CompilerServices;
+using Brivizo.Collections;
+using Brivizo.OpenGL.WebGL;
+using Xunit;
+
+namespace Brivizo.Tests
+{
+    /// <summary>
+    /// The graphics device, render targets, textures, shaders, effects and stencil states, drawn
+    /// for real on the game's GL context and read back with glReadPixels.
+    /// </summary>
+    [Collection("GL")]
+    public class GraphicsTests : IDisposable
+    {
+        readonly GLFixture gl;
+        readonly string contentDir;
+        readonly string contentName;
+
+        public GraphicsTests(GLFixture gl)
+        {
+            this.gl = gl;
+            // Shader includes must lie under the content root, so the test's files go there.
+            contentName = "gfxtest-" + Guid.NewGuid().ToString("N");
+            contentDir = Path.Combine(Platform.AppContentPath, gl.Game.Content.ContentRoot, contentName);
+            Directory.CreateDirectory(contentDir);
+        }
+
+        public void Dispose()
+        {
+            gl.Device.SetRenderTarget(null);
+            Directory.Delete(contentDir, true);
+        }
+
+        static string DataFile(string name, [CallerFilePath] string source = "")
+        {
+            return Path.Combine(Path.GetDirectoryName(source), "Data", name);
+        }
+
+        /// <summary>
+        /// Writes a file under the content root and returns its content name.
+        /// </summary>
+        string Content(string name, string text)
+        {
+            System.IO.File.WriteAllText(Path.Combine(contentDir, name), text);
+            return contentName + "/" + name;
+        }
+
+        static void AssertColor(Color expected, Color actual, int tolerance = 2)
+        {
+            Assert.True(
+                Math.Abs(expected.R - actual.R) <= tolerance && Math.Abs(expected.G - actual.G) <= tolerance &&
+                Math.Abs(expected.B - actual.B) <= tolerance && Math.Abs(expected.A - actual.A) <= tolerance,
+                $"expected ({expected.R},{expected.G},{expected.B},{expected.A}), got ({actual.R},{actual.G},{actual.B},{actual.A})");
+        }
+
+        static readonly Color Red = new Color(255, 0, 0, 255);
+        static readonly Color Lime = new Color(0, 255, 0, 255);
+        static readonly Color Blue = new Color(0, 0, 255, 255);
+
+        [Fact]
+        public void RenderTargetIsClearedWithItsAttachmentAndReadBack()
+        {
+            GraphicsDevice device = gl.Device;
+            using (var target = new RenderTarget(16, 8, false))
+            {
+                var extra = new Texture(16, 8, false);
+                target.SetAttachment(1, extra);
+
+                device.SetRenderTarget(target);
+                Assert.Equal(new Rectangle(0, 0, 16, 8), device.Viewport);
+                device.Clear(new Color(10, 20, 30, 255));
+
+                AssertColor(new Color(10, 20, 30, 255), gl.Pixel(0, 0));
+                AssertColor(new Color(10, 20, 30, 255), gl.Pixel(15, 7));
+                // The extra colour attachment is a draw buffer too, so it is cleared as well.
+                AssertColor(new Color(10, 20, 30, 255), gl.Pixel(15, 7, attachment: 1));
+
+                device.SetRenderTarget(null);
+                Assert.Equal(new Rectangle(0, 0, GLFixture.Width, GLFixture.Height), device.Viewport);
+            }
+        }
+
+        [Fact]
+        public void RenderTargetStateRestoresTargetAndViewport()
+        {
+            GraphicsDevice device = gl.Device;
+            using (var outer = new RenderTarget(8, 8, false))
+            using (var inner = new RenderTarget(4, 4, false))
+            {
+                device.SetRenderTarget(outer);
+                device.Viewport = new Rectangle(2, 2, 4, 4);
+                using (device.SetRenderTarget(inner, true))
+                {
+                    Assert.Same(inner, device.RenderTarget);
+                    Assert.Equal(new Rectangle(0, 0, 4, 4), device.Viewport);
+                }
+                Assert.Same(outer, device.RenderTarget);
+                Assert.Equal(new Rectangle(2, 2, 4, 4), device.Viewport);
+            }
+        }
+
+        [Fact]
+        public void PngAndTgaLoadThroughContentManager()
+        {
+            ContentManager content = gl.Game.Content;
+            Texture png = content.LoadTexture(DataFile("content_image.png"), false, false, false);
+            Texture tga = content.LoadTexture(DataFile("gfx_texture.tga"), true, false);
+            gl.Pump(() => png.Ready && tga.Ready);
+
+            Assert.Equal(2, png.Width);
+            Assert.Equal(2, png.Height);
+            AssertColor(Lime, gl.Texel(png, 1, 0), 0);
+            AssertColor(Blue, gl.Texel(png, 0, 1), 0);
+            // disposeCanvas false keeps the Canvas for reading.
+            AssertColor(Lime, png.GetPixelData().GetPixel(1, 0), 0);
+
+            Assert.Equal(3, tga.Width);
+            Assert.Equal(2, tga.Height);
+            AssertColor(Red, gl.Texel(tga, 0, 0), 0);
+            AssertColor(Blue, gl.Texel(tga, 0, 1), 0);
+            // Premultiplied on upload: 200, 100, 50 at alpha 128.
+            AssertColor(new Color(100, 50, 25, 128), gl.Texel(tga, 2, 0), 1);
+        }
+
+        [Fact]
+        public void Base64TextureAndRegionUpdate()
+        {
+            string b64 = "data:image/png;base64," + Convert.ToBase64String(System.IO.File.ReadAllBytes(DataFile("content_image.png")));
+            Texture texture = gl.Game.Content.LoadBase64Texture("gfx-b64", b64, false, false);
+            Assert.Equal(2, texture.Width);
+            AssertColor(Red, gl.Texel(texture, 0, 0), 0);
+
+            var patch = new CanvasPixelData(1, 1);
+            patch.SetPixel(0, 0, new Color(1, 2, 3, 255));
+            texture.UpdateRegion(patch, 1, 1);
+            AssertColor(new Color(1, 2, 3, 255), gl.Texel(texture, 1, 1), 0);
+            AssertColor(Red, gl.Texel(texture, 0, 0), 0);
+        }
+
+        const string TintInclude =
+            "uniform vec4 tint;\n" +
+            "vec4 tinted(vec4 c) { return c * tint; }\n";
+
+        const string TintFragment =
+            "#ifdef GL_ES\n" +
+            "precision mediump float;\n" +
+            "#endif\n" +
+            "#include \"tint.glsl\"\n" +
+            "varying lowp vec4 vColor;\n" +
+            "void main() {\n" +
+            "#ifdef TINTED\n" +
+            "    gl_FragColor = tinted(vColor);\n" +
+            "#else\n" +
+            "    gl_FragColor = vec4(1.0, 0.0, 1.0, 1.0);\n" +
+            "#endif\n" +
+            "}\n";
+
+        [Fact]
+        public void EffectFromJsonCompilesIncludeLinksAndTakesUniform()
+        {
+            Content("tint.glsl", TintInclude);
+            string frag = Content("tint.frag", TintFragment);
+            // No vertex shader named: the built-in batch vertex shader is used.
+            string json = Content("tint.json",
+                "{ \"Programs\": [ { \"Name\": \"tint\", \"FragmentShader\": \"" + frag + "\", \"FragmentDefines\": [ \"TINTED\" ] } ] }");
+
+            Effect effect = gl.Game.Content.Load<Effect>(json);
+            gl.Pump(() => effect.Ready);
+            Assert.True(effect.Programs.HasProgram("tint"));
+
+            effect["tint"].SetValue(new Vector4(0, 1, 0, 1));
+
+            GraphicsDevice device = gl.Device;
+            using (var target = new RenderTarget(8, 8, false))
+            using (var batch = new SpriteBatch(device))
+            {
+                device.SetRenderTarget(target);
+                device.Clear(Color.Black);
+                batch.Begin(BatchSortMode.None, TextureFilter.Linear, TextureWrap.Repeat, effect);
+                batch.DrawRectangle(new RectangleF(0, 0, 8, 8), new Color(255, 255, 255, 255));
+                batch.End();
+
+                AssertColor(Lime, gl.Pixel(4, 4));
+            }
+        }
+
+        [Fact]
+        public void ShaderCompileErrorNamesFileAndLine()
+        {
+            Content("broken.glsl", "float ok() { return 1.0; }\nfloat bad() { return undefinedThing; }\n");
+            string frag = Content("broken.frag", "#include \"broken.glsl\"\nvoid main() { gl_FragColor = vec4(ok()); }\n");
+
+            Shader shader = gl.Game.Content.LoadShader(frag);
+            var error = Assert.Throws<ShaderException>(() => gl.Pump(() => shader.Ready));
+
+            Assert.Contains(Path.Combine(contentDir, "broken.glsl").Replace('\\', '/'), error.Message.Replace('\\', '/'));
+            Assert.Contains("line 2", error.Message);
+        }
+
+        [Fact]
+        public void StencilMaskLeavesMaskedPixelsAndDisabledTurnsItOff()
+        {
+            GraphicsDevice device = gl.Device;
+            using (var target = new RenderTarget(16, 16, true, false))
+            using (var batch = new SpriteBatch(device))
+            {
+                device.SetRenderTarget(target);
+                device.Clear(Color.Black);
+
+                // Left half red, writing 1 into the stencil buffer.
+                StencilState.Write(1).Apply();
+                batch.Begin();
+                batch.DrawRectangle(new RectangleF(0, 0, 8, 16), Red);
+                batch.End();
+
+                // Everything blue except where the stencil holds 1.
+                StencilState.MaskWhereStencil(StencilFunc.Equal, 1).Apply();
+                batch.Begin();
+                batch.DrawRectangle(new RectangleF(0, 0, 16, 16), Blue);
+                batch.End();
+
+                AssertColor(Red, gl.Pixel(3, 8));
+                AssertColor(Blue, gl.Pixel(12, 8));
+
+                // With the stencil test off again the top row is drawn across both halves.
+                StencilState.Disabled.Apply();
+                batch.Begin();
+                batch.DrawRectangle(new RectangleF(0, 0, 16, 1), Lime);
+                batch.End();
+
+                AssertColor(Lime, gl.Pixel(3, 0));
+                AssertColor(Lime, gl.Pixel(12, 0));
+            }
+        }
+
+        [Fact]
+        public void DebugOptionsCheckGLErrorsAtEndOfFrame()
+        {
+            GLFixture.TestGame game = gl.Game;
+            game.Debug.OpenGL.Debug = true;
+            game.Debug.OpenGL.Frequency = OpenGLDebugFrequency.EveryFrame;
+            try
+            {
+                // An invalid enum raises GL_INVALID_ENUM, which the end of the frame reports.
+                GL.Enable(0x7FFF);
+                var error = Assert.Throws<GLError>(() => game.EndFrame(TimeSpan.Zero, TimeSpan.Zero));
+                Assert.Equal(new[] { GL.INVALID_ENUM }, error.Errors);
+                Assert.Equal("OpenGL errors have occurred: Invalid Enum", error.Message);
+                // From then on every GL.ThrowErrors call checks.
+                Assert.True(GL.Debug);
+
+                // The flags were drained, so a clean frame passes.
+                game.EndFrame(TimeSpan.Zero, TimeSpan.Zero);
+            }
+            finally
+            {
+                GL.Debug = false;
+                game.Debug.OpenGL.Debug = false;
+            }
+        }
+    }
+}

@@ -1,0 +1,274 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Brivizo.Collections;
+using Brivizo.DrawBucketing;
+using Brivizo.Mode7;
+using Brivizo.OpenGL.WebGL;
+using Xunit;
+
+namespace Brivizo.Tests
+{
+    /// <summary>
+    /// SpriteBatch, DrawBucket with ScreenSprites, and the Mode7 renderer, each drawing into a
+    /// render target that is read back with glReadPixels.
+    /// </summary>
+    [Collection("GL")]
+    public class SpriteTests
+    {
+        readonly GLFixture gl;
+
+        public SpriteTests(GLFixture gl)
+        {
+            this.gl = gl;
+        }
+
+        static readonly Color Red = new Color(255, 0, 0, 255);
+        static readonly Color Lime = new Color(0, 255, 0, 255);
+        static readonly Color Blue = new Color(0, 0, 255, 255);
+        static readonly Color White = new Color(255, 255, 255, 255);
+        static readonly Color Black = new Color(0, 0, 0, 255);
+
+        static void AssertColor(Color expected, Color actual, int tolerance = 2)
+        {
+            Assert.True(
+                Math.Abs(expected.R - actual.R) <= tolerance && Math.Abs(expected.G - actual.G) <= tolerance &&
+                Math.Abs(expected.B - actual.B) <= tolerance && Math.Abs(expected.A - actual.A) <= tolerance,
+                $"expected ({expected.R},{expected.G},{expected.B},{expected.A}), got ({actual.R},{actual.G},{actual.B},{actual.A})");
+        }
+
+        /// <summary>
+        /// 2x2: red, lime on top; blue, white below.
+        /// </summary>
+        static Texture Quadrants()
+        {
+            var data = new ByteArray(16);
+            Color[] colors = { Red, Lime, Blue, White };
+            for (int i = 0; i < 4; i++)
+            {
+                data[i * 4] = colors[i].R;
+                data[i * 4 + 1] = colors[i].G;
+                data[i * 4 + 2] = colors[i].B;
+                data[i * 4 + 3] = colors[i].A;
+            }
+            return new Texture(2, 2, data, GL.RGBA, false);
+        }
+
+        static Texture Solid(Color color)
+        {
+            var data = new ByteArray(4);
+            data[0] = color.R;
+            data[1] = color.G;
+            data[2] = color.B;
+            data[3] = color.A;
+            return new Texture(1, 1, data, GL.RGBA, false);
+        }
+
+        [Fact]
+        public void SpriteBatchPlacesPlainRotatedAndFlippedQuads()
+        {
+            GraphicsDevice device = gl.Device;
+            using (Texture texture = Quadrants())
+            using (var target = new RenderTarget(64, 32, false))
+            using (var batch = new SpriteBatch(device))
+            {
+                device.SetRenderTarget(target);
+                device.Clear(Color.Black);
+
+                batch.Begin(BatchSortMode.None, TextureFilter.Nearest, TextureWrap.Clamp);
+                batch.Draw(texture, new RectangleF(0, 0, 8, 8), White);
+                batch.Draw(texture, new RectangleF(16, 0, 8, 8), White, SpriteEffects.Mirror);
+                batch.Draw(texture, new RectangleF(32, 0, 8, 8), White, SpriteEffects.Flip);
+                // A quarter turn about the centre: with y down it turns clockwise.
+                batch.Draw(texture, new RectangleF(48, 0, 8, 8), White, (float)(Math.PI / 2), new Vector2(4, 4));
+                // Half off the bottom-right corner: still drawn.
+                batch.Draw(texture, new RectangleF(60, 28, 8, 8), White);
+                // A plain rectangle with per-corner colours.
+                batch.DrawRectangle(new RectangleF(0, 16, 8, 8), new HdrColors(HdrColor.White, HdrColor.White, HdrColor.White, HdrColor.White));
+                batch.End();
+
+                AssertColor(Red, gl.Pixel(2, 2));
+                AssertColor(Lime, gl.Pixel(6, 2));
+                AssertColor(Blue, gl.Pixel(2, 6));
+                AssertColor(White, gl.Pixel(6, 6));
+
+                AssertColor(Lime, gl.Pixel(18, 2));
+                AssertColor(Red, gl.Pixel(22, 2));
+
+                AssertColor(Blue, gl.Pixel(34, 2));
+                AssertColor(Red, gl.Pixel(34, 6));
+
+                AssertColor(Blue, gl.Pixel(50, 2));
+                AssertColor(Red, gl.Pixel(54, 2));
+                AssertColor(Lime, gl.Pixel(54, 6));
+                AssertColor(White, gl.Pixel(50, 6));
+
+                AssertColor(Red, gl.Pixel(62, 30));
+
+                AssertColor(White, gl.Pixel(4, 20));
+                AssertColor(Black, gl.Pixel(12, 20));
+            }
+        }
+
+        [Theory]
+        [InlineData(BatchSortMode.None, 255, 0)]
+        [InlineData(BatchSortMode.Texture, 0, 255)]
+        public void TextureSortModeDrawsEachTextureTogether(BatchSortMode mode, byte red, byte blue)
+        {
+            GraphicsDevice device = gl.Device;
+            using (Texture a = Solid(Red))
+            using (Texture b = Solid(Blue))
+            using (var target = new RenderTarget(8, 8, false))
+            using (var batch = new SpriteBatch(device))
+            {
+                device.SetRenderTarget(target);
+                device.Clear(Color.Black);
+
+                // a, b, a on the same spot: in call order a ends on top; sorted by texture, b's
+                // child batch draws after all of a.
+                batch.Begin(mode, TextureFilter.Nearest, TextureWrap.Clamp);
+                batch.Draw(a, new RectangleF(0, 0, 8, 8), White);
+                batch.Draw(b, new RectangleF(0, 0, 8, 8), White);
+                batch.Draw(a, new RectangleF(0, 0, 8, 8), White);
+                batch.End();
+
+                AssertColor(new Color(red, 0, blue, 255), gl.Pixel(4, 4));
+            }
+        }
+
+        [Fact]
+        public void DrawBucketDrawsOpaqueAndBlendedSpritesInDepthOrder()
+        {
+            GraphicsDevice device = gl.Device;
+            using (Texture white = Solid(White))
+            using (var target = new RenderTarget(32, 8, false))
+            using (var bucket = new DrawBucket())
+            {
+                device.SetRenderTarget(target);
+                device.Clear(Color.Black, 1, 0, ClearOptions.Default);
+
+                var material = new Material(ScreenSprite.BaseMaterial, OpacityType.Opaque, white);
+
+                // Opaque: blue is nearer (smaller depth) than red, so it wins where they overlap,
+                // whatever the order they were added in.
+                bucket.Add(ScreenSprite.Draw(material, new RectangleF(0, 0, 8, 8), new HdrColor(1, 0, 0, 1), depth: 0.5));
+                bucket.Add(ScreenSprite.Draw(material, new RectangleF(4, 0, 8, 8), new HdrColor(0, 0, 1, 1), depth: 0.2));
+
+                // Blended over an opaque white square: half red at depth 0.3 and half blue at
+                // depth 0.1, added front first. Back to front gives blue over (red over white).
+                bucket.Add(ScreenSprite.Draw(material, new RectangleF(16, 0, 8, 8), new HdrColor(0, 0, 0.5f, 0.5f), depth: 0.1));
+                bucket.Add(ScreenSprite.Draw(material, new RectangleF(16, 0, 8, 8), new HdrColor(0.5f, 0, 0, 0.5f), depth: 0.3));
+                bucket.Add(ScreenSprite.Draw(material, new RectangleF(16, 0, 8, 8), new HdrColor(1, 1, 1, 1), depth: 0.9));
+
+                bucket.Sort();
+                bucket.Draw();
+
+                AssertColor(Red, gl.Pixel(1, 4));
+                AssertColor(Blue, gl.Pixel(6, 4));
+                AssertColor(Blue, gl.Pixel(10, 4));
+                AssertColor(new Color(128, 64, 191, 255), gl.Pixel(20, 4), 3);
+            }
+        }
+
+        /// <summary>
+        /// An entity that draws a 4x4 red square centred on its projected position.
+        /// </summary>
+        class Marker : IMode7Entity
+        {
+            public Vector3 Position { get; set; }
+            public bool Transparent => false;
+            public Vector4 Drawn;
+            public Texture Texture;
+
+            public void RenderMode7(SpriteBatch batch, Vector3 cameraPosition, Vector3 cameraLookAt, Vector4 screenPosition, HdrColor fogColor)
+            {
+                Drawn = screenPosition;
+                batch.Draw(Texture, new RectangleF(screenPosition.X - 2, screenPosition.Y - 2, 4, 4), White);
+            }
+
+            public void RenderMode7(DrawBucket bucket, Vector3 cameraPosition, Vector3 cameraLookAt, Vector4 screenPosition, HdrColor fogColor)
+            {
+                throw new NotSupportedException();
+            }
+        }
+
+        // A floor seen in perspective: each screen row below the horizon maps to a ground
+        // distance, each column to a sideways offset, turned by the camera angle.
+        const string GroundFragment =
+            "#ifdef GL_ES\n" +
+            "precision mediump float;\n" +
+            "#endif\n" +
+            "uniform sampler2D texSampler;\n" +
+            "uniform vec2 texSize;\n" +
+            "uniform vec2 offset;\n" +
+            "uniform vec3 camera;\n" +
+            "uniform float aspectRatio;\n" +
+            "uniform float cosAngle;\n" +
+            "uniform float sinAngle;\n" +
+            "varying lowp vec4 vColor;\n" +
+            "varying vec2 vTexCoords;\n" +
+            "void main() {\n" +
+            "    float dist = camera.y / max(vTexCoords.y, 0.001);\n" +
+            "    float side = (vTexCoords.x - 0.5) * aspectRatio * dist;\n" +
+            "    vec2 ground = vec2(camera.x + side * cosAngle - dist * sinAngle, camera.z + side * sinAngle + dist * cosAngle);\n" +
+            "    gl_FragColor = texture2D(texSampler, fract((ground + offset) / texSize)) * vColor;\n" +
+            "}\n";
+
+        [Fact]
+        public void Mode7DrawsGroundBelowHorizonAndEntityWhereProjected()
+        {
+            GLFixture.TestGame game = gl.Game;
+            GraphicsDevice device = game.GraphicsDevice;
+            string name = "gfxtest-" + Guid.NewGuid().ToString("N");
+            string dir = Path.Combine(Platform.AppContentPath, game.Content.ContentRoot, name);
+            Directory.CreateDirectory(dir);
+            try
+            {
+                System.IO.File.WriteAllText(Path.Combine(dir, "ground.frag"), GroundFragment);
+                string programs = "";
+                foreach (string program in new[] { "repeat", "repeat_npot", "norepeat" })
+                    programs += (programs.Length > 0 ? ", " : "") + "{ \"Name\": \"" + program + "\", \"FragmentShader\": \"" + name + "/ground.frag\" }";
+                System.IO.File.WriteAllText(Path.Combine(dir, "mode7.json"), "{ \"Programs\": [ " + programs + " ] }");
+
+                Effect effect = game.Content.Load<Effect>(name + "/mode7.json");
+                gl.Pump(() => effect.Ready);
+
+                using (Texture ground = Solid(Lime))
+                using (Texture red = Solid(Red))
+                using (var target = new RenderTarget(64, 64, false))
+                {
+                    device.SetRenderTarget(target);
+                    device.Clear(Color.Black);
+
+                    var mode7 = new Brivizo.Mode7.Mode7(game, effect);
+                    mode7.SkyColor = HdrColor.White;
+                    mode7.FogEnabled = false;
+                    mode7.AddTexture(new Mode7Texture(ground, 0, Vector2.Zero, true));
+                    var marker = new Marker { Position = new Vector3(0, 0, 100), Texture = red };
+                    mode7.AddEntity(marker);
+
+                    // Looking level along +Z from 50 up: the horizon sits in the middle.
+                    mode7.SetCamera(new Vector3(0, 50, 0), new Vector3(0, 50, 100));
+                    mode7.Draw();
+
+                    AssertColor(White, gl.Pixel(32, 8));
+                    AssertColor(Lime, gl.Pixel(32, 60));
+
+                    Vector4 projected = mode7.TransformPosition(marker.Position);
+                    Assert.Equal(projected.X, marker.Drawn.X, 6);
+                    Assert.Equal(projected.Y, marker.Drawn.Y, 6);
+                    // Straight ahead on the ground: centred, below the horizon.
+                    Assert.Equal(32, projected.X, 1);
+                    Assert.InRange(projected.Y, 33, 63);
+                    AssertColor(Red, gl.Pixel((int)projected.X, (int)projected.Y));
+
+                    mode7.Dispose();
+                }
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+    }
+}
