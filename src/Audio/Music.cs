@@ -6,7 +6,7 @@ namespace Brivizo.Audio
 	/// Contains a streamed sound instance as a loadable asset
 	/// </summary>
 	[LoadableFrom(FileType.AudioMusic)]
-	public class Music : IStreamedSound, IFileResult
+	public class Music : IStreamedSound, IFileResult, IAsset
 	{
 
 		/// <summary>

@@ -6,7 +6,7 @@ namespace Brivizo.Audio
 	/// Contains a sound instance as a loadable asset
 	/// </summary>
 	[LoadableFrom(FileType.AudioSound)]
-	public class Sound : IBufferedSound, IFileResult
+	public class Sound : IBufferedSound, IFileResult, IAsset
 	{
 		/// <summary>
 		/// The sound

@@ -84,6 +84,7 @@ namespace Brivizo.FNAEXT
             // Stopping first resets the timer and removes any earlier registration, so the manager
             // never holds this sound twice.
             Stop();
+            this.volume = volume;
             CreateStream(loop);
             timer.Start();
             // AttachToManager must be called before Play, because Manager is dereferenced here.

@@ -95,6 +95,7 @@ namespace Brivizo.FNAEXT
 			// If the sound is not already stopped, this disposes the current stream. A stream that
 			// already exists, such as one made by Duration, is reused.
 			Stop();
+			Volume = volume;
 			if (stream == null)
 			{
 				CreateStream(loop);

@@ -256,9 +256,8 @@ namespace Brivizo.Video
 
         public void Stop()
         {
-            // A video that has reached its end is not rewound here, and the timer and audio are
-            // left as they are.
-            if (Ended)
+            // A closed video is left as it is; one that has reached its end is rewound too.
+            if (video == IntPtr.Zero)
             {
                 return;
             }

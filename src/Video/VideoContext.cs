@@ -22,7 +22,7 @@ namespace Brivizo.Video
         /// </summary>
         public double MasterVolume
         {
-            // Starts at 0 until set, because the field is never initialised.
+            // Starts at 1 until set.
             get { return masterVolume; }
             // Kept within 0 to 1. For example, 1.5 becomes 1 and -0.2 becomes 0.
             set { masterVolume = Calc.Clamp(value, 0, 1); }
@@ -48,7 +48,7 @@ namespace Brivizo.Video
         private IVideoContextProvider provider;
 
         // Volume levels
-        private double masterVolume;
+        private double masterVolume = 1.0;
 
         // To detect redundant calls
         private bool disposed;
