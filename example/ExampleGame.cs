@@ -29,12 +29,22 @@ namespace Brivizo.Example
         }
 
         /// <summary>
-        /// Binds Space to the sound and Escape to closing the window.
+        /// Space plays the sound and Escape closes the window. Key-down events come from
+        /// Input.ProcessInput and catch every press, even one shorter than a frame.
         /// </summary>
         public override void BindKeys()
         {
-            Input.Bind(Key.Space, InputType.Down, e => tone.Play());
-            Input.Bind(Key.Escape, InputType.Down, e => Close());
+            Input.OnKeyDown += e =>
+            {
+                if (e.Key.Code == (int)Key.Space)
+                {
+                    tone.Play();
+                }
+                else if (e.Key.Code == (int)Key.Escape)
+                {
+                    Close();
+                }
+            };
         }
 
         /// <summary>
@@ -44,6 +54,8 @@ namespace Brivizo.Example
         {
             spriteBatch = new SpriteBatch(GraphicsDevice);
             sounds = new AudioManager(AudioContext);
+            // Content/sprite.png: a 32x32 RGBA ball with a white band, written by a short script;
+            // Content/tone.ogg: one second of a 440 Hz tone (the tests' tone.ogg).
             sprite = Content.LoadTexture("sprite.png");
             font = Content.LoadFont(FontFile);
             // Sounds are named without extension; the audio platform adds the one it plays.
@@ -51,7 +63,7 @@ namespace Brivizo.Example
         }
 
         /// <summary>
-        /// Pumps the input, which runs the key binds, and turns the sprite.
+        /// Pumps the input, which raises the key events, and turns the sprite.
         /// </summary>
         public override void Update(TimeSpan gameTime, TimeSpan elapsed)
         {

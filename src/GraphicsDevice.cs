@@ -94,9 +94,9 @@ namespace Brivizo
         /// </summary>
         public void ApplyStencilState(StencilState state)
         {
-            // A Disabled state returns before anything is touched: it neither turns the stencil
-            // test off nor updates lastStencilState.
-            if (state.Mode == StencilMode.Disabled)
+            // A DontCare state returns before anything is touched: it leaves the stencil test as it
+            // is and does not update lastStencilState.
+            if (state.Mode == StencilMode.DontCare)
             {
                 return;
             }

@@ -99,7 +99,7 @@ namespace Brivizo
             FramebufferTexture2D(FRAMEBUFFER, COLOR_ATTACHMENT0 + index, TEXTURE_2D, texture, 0);
 
             // Set the draw buffers to use
-            DrawBuffers(Attachments.GetIndices());
+            DrawBuffers(Array.ConvertAll(Attachments.GetIndices(), i => COLOR_ATTACHMENT0 + i));
             
             ThrowErrors(false);
 

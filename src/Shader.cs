@@ -251,6 +251,8 @@ namespace Brivizo
                 if (!base.Loaded)
                     return;
                 
+                // Includes were resolved against the file's full location, so compile under it too.
+                sourceFile = fileRes.Location;
                 CompileInto(content, (string)fileRes.Value, shaderType, this, sourceFile, Includes, defines);
 
                 if (recompilationRequests != null)
@@ -416,11 +418,12 @@ namespace Brivizo
 
         private static void CompileArgs_OnBeginInclude(StringBuilder str, UniPrep.CompileArgs args, int currentLine, int prevFile)
         {
-            str.AppendLine(string.Format("#line {0} {1}", currentLine, args.CurrentFile));
+            // The shaders are GLSL 1.x (#version 100/120), where the line after "#line N" is N + 1.
+            str.AppendLine(string.Format("#line {0} {1}", currentLine - 1, args.CurrentFile));
         }
         private static void CompileArgs_OnEndInclude(StringBuilder str, UniPrep.CompileArgs args, int currentLine)
         {
-            str.AppendLine(string.Format("#line {0} {1}", currentLine, args.CurrentFile));
+            str.AppendLine(string.Format("#line {0} {1}", currentLine - 1, args.CurrentFile));
         }
 
         public static string GetFullSource(ContentManager content, string source, string filename, 
@@ -533,7 +536,7 @@ namespace Brivizo
             }
         }
 
-        private static Regex atiErrorLineFile = new Regex("^\\s*(?:error)\\s*:\\s*(\\d+)\\s*:\\s*(\\d+)", RegexFlags.IgnoreCase | RegexFlags.Multiline);
+        private static Regex atiErrorLineFile = new Regex("^\\s*(?:error\\s*:\\s*)?(\\d+)\\s*:\\s*(\\d+)", RegexFlags.IgnoreCase | RegexFlags.Multiline);
         private static Regex nvidiaErrorLineFile = new Regex("^\\s*(\\d+)\\s*\\(\\s*(\\d+)\\s*\\)", RegexFlags.IgnoreCase | RegexFlags.Multiline);
 
         public static string GetGlErrorLocation(string error, List<string> filenames, string file)

@@ -83,6 +83,7 @@ namespace Brivizo.FNAEXT
 			}
 
 			stream.IsLooped = loop;
+			stream.LoopPoint = loopTo;
 			// Applied through the property so the new stream gets the manager and master scaling.
 			Volume = volume;
 

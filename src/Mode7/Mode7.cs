@@ -354,7 +354,7 @@ namespace Brivizo.Mode7 {
 			this.container.GraphicsDevice.DepthWrite = true;
 
 			// Quads: tethers, lasers, beams, etc.
-			if (this.quads != null) {
+			if (this.quads.Count > 0) {
 				GL.CullFace(0);
 				this.quadEffect["fogStart"].SetValue((float) horizonHeight / (float) this.vpMode7.Height);
 				this.quadEffect["fogEnd"].SetValue((float) (horizonHeight + fogHeight) / (float) this.vpMode7.Height);

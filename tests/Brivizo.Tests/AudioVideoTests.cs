@@ -116,18 +116,22 @@ namespace Brivizo.Tests
         }
 
         [Fact]
-        public void SoundFromMemoryDecodesTheSameLengthAndLoopsUntilStopped()
+        public void SoundAndMusicFromMemoryHaveTheirLengthAndALoopedVoicePlaysOn()
         {
             var manager = new AudioManager(audio);
             byte[] bytes = System.IO.File.ReadAllBytes(Path.Combine(DataDir(), "tone.ogg"));
             Sound sound = AudioContext.LoadSound(manager, new BinaryData(bytes));
+            Music music = AudioContext.LoadMusic(manager, new BinaryData(bytes));
             AssertNear(ToneLength, sound.Duration);
+            AssertNear(ToneLength, music.Duration);
 
             var clock = Stopwatch.StartNew();
             ISoundInstance voice = sound.Play(1.0, loop: true);
+            music.Play();
             RunAudio(clock, TimeSpan.FromSeconds(1.3));
             Assert.Equal(AudioState.Playing, voice.State);
             Assert.True(voice.Loops);
+            Assert.Equal(AudioState.Stopped, music.State);
 
             voice.Stop();
             Assert.Empty(Voices(manager));
@@ -284,6 +288,7 @@ namespace Brivizo.Tests
                 while (clock.Elapsed < TimeSpan.FromSeconds(0.5))
                 {
                     context.Update();
+                    audio.Update();
                     Thread.Sleep(5);
                 }
                 Assert.NotEqual(first, draw());
@@ -294,6 +299,7 @@ namespace Brivizo.Tests
                     Assert.True(clock.Elapsed < TimeSpan.FromSeconds(3), "the video did not end");
                     draw();
                     context.Update();
+                    audio.Update();
                     Thread.Sleep(5);
                 }
                 Assert.True(clock.Elapsed > TimeSpan.FromSeconds(0.8), $"ended after {clock.Elapsed}");
@@ -301,6 +307,7 @@ namespace Brivizo.Tests
                 video.Play();
                 context.Update();
                 Assert.Equal(VideoState.Playing, video.State);
+                Assert.True(((Microsoft.Xna.Framework.Audio.DynamicSoundEffectInstance)sound).PendingBufferCount > 0, "no sound on the second play");
             }
         }
     }

@@ -96,9 +96,10 @@ namespace Brivizo.Tests
         }
 
         /// <summary>
-        /// What the main loop does for loading content, until done() holds.
+        /// What the main loop does for loading content (the game's, or the given manager's), until
+        /// done() holds.
         /// </summary>
-        public void Pump(Func<bool> done)
+        public void Pump(Func<bool> done, ContentManager content = null)
         {
             var clock = Stopwatch.StartNew();
             while (!done())
@@ -106,7 +107,7 @@ namespace Brivizo.Tests
                 Assert.True(clock.Elapsed < TimeSpan.FromSeconds(10), "timed out waiting for content");
                 File.EmptyQueue();
                 File.Update();
-                Game.Content.FinalizeContent();
+                (content ?? Game.Content).FinalizeContent();
                 Thread.Sleep(2);
             }
         }

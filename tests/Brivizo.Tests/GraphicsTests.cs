@@ -17,19 +17,23 @@ namespace Brivizo.Tests
         readonly GLFixture gl;
         readonly string contentDir;
         readonly string contentName;
+        readonly ContentManager content;
 
         public GraphicsTests(GLFixture gl)
         {
             this.gl = gl;
+            // A manager of the test's own, so an asset that fails to load stays with it.
+            content = new ContentManager(gl.Device, "Content");
             // Shader includes must lie under the content root, so the test's files go there.
             contentName = "gfxtest-" + Guid.NewGuid().ToString("N");
-            contentDir = Path.Combine(Platform.AppContentPath, gl.Game.Content.ContentRoot, contentName);
+            contentDir = Path.Combine(Platform.AppContentPath, content.ContentRoot, contentName);
             Directory.CreateDirectory(contentDir);
         }
 
         public void Dispose()
         {
             gl.Device.SetRenderTarget(null);
+            content.Dispose();
             Directory.Delete(contentDir, true);
         }
 
@@ -104,10 +108,9 @@ namespace Brivizo.Tests
         [Fact]
         public void PngAndTgaLoadThroughContentManager()
         {
-            ContentManager content = gl.Game.Content;
             Texture png = content.LoadTexture(DataFile("content_image.png"), false, false, false);
             Texture tga = content.LoadTexture(DataFile("gfx_texture.tga"), true, false);
-            gl.Pump(() => png.Ready && tga.Ready);
+            gl.Pump(() => png.Ready && tga.Ready, content);
 
             Assert.Equal(2, png.Width);
             Assert.Equal(2, png.Height);
@@ -128,7 +131,7 @@ namespace Brivizo.Tests
         public void Base64TextureAndRegionUpdate()
         {
             string b64 = "data:image/png;base64," + Convert.ToBase64String(System.IO.File.ReadAllBytes(DataFile("content_image.png")));
-            Texture texture = gl.Game.Content.LoadBase64Texture("gfx-b64", b64, false, false);
+            Texture texture = content.LoadBase64Texture("gfx-b64", b64, false, false);
             Assert.Equal(2, texture.Width);
             AssertColor(Red, gl.Texel(texture, 0, 0), 0);
 
@@ -166,8 +169,8 @@ namespace Brivizo.Tests
             string json = Content("tint.json",
                 "{ \"Programs\": [ { \"Name\": \"tint\", \"FragmentShader\": \"" + frag + "\", \"FragmentDefines\": [ \"TINTED\" ] } ] }");
 
-            Effect effect = gl.Game.Content.Load<Effect>(json);
-            gl.Pump(() => effect.Ready);
+            Effect effect = content.Load<Effect>(json);
+            gl.Pump(() => effect.Ready, content);
             Assert.True(effect.Programs.HasProgram("tint"));
 
             effect["tint"].SetValue(new Vector4(0, 1, 0, 1));
@@ -189,14 +192,13 @@ namespace Brivizo.Tests
         [Fact]
         public void ShaderCompileErrorNamesFileAndLine()
         {
-            Content("broken.glsl", "float ok() { return 1.0; }\nfloat bad() { return undefinedThing; }\n");
+            Content("broken.glsl", "float ok() { return 1.0; }\nfloat bad() { return 2.0 }\n");
             string frag = Content("broken.frag", "#include \"broken.glsl\"\nvoid main() { gl_FragColor = vec4(ok()); }\n");
 
-            Shader shader = gl.Game.Content.LoadShader(frag);
-            var error = Assert.Throws<ShaderException>(() => gl.Pump(() => shader.Ready));
+            Shader shader = content.LoadShader(frag);
+            var error = Assert.Throws<ShaderException>(() => gl.Pump(() => shader.Ready, content));
 
-            Assert.Contains(Path.Combine(contentDir, "broken.glsl").Replace('\\', '/'), error.Message.Replace('\\', '/'));
-            Assert.Contains("line 2", error.Message);
+            Assert.True(error.Message.Contains("\"" + Path.Combine(contentDir, "broken.glsl") + "\", line 2:"), error.Message);
         }
 
         [Fact]

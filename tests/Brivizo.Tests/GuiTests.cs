@@ -30,6 +30,8 @@ namespace Brivizo.Tests
         {
             this.gl = gl;
             game = gl.Game;
+            // The GUI draws to the backbuffer, which another test may have left unbound.
+            game.GraphicsDevice.SetRenderTarget(null);
             // A GUI pumps the input itself; whatever earlier tests left queued is drained.
             game.Input.ProcessInput(TimeSpan.Zero);
             game.Input.TextBuffer.Clear();

@@ -151,14 +151,14 @@ namespace Brivizo.Tests
 
                 // Opaque: blue is nearer (smaller depth) than red, so it wins where they overlap,
                 // whatever the order they were added in.
-                bucket.Add(ScreenSprite.Draw(material, new RectangleF(0, 0, 8, 8), new HdrColor(1, 0, 0, 1), depth: 0.5));
-                bucket.Add(ScreenSprite.Draw(material, new RectangleF(4, 0, 8, 8), new HdrColor(0, 0, 1, 1), depth: 0.2));
+                bucket.Add(ScreenSprite.Draw(material, new RectangleF(0, 0, 8, 8), new HdrColor(255, 0, 0, 255), depth: 0.5));
+                bucket.Add(ScreenSprite.Draw(material, new RectangleF(4, 0, 8, 8), new HdrColor(0, 0, 255, 255), depth: 0.2));
 
                 // Blended over an opaque white square: half red at depth 0.3 and half blue at
                 // depth 0.1, added front first. Back to front gives blue over (red over white).
-                bucket.Add(ScreenSprite.Draw(material, new RectangleF(16, 0, 8, 8), new HdrColor(0, 0, 0.5f, 0.5f), depth: 0.1));
-                bucket.Add(ScreenSprite.Draw(material, new RectangleF(16, 0, 8, 8), new HdrColor(0.5f, 0, 0, 0.5f), depth: 0.3));
-                bucket.Add(ScreenSprite.Draw(material, new RectangleF(16, 0, 8, 8), new HdrColor(1, 1, 1, 1), depth: 0.9));
+                bucket.Add(ScreenSprite.Draw(material, new RectangleF(16, 0, 8, 8), new HdrColor(0, 0, 128, 128), depth: 0.1));
+                bucket.Add(ScreenSprite.Draw(material, new RectangleF(16, 0, 8, 8), new HdrColor(128, 0, 0, 128), depth: 0.3));
+                bucket.Add(ScreenSprite.Draw(material, new RectangleF(16, 0, 8, 8), new HdrColor(255, 255, 255, 255), depth: 0.9));
 
                 bucket.Sort();
                 bucket.Draw();
@@ -166,7 +166,7 @@ namespace Brivizo.Tests
                 AssertColor(Red, gl.Pixel(1, 4));
                 AssertColor(Blue, gl.Pixel(6, 4));
                 AssertColor(Blue, gl.Pixel(10, 4));
-                AssertColor(new Color(128, 64, 191, 255), gl.Pixel(20, 4), 3);
+                AssertColor(new Color(127, 63, 191, 255), gl.Pixel(20, 4), 3);
             }
         }
 
