@@ -2,18 +2,18 @@ using System;
 
 namespace Brivizo
 {
-	/// <summary>
-	/// The platform bitmap behind a Canvas.
-	/// </summary>
-	public interface IBitmapProvider : IDisposable
-	{
-		int Width { get; }
-		int Height { get; }
+    /// <summary>
+    /// The platform bitmap behind a Canvas.
+    /// </summary>
+    public interface IBitmapProvider : IDisposable
+    {
+        int Width { get; }
+        int Height { get; }
 
-		ICanvasContext CreateContext();
+        ICanvasContext CreateContext();
 
-		Canvas FromBinary(BinaryData data, string mimeType);
+        Canvas FromBinary(BinaryData data, string mimeType);
 
-		Canvas FromBase64(string base64, int dataStartLoc);
-	}
+        Canvas FromBase64(string base64, int dataStartLoc);
+    }
 }

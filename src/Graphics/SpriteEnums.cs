@@ -2,23 +2,23 @@ using System;
 
 namespace Brivizo
 {
-	/// <summary>
-	/// Mirror flips a sprite horizontally, Flip vertically.
-	/// </summary>
-	[Flags]
-	public enum SpriteEffects
-	{
-		None = 0,
-		Mirror = 1,
-		Flip = 2
-	}
+    /// <summary>
+    /// Mirror flips a sprite horizontally, Flip vertically.
+    /// </summary>
+    [Flags]
+    public enum SpriteEffects
+    {
+        None = 0,
+        Mirror = 1,
+        Flip = 2
+    }
 
-	/// <summary>
-	/// None draws in call order; Texture groups sprites per texture into child batches.
-	/// </summary>
-	public enum BatchSortMode
-	{
-		None,
-		Texture
-	}
+    /// <summary>
+    /// None draws in call order; Texture groups sprites per texture into child batches.
+    /// </summary>
+    public enum BatchSortMode
+    {
+        None,
+        Texture
+    }
 }

@@ -355,7 +355,7 @@ namespace Brivizo.Mode7 {
 
 			// Quads: tethers, lasers, beams, etc.
 			if (this.quads.Count > 0) {
-				GL.CullFace(0);
+				GL.Disable(GL.CULL_FACE);
 				this.quadEffect["fogStart"].SetValue((float) horizonHeight / (float) this.vpMode7.Height);
 				this.quadEffect["fogEnd"].SetValue((float) (horizonHeight + fogHeight) / (float) this.vpMode7.Height);
 				this.quadEffect["fogSize"].SetValue((float) fogHeight / (float) this.vpMode7.Height);

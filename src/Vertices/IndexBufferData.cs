@@ -13,8 +13,14 @@ namespace Brivizo.Vertices
 		private UShortArray shorts;
 		private UIntArray ints;
 
+		/// <summary>
+		/// Where the next index is written.
+		/// </summary>
 		public int Offset;
 
+		/// <summary>
+		/// Room for count indices of the given width.
+		/// </summary>
 		public IndexBufferData(IndexBufferType type, int count)
 		{
 			this.type = type;
@@ -66,6 +72,9 @@ namespace Brivizo.Vertices
 			}
 		}
 
+		/// <summary>
+		/// Index width.
+		/// </summary>
 		public IndexBufferType Type { get { return type; } }
 
 		/// <summary>
@@ -73,14 +82,29 @@ namespace Brivizo.Vertices
 		/// </summary>
 		public TypedArray Data { get { return type == IndexBufferType.UInt16 ? shorts : ints; } }
 
+		/// <summary>
+		/// The 16 bit indices, or null.
+		/// </summary>
 		public UShortArray Shorts { get { return shorts; } }
 
+		/// <summary>
+		/// The 32 bit indices, or null.
+		/// </summary>
 		public UIntArray Ints { get { return ints; } }
 
+		/// <summary>
+		/// Capacity in indices.
+		/// </summary>
 		public int Length { get { return Data.Length; } }
 
+		/// <summary>
+		/// Capacity in bytes.
+		/// </summary>
 		public int ByteLength { get { return Data.ByteLength; } }
 
+		/// <summary>
+		/// Offset in bytes.
+		/// </summary>
 		public int ByteOffset { get { return Offset * (type == IndexBufferType.UInt16 ? 2 : 4); } }
 
 		/// <summary>

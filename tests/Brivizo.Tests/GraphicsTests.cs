@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Runtime.CompilerServices;
 using Brivizo.Collections;
+using Brivizo.Gif;
 using Brivizo.OpenGL.WebGL;
 using Xunit;
 
@@ -128,6 +129,26 @@ namespace Brivizo.Tests
         }
 
         [Fact]
+        public void TextureGifHasOneTexturePerFrameAndItsInstanceShowsTheCurrentOne()
+        {
+            TextureGif gif = content.LoadTextureGif(DataFile("content_anim.gif"), false, false, true);
+            gl.Pump(() => gif.Ready, content);
+
+            Assert.Equal(3, gif.Textures.Count);
+            // Frames are composited on the whole screen: frame 1 adds a lime 2x2 at (1,1) on red.
+            AssertColor(Red, gl.Texel(gif.Textures[0], 1, 1), 0);
+            AssertColor(Lime, gl.Texel(gif.Textures[1], 1, 1), 0);
+            AssertColor(Red, gl.Texel(gif.Textures[1], 0, 0), 0);
+
+            var now = TimeSpan.Zero;
+            var instance = (TextureGifInstance)gif.CreateInstance(() => now);
+            instance.Play();
+            now = TimeSpan.FromSeconds(0.15);
+            instance.Update();
+            Assert.Same(gif.Textures[1], (Texture)instance);
+        }
+
+        [Fact]
         public void Base64TextureAndRegionUpdate()
         {
             string b64 = "data:image/png;base64," + Convert.ToBase64String(System.IO.File.ReadAllBytes(DataFile("content_image.png")));
@@ -140,6 +161,37 @@ namespace Brivizo.Tests
             texture.UpdateRegion(patch, 1, 1);
             AssertColor(new Color(1, 2, 3, 255), gl.Texel(texture, 1, 1), 0);
             AssertColor(Red, gl.Texel(texture, 0, 0), 0);
+        }
+
+        [Fact]
+        public void CanvasDrawnWithContextUploadsToTexture()
+        {
+            var stampPixels = new CanvasPixelData(2, 2);
+            for (int y = 0; y < 2; y++)
+                for (int x = 0; x < 2; x++)
+                    stampPixels.SetPixel(x, y, Lime);
+
+            using (var canvas = new Canvas(4, 4))
+            using (var stamp = new Canvas(stampPixels))
+            {
+                using (ICanvasContext context = canvas.CreateContext())
+                {
+                    context.Clear();
+                    context.Draw(stamp, new PointF(2, 1));
+                }
+
+                CanvasPixelData pixels = canvas.GetPixelData();
+                AssertColor(Lime, pixels.GetPixel(3, 2), 0);
+                AssertColor(new Color(0, 0, 0, 0), pixels.GetPixel(1, 1), 0);
+                // A region read starts at its own top-left.
+                AssertColor(Lime, canvas.GetPixelData(new Rectangle(2, 1, 2, 2)).GetPixel(0, 0), 0);
+
+                using (var texture = new Texture(canvas, false, false, false))
+                {
+                    AssertColor(Lime, gl.Texel(texture, 2, 1), 0);
+                    AssertColor(new Color(0, 0, 0, 0), gl.Texel(texture, 0, 3), 0);
+                }
+            }
         }
 
         const string TintInclude =

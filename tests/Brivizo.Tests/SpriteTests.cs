@@ -214,6 +214,107 @@ namespace Brivizo.Tests
             "    gl_FragColor = texture2D(texSampler, fract((ground + offset) / texSize)) * vColor;\n" +
             "}\n";
 
+        const string QuadVertex =
+            "uniform mat4 matrixTransform;\n" +
+            "attribute vec3 inputPosition;\n" +
+            "attribute vec2 inputTexCoords;\n" +
+            "attribute vec4 inputTexSource;\n" +
+            "attribute vec4 inputColor;\n" +
+            "varying vec2 vTexCoords;\n" +
+            "varying vec4 vTexSource;\n" +
+            "varying vec4 vColor;\n" +
+            "void main() {\n" +
+            "    gl_Position = matrixTransform * vec4(inputPosition, 1.0);\n" +
+            "    vTexCoords = inputTexCoords;\n" +
+            "    vTexSource = inputTexSource;\n" +
+            "    vColor = inputColor;\n" +
+            "}\n";
+
+        // Repeats inside the SubTexture's region of its base texture.
+        const string QuadFragment =
+            "#ifdef GL_ES\n" +
+            "precision mediump float;\n" +
+            "#endif\n" +
+            "uniform sampler2D texSampler;\n" +
+            "varying vec2 vTexCoords;\n" +
+            "varying vec4 vTexSource;\n" +
+            "varying vec4 vColor;\n" +
+            "void main() {\n" +
+            "    gl_FragColor = texture2D(texSampler, vTexSource.xy + fract(vTexCoords) * vTexSource.zw) * vColor;\n" +
+            "}\n";
+
+        /// <summary>
+        /// Writes a Mode7 ground effect (and a quad effect) under the content root and loads them.
+        /// </summary>
+        static Effect LoadEffect(GLFixture gl, string dir, string name, string file, string[] programs, string vertex, string fragment)
+        {
+            string entries = "";
+            foreach (string program in programs)
+            {
+                entries += (entries.Length > 0 ? ", " : "") + "{ \"Name\": \"" + program + "\", \"FragmentShader\": \"" + name + "/" + file + ".frag\"" +
+                    (vertex != null ? ", \"VertexShader\": \"" + name + "/" + file + ".vert\"" : "") + " }";
+            }
+            System.IO.File.WriteAllText(Path.Combine(dir, file + ".frag"), fragment);
+            if (vertex != null)
+                System.IO.File.WriteAllText(Path.Combine(dir, file + ".vert"), vertex);
+            System.IO.File.WriteAllText(Path.Combine(dir, file + ".json"), "{ \"Programs\": [ " + entries + " ] }");
+
+            Effect effect = gl.Game.Content.Load<Effect>(name + "/" + file + ".json");
+            gl.Pump(() => effect.Ready);
+            return effect;
+        }
+
+        [Fact]
+        public void Mode7DrawsAQuadWhereItsCornersProject()
+        {
+            GLFixture.TestGame game = gl.Game;
+            GraphicsDevice device = game.GraphicsDevice;
+            string name = "gfxtest-" + Guid.NewGuid().ToString("N");
+            string dir = Path.Combine(Platform.AppContentPath, game.Content.ContentRoot, name);
+            Directory.CreateDirectory(dir);
+            try
+            {
+                Effect ground = LoadEffect(gl, dir, name, "ground", new[] { "repeat", "repeat_npot", "norepeat" }, null, GroundFragment);
+                Effect quads = LoadEffect(gl, dir, name, "quad", new[] { "default", "nofog" }, QuadVertex, QuadFragment);
+
+                using (Texture atlas = Quadrants())
+                using (var target = new RenderTarget(64, 64, false))
+                {
+                    device.SetRenderTarget(target);
+                    device.Clear(Color.Black);
+
+                    var mode7 = new Brivizo.Mode7.Mode7(game, ground);
+                    mode7.FogEnabled = false;
+                    mode7.SetQuadEffect(quads);
+                    // A flat quad on the ground ahead, textured with the atlas's blue quarter
+                    // repeated twice each way.
+                    mode7.AddQuad(new Mode7Quad
+                    {
+                        P0 = new Vector3(-20, 0, 80), P1 = new Vector3(20, 0, 80), P2 = new Vector3(20, 0, 120), P3 = new Vector3(-20, 0, 120),
+                        UV0 = new Vector2(0, 0), UV1 = new Vector2(2, 0), UV2 = new Vector2(2, 2), UV3 = new Vector2(0, 2),
+                        Texture = new SubTexture(atlas, new Rectangle(0, 1, 1, 1)),
+                    });
+
+                    mode7.SetCamera(new Vector3(0, 50, 0), new Vector3(0, 50, 100));
+                    mode7.Draw();
+                    // Drawing left no GL error behind.
+                    GL.ThrowErrors(true);
+
+                    Vector4 centre = mode7.TransformPosition(new Vector3(0, 0, 100));
+                    AssertColor(Blue, gl.Pixel((int)centre.X, (int)centre.Y));
+                    // Outside the quad the ground stays black (no ground layer was added).
+                    Vector4 beyond = mode7.TransformPosition(new Vector3(0, 0, 60));
+                    AssertColor(Black, gl.Pixel((int)beyond.X, (int)beyond.Y));
+
+                    mode7.Dispose();
+                }
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
         [Fact]
         public void Mode7DrawsGroundBelowHorizonAndEntityWhereProjected()
         {
@@ -224,14 +325,7 @@ namespace Brivizo.Tests
             Directory.CreateDirectory(dir);
             try
             {
-                System.IO.File.WriteAllText(Path.Combine(dir, "ground.frag"), GroundFragment);
-                string programs = "";
-                foreach (string program in new[] { "repeat", "repeat_npot", "norepeat" })
-                    programs += (programs.Length > 0 ? ", " : "") + "{ \"Name\": \"" + program + "\", \"FragmentShader\": \"" + name + "/ground.frag\" }";
-                System.IO.File.WriteAllText(Path.Combine(dir, "mode7.json"), "{ \"Programs\": [ " + programs + " ] }");
-
-                Effect effect = game.Content.Load<Effect>(name + "/mode7.json");
-                gl.Pump(() => effect.Ready);
+                Effect effect = LoadEffect(gl, dir, name, "ground", new[] { "repeat", "repeat_npot", "norepeat" }, null, GroundFragment);
 
                 using (Texture ground = Solid(Lime))
                 using (Texture red = Solid(Red))
@@ -261,6 +355,15 @@ namespace Brivizo.Tests
                     Assert.Equal(32, projected.X, 1);
                     Assert.InRange(projected.Y, 33, 63);
                     AssertColor(Red, gl.Pixel((int)projected.X, (int)projected.Y));
+
+                    // With fog on, the ground fades into the fog colour at the horizon.
+                    mode7.FogEnabled = true;
+                    mode7.FogColor = Blue;
+                    mode7.RemoveEntity(marker);
+                    device.Clear(Color.Black);
+                    mode7.Draw();
+                    AssertColor(Blue, gl.Pixel(32, 33), 8);
+                    AssertColor(Lime, gl.Pixel(32, 63), 40);
 
                     mode7.Dispose();
                 }
