@@ -393,10 +393,15 @@ namespace Brivizo
             preArgs.OnResolveInclude = (UniPrep.CompileArgs args, string includeFile) =>
             {
                 // Includes are matched by exact FullPath string, so every include must be in the
-                // list beforehand; a missing one throws FileLoadException.
-                foreach (var include in includes)
-                    if (include.FullPath == includeFile)
-                        return include.Code;
+                // list or in an include's own Includes beforehand; a missing one throws FileLoadException.
+                var pending = new List<ShaderInclude>(includes);
+                for (int i = 0; i < pending.Count; i++)
+                {
+                    if (pending[i].FullPath == includeFile)
+                        return pending[i].Code;
+                    if (pending[i].Includes != null)
+                        pending.AddRange(pending[i].Includes);
+                }
 
                 throw new FileLoadException(includeFile, true, 
                     string.Format("Couldn't resolve included file '{0}' inside shader '{1}'", includeFile, filename));

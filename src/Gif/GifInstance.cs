@@ -54,7 +54,7 @@ namespace Brivizo.Gif
 
         public void Update()
         {
-            if (State != GifState.Playing)
+            if (State != GifState.Playing || Parent.Duration == TimeSpan.Zero)
                 return;
             var now = time();
             var delta = now - lastTime;

@@ -86,6 +86,22 @@ namespace Brivizo.Tests
             Assert.Equal(GifState.Playing, instance.State);
         }
 
+        [Fact]
+        public void GifInstanceOfALoopingGifWithNoDelaysStaysOnItsFrame()
+        {
+            // Two looping 1x1 frames with delay 0 (ImageMagick: convert -size 1x1 xc:red xc:lime -delay 0 -loop 0).
+            using var gif = new AnimatedGif(new BinaryData(Convert.FromBase64String(
+                "R0lGODlhAQABAPAAAP8AAAAAACH5BAAAAAAAIf8LTkVUU0NBUEUyLjADAQAAACwAAAAAAQABAAACAkQBACH5BAAAAAAALAAAAAABAAEAgAD/AAAAAAICRAEAOw==")));
+            var now = TimeSpan.Zero;
+            var instance = gif.CreateInstance(() => now);
+            instance.Play();
+            now = TimeSpan.FromSeconds(1);
+            instance.Update();
+
+            Assert.Equal(0, instance.FrameIndex);
+            Assert.Equal(GifState.Playing, instance.State);
+        }
+
         static CanvasPixelData Pattern(int width, bool alpha)
         {
             // Row 0: one long run (longer than a 128-pixel packet) then a change; row 1: no two

@@ -195,7 +195,7 @@ namespace Brivizo.Tests
         }
 
         const string TintInclude =
-            "uniform vec4 tint;\n" +
+            "#include \"tintuniform.glsl\"\n" +
             "vec4 tinted(vec4 c) { return c * tint; }\n";
 
         const string TintFragment =
@@ -215,6 +215,8 @@ namespace Brivizo.Tests
         [Fact]
         public void EffectFromJsonCompilesIncludeLinksAndTakesUniform()
         {
+            // tint.glsl includes tintuniform.glsl in turn.
+            Content("tintuniform.glsl", "uniform vec4 tint;\n");
             Content("tint.glsl", TintInclude);
             string frag = Content("tint.frag", TintFragment);
             // No vertex shader named: the built-in batch vertex shader is used.
