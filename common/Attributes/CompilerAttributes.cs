@@ -15,13 +15,7 @@ namespace System.Runtime.CompilerServices
         /// </summary>
         public InlineCodeAttribute(string code)
         {
-            Code = code;
         }
-
-        /// <summary>
-        /// The JavaScript code.
-        /// </summary>
-        public string Code { get; }
     }
 
     /// <summary>
@@ -50,13 +44,7 @@ namespace System.Runtime.CompilerServices
         /// </summary>
         public ReflectableAttribute(bool reflectable)
         {
-            Reflectable = reflectable;
         }
-
-        /// <summary>
-        /// True if the member is reflectable.
-        /// </summary>
-        public bool Reflectable { get; }
     }
 
     /// <summary>
@@ -87,13 +75,7 @@ namespace System.Runtime.CompilerServices
         /// </summary>
         public DefaultMemberReflectabilityAttribute(MemberReflectability reflectability)
         {
-            Reflectability = reflectability;
         }
-
-        /// <summary>
-        /// The reflectability.
-        /// </summary>
-        public MemberReflectability Reflectability { get; }
     }
 
     /// <summary>
@@ -107,12 +89,6 @@ namespace System.Runtime.CompilerServices
         /// </summary>
         public ScriptNameAttribute(string name)
         {
-            Name = name;
         }
-
-        /// <summary>
-        /// The name in script.
-        /// </summary>
-        public string Name { get; }
     }
 }

@@ -115,8 +115,6 @@ namespace Brivizo.Collections
     {
         /// <summary>A zero-filled array.</summary>
         public SByteArray(int length) : base(new sbyte[length]) { }
-        /// <summary>Wraps the array without copying it.</summary>
-        public SByteArray(sbyte[] data) : base(data) { }
     }
 
     /// <summary>An array of shorts.</summary>
@@ -124,8 +122,6 @@ namespace Brivizo.Collections
     {
         /// <summary>A zero-filled array.</summary>
         public ShortArray(int length) : base(new short[length]) { }
-        /// <summary>Wraps the array without copying it.</summary>
-        public ShortArray(short[] data) : base(data) { }
     }
 
     /// <summary>An array of ushorts.</summary>
@@ -133,8 +129,6 @@ namespace Brivizo.Collections
     {
         /// <summary>A zero-filled array.</summary>
         public UShortArray(int length) : base(new ushort[length]) { }
-        /// <summary>Wraps the array without copying it.</summary>
-        public UShortArray(ushort[] data) : base(data) { }
     }
 
     /// <summary>An array of ints.</summary>
@@ -142,8 +136,6 @@ namespace Brivizo.Collections
     {
         /// <summary>A zero-filled array.</summary>
         public IntArray(int length) : base(new int[length]) { }
-        /// <summary>Wraps the array without copying it.</summary>
-        public IntArray(int[] data) : base(data) { }
     }
 
     /// <summary>An array of uints.</summary>
@@ -151,8 +143,6 @@ namespace Brivizo.Collections
     {
         /// <summary>A zero-filled array.</summary>
         public UIntArray(int length) : base(new uint[length]) { }
-        /// <summary>Wraps the array without copying it.</summary>
-        public UIntArray(uint[] data) : base(data) { }
     }
 
     /// <summary>An array of floats.</summary>
@@ -160,8 +150,6 @@ namespace Brivizo.Collections
     {
         /// <summary>A zero-filled array.</summary>
         public FloatArray(int length) : base(new float[length]) { }
-        /// <summary>Wraps the array without copying it.</summary>
-        public FloatArray(float[] data) : base(data) { }
     }
 
     /// <summary>An array of doubles.</summary>
@@ -169,7 +157,5 @@ namespace Brivizo.Collections
     {
         /// <summary>A zero-filled array.</summary>
         public DoubleArray(int length) : base(new double[length]) { }
-        /// <summary>Wraps the array without copying it.</summary>
-        public DoubleArray(double[] data) : base(data) { }
     }
 }

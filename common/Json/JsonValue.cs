@@ -262,14 +262,6 @@ namespace Brivizo
         }
 
         /// <summary>
-        /// A JSON boolean.
-        /// </summary>
-        public static implicit operator JsonValue(bool value)
-        {
-            return new JsonValue(value);
-        }
-
-        /// <summary>
         /// A JSON string, or JSON null for null.
         /// </summary>
         public static implicit operator JsonValue(string value)

@@ -9,8 +9,6 @@ namespace Brivizo.Audio
 	{
 		/// <summary>Registers a manager.</summary>
 		void AddManager(IAudioManager manager);
-		/// <summary>Unregisters a manager.</summary>
-		void RemoveManager(IAudioManager manager);
 		/// <summary>Copies the managers into results.</summary>
 		void GetManagers(List<IAudioManager> results);
 		/// <summary>Volume applied to every manager.</summary>
@@ -19,7 +17,5 @@ namespace Brivizo.Audio
 		void Update();
 		/// <summary>Stops the voices that have finished.</summary>
 		void CheckEnded();
-		/// <summary>The lock that guards the manager list.</summary>
-		object SynchronizationObject { get; }
 	}
 }

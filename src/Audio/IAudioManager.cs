@@ -20,7 +20,5 @@ namespace Brivizo.Audio
 		double Volume { get; set; }
 		/// <summary>The context the group belongs to.</summary>
 		IAudioContext Context { get; }
-		/// <summary>The lock that guards the voice list.</summary>
-		object SynchronizationObject { get; }
 	}
 }

@@ -5,11 +5,8 @@ namespace Brivizo.Ime
     /// </summary>
     public class ImeState
     {
-        private GameContainer container;
-
         public ImeState(GameContainer container)
         {
-            this.container = container;
         }
 
         /// <summary>

@@ -33,9 +33,6 @@ namespace Brivizo
     public interface IBind
     {
         InputDevice Device { get; }
-        InputType Type { get; }
-        int Info { get; }
-        int Mode { get; }
 
         /// <summary>
         /// Fires the callback if the bound input matches this frame.

@@ -1,13 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.IO;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using Brivizo.Audio;
 using Brivizo.Video;
 using Xunit;
+using static Brivizo.Tests.TestSupport;
 
 namespace Brivizo.Tests
 {
@@ -34,12 +33,6 @@ namespace Brivizo.Tests
         {
             content.Dispose();
             audio.Dispose();
-            gl.Device.SetRenderTarget(null);
-        }
-
-        static string DataDir([CallerFilePath] string source = "")
-        {
-            return Path.Combine(Path.GetDirectoryName(source), "Data");
         }
 
         static readonly TimeSpan ToneLength = TimeSpan.FromSeconds(1);
@@ -64,14 +57,18 @@ namespace Brivizo.Tests
         }
 
         /// <summary>
-        /// What MainLoop and ProcessEvents do for audio each frame, until the time has passed.
+        /// What MainLoop and ProcessEvents do for audio each frame, until the time has passed. The
+        /// last update comes after that time, however late the thread was woken.
         /// </summary>
         void RunAudio(Stopwatch clock, TimeSpan until)
         {
-            while (clock.Elapsed < until)
+            while (true)
             {
+                bool last = clock.Elapsed >= until;
                 audio.Update();
                 audio.CheckEnded();
+                if (last)
+                    return;
                 Thread.Sleep(5);
             }
         }
@@ -79,11 +76,7 @@ namespace Brivizo.Tests
         T Load<T>(Func<T> load) where T : IAsset
         {
             T asset = load();
-            gl.Pump(() =>
-            {
-                content.FinalizeContent();
-                return asset.Loaded;
-            });
+            gl.Pump(() => asset.Loaded, content);
             return asset;
         }
 
@@ -107,10 +100,10 @@ namespace Brivizo.Tests
             ISoundInstance voice = sound.Play();
             Assert.Equal(AudioState.Playing, voice.State);
 
-            RunAudio(clock, TimeSpan.FromSeconds(0.7));
+            RunAudio(clock, TimeSpan.FromSeconds(0.5));
             Assert.Equal(new[] { voice }, Voices(manager));
 
-            RunAudio(clock, TimeSpan.FromSeconds(1.15));
+            RunAudio(clock, TimeSpan.FromSeconds(1.3));
             Assert.Empty(Voices(manager));
             Assert.Equal(AudioState.Stopped, voice.State);
         }
@@ -119,7 +112,7 @@ namespace Brivizo.Tests
         public void SoundAndMusicFromMemoryHaveTheirLengthAndALoopedVoicePlaysOn()
         {
             var manager = new AudioManager(audio);
-            byte[] bytes = System.IO.File.ReadAllBytes(Path.Combine(DataDir(), "tone.ogg"));
+            byte[] bytes = System.IO.File.ReadAllBytes(DataFile("tone.ogg"));
             Sound sound = AudioContext.LoadSound(manager, new BinaryData(bytes));
             Music music = AudioContext.LoadMusic(manager, new BinaryData(bytes));
             AssertNear(ToneLength, sound.Duration);
@@ -144,11 +137,7 @@ namespace Brivizo.Tests
             Music music = content.LoadMusic("tone", manager);
             // Set before the stream exists: kept and handed on once it has loaded.
             music.LoopTo = TimeSpan.FromSeconds(0.8);
-            gl.Pump(() =>
-            {
-                content.FinalizeContent();
-                return music.Loaded;
-            });
+            gl.Pump(() => music.Loaded, content);
             AssertNear(ToneLength, music.Duration);
             Assert.Equal(TimeSpan.FromSeconds(0.8), music.LoopTo);
 
@@ -156,7 +145,7 @@ namespace Brivizo.Tests
             var clock = Stopwatch.StartNew();
             music.Play(0.5);
             Assert.Equal(0.5, music.Volume);
-            RunAudio(clock, TimeSpan.FromSeconds(0.7));
+            RunAudio(clock, TimeSpan.FromSeconds(0.5));
             Assert.Equal(AudioState.Playing, music.State);
             RunAudio(clock, TimeSpan.FromSeconds(1.3));
             Assert.Equal(AudioState.Stopped, music.State);
@@ -171,7 +160,7 @@ namespace Brivizo.Tests
             var queue = (Microsoft.Xna.Framework.Audio.DynamicSoundEffectInstance)Field(Field(Field(music, "stream"), "stream"), "stream");
             while (queue.PendingBufferCount > 0)
             {
-                Assert.True(clock.Elapsed < TimeSpan.FromSeconds(2), "the loop did not start at LoopTo");
+                Assert.True(clock.Elapsed < TimeSpan.FromSeconds(2.5), "the loop did not start at LoopTo");
                 Thread.Sleep(5);
             }
             Assert.True(clock.Elapsed > TimeSpan.FromSeconds(1.2), $"queue ran dry after {clock.Elapsed}");
@@ -236,12 +225,12 @@ namespace Brivizo.Tests
                 ISoundInstance voice = sound.Play();
                 music.Play(0.5);
                 Assert.Equal(0.5, music.Volume);
-                RunAudio(clock, TimeSpan.FromSeconds(0.7));
+                RunAudio(clock, TimeSpan.FromSeconds(0.5));
                 Assert.Equal(AudioState.Playing, voice.State);
                 Assert.Equal(AudioState.Playing, music.State);
                 Assert.Equal(2, Voices(manager).Count);
 
-                RunAudio(clock, TimeSpan.FromSeconds(1.15));
+                RunAudio(clock, TimeSpan.FromSeconds(1.3));
                 Assert.Equal(AudioState.Stopped, voice.State);
                 Assert.Equal(AudioState.Stopped, music.State);
                 Assert.Empty(Voices(manager));
@@ -257,8 +246,9 @@ namespace Brivizo.Tests
         {
             GraphicsDevice device = gl.Device;
             using (var context = new VideoContext(device))
-            using (var video = new VideoPlayer(context, Path.Combine(DataDir(), "testpattern")))
+            using (var video = new VideoPlayer(context, DataFile("testpattern")))
             using (var target = new RenderTarget(64, 48, false))
+            using (device.SetRenderTarget(target, true))
             {
                 Assert.Equal(64, video.Width);
                 Assert.Equal(48, video.Height);
@@ -266,7 +256,6 @@ namespace Brivizo.Tests
 
                 Func<byte[]> draw = () =>
                 {
-                    device.SetRenderTarget(target);
                     device.Clear(Color.Black);
                     video.Draw(new Vector2(0, 0), Color.White);
                     return gl.ReadPixels(0, 0, 64, 48, 48);

@@ -1,14 +1,12 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Text;
-using System.Threading;
 using Brivizo.Collections;
 using Brivizo.Localization;
 using Brivizo.Text;
 using Xunit;
+using static Brivizo.Tests.TestSupport;
 
 namespace Brivizo.Tests
 {
@@ -19,52 +17,18 @@ namespace Brivizo.Tests
     [Collection("GL")]
     public class ContentTests : IDisposable
     {
-        readonly string dir = Path.Combine(Path.GetTempPath(), "brivizo-content-" + Guid.NewGuid().ToString("N"));
-
-        public ContentTests()
-        {
-            Directory.CreateDirectory(dir);
-        }
+        readonly TempFolder temp = new TempFolder(Path.GetTempPath());
 
         public void Dispose()
         {
-            Directory.Delete(dir, true);
-        }
-
-        static string DataFile(string name, [CallerFilePath] string source = "")
-        {
-            return Path.Combine(Path.GetDirectoryName(source), "Data", name);
-        }
-
-        string Write(string name, byte[] bytes)
-        {
-            string path = Path.Combine(dir, name);
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            System.IO.File.WriteAllBytes(path, bytes);
-            return path;
-        }
-
-        /// <summary>
-        /// What MainLoop does each frame for file loads, until the condition holds.
-        /// </summary>
-        static void Pump(Func<bool> done, Action extra = null)
-        {
-            var clock = Stopwatch.StartNew();
-            while (!done())
-            {
-                Assert.True(clock.Elapsed < TimeSpan.FromSeconds(10), "timed out");
-                File.EmptyQueue();
-                File.Update();
-                extra?.Invoke();
-                Thread.Sleep(2);
-            }
+            temp.Dispose();
         }
 
         static FileResult LoadAndWait<T>(string path, FileLocation location = FileLocation.Direct) where T : class, IFileResult
         {
             FileResult loaded = null, failed = null;
             File.Load<T>(path, r => loaded = r, r => failed = r, location);
-            Pump(() => loaded != null || failed != null);
+            PumpFiles(() => loaded != null || failed != null);
             Assert.Null(failed?.Error);
             return loaded;
         }
@@ -72,8 +36,8 @@ namespace Brivizo.Tests
         [Fact]
         public void LoadCallsOnLoadWithTextBinaryAndImageValues()
         {
-            string text = Write("a.txt", Encoding.UTF8.GetBytes("héllo\nworld"));
-            string bin = Write("b.dat", new byte[] { 0, 1, 2, 255 });
+            string text = temp.Write("a.txt", Encoding.UTF8.GetBytes("héllo\nworld"));
+            string bin = temp.Write("b.dat", new byte[] { 0, 1, 2, 255 });
 
             var textRes = (FileResult<TextFile>)LoadAndWait<TextFile>(text);
             Assert.True(textRes.Loaded);
@@ -90,15 +54,13 @@ namespace Brivizo.Tests
             Assert.Equal((0, 0, 255, 255), Rgba(pixels.GetPixel(0, 1)));
         }
 
-        static (int, int, int, int) Rgba(Color c) => (c.R, c.G, c.B, c.A);
-
         [Fact]
         public void MissingFileCallsOnErrorAndWithoutHandlerThrowsFromUpdate()
         {
-            string missing = Path.Combine(dir, "missing.txt");
+            string missing = Path.Combine(temp.FullPath, "missing.txt");
             FileResult failed = null;
             var res = File.Load<TextFile>(missing, r => throw new Exception("onLoad called"), r => failed = r, FileLocation.Direct);
-            Pump(() => failed != null);
+            PumpFiles(() => failed != null);
             Assert.Same(res, failed);
             Assert.False(res.Loaded);
             var error = Assert.IsType<FileLoadException>(res.Error);
@@ -117,7 +79,7 @@ namespace Brivizo.Tests
             Assert.Equal(Path.Combine(Platform.GetStoragePath(), "save.dat"), File.TransformPath("save.dat", FileLocation.Storage));
             Assert.Equal(Platform.GetStoragePath("OtherGame", "slot1/a.bin"), File.TransformPath("OtherGame/slot1/a.bin", FileLocation.SpecificStorage));
             // A rooted path ignores the location; SpecificStorage needs a base folder.
-            Assert.Equal(Path.Combine(dir, "x.txt"), File.TransformPath(Path.Combine(dir, "x.txt"), FileLocation.Storage));
+            Assert.Equal(Path.Combine(temp.FullPath, "x.txt"), File.TransformPath(Path.Combine(temp.FullPath, "x.txt"), FileLocation.Storage));
             Assert.Throws<InvalidFormatException>(() => File.TransformPath("nofolder.bin", FileLocation.SpecificStorage));
         }
 
@@ -137,11 +99,11 @@ namespace Brivizo.Tests
             byte[] compressible = Encoding.ASCII.GetBytes(string.Concat(Enumerable.Repeat("brivizo ", 500)));
             byte[] random = new byte[300];
             new Random(7).NextBytes(random);
-            string a = Write(Path.Combine("pack", "text.txt"), compressible);
-            string b = Write(Path.Combine("pack", "sub", "noise.bin"), random);
-            string archive = Path.Combine(dir, "out.bin");
+            string a = temp.Write(Path.Combine("pack", "text.txt"), compressible);
+            string b = temp.Write(Path.Combine("pack", "sub", "noise.bin"), random);
+            string archive = Path.Combine(temp.FullPath, "out.bin");
 
-            BinFileCollection.PackToFile(archive, Path.Combine(dir, "pack"), true, a, b);
+            BinFileCollection.PackToFile(archive, Path.Combine(temp.FullPath, "pack"), true, a, b);
             var bin = new BinFileCollection(System.IO.File.ReadAllBytes(archive));
 
             Assert.Equal(2, bin.Count());
@@ -154,7 +116,7 @@ namespace Brivizo.Tests
             Assert.Equal(random, (byte[])noise.Read());
 
             // Repacking the read entries gives an archive with the same contents.
-            string repacked = Path.Combine(dir, "re.bin");
+            string repacked = Path.Combine(temp.FullPath, "re.bin");
             BinFileCollection.Repack(repacked, bin);
             var again = new BinFileCollection(System.IO.File.ReadAllBytes(repacked));
             Assert.Equal(compressible, (byte[])again["text.txt"].Read());
@@ -166,10 +128,10 @@ namespace Brivizo.Tests
         {
             byte[] one = Encoding.ASCII.GetBytes(string.Concat(Enumerable.Repeat("one ", 3000)));
             byte[] two = Encoding.ASCII.GetBytes(string.Concat(Enumerable.Repeat("two ", 3000)));
-            string a = Write(Path.Combine("steps", "one.txt"), one);
-            string b = Write(Path.Combine("steps", "two.txt"), two);
-            string archive = Path.Combine(dir, "steps.bin");
-            BinFileCollection.PackToFile(archive, Path.Combine(dir, "steps"), true, a, b);
+            string a = temp.Write(Path.Combine("steps", "one.txt"), one);
+            string b = temp.Write(Path.Combine("steps", "two.txt"), two);
+            string archive = Path.Combine(temp.FullPath, "steps.bin");
+            BinFileCollection.PackToFile(archive, Path.Combine(temp.FullPath, "steps"), true, a, b);
             var bin = new BinFileCollection(System.IO.File.ReadAllBytes(archive));
             Assert.All(bin, e => Assert.True(e.Compressed && !e.Decompressed));
 
@@ -197,9 +159,9 @@ namespace Brivizo.Tests
         {
             // A unique folder inside the archive keeps the name apart from other registrations.
             string folder = "virtual" + Guid.NewGuid().ToString("N");
-            string a = Write(Path.Combine("vroot", folder, "hello.txt"), Encoding.UTF8.GetBytes("from the archive"));
-            string archive = Path.Combine(dir, "v.bin");
-            BinFileCollection.PackToFile(archive, Path.Combine(dir, "vroot"), true, a);
+            string a = temp.Write(Path.Combine("vroot", folder, "hello.txt"), Encoding.UTF8.GetBytes("from the archive"));
+            string archive = Path.Combine(temp.FullPath, "v.bin");
+            BinFileCollection.PackToFile(archive, Path.Combine(temp.FullPath, "vroot"), true, a);
             System.IO.File.Delete(a);
 
             string name = folder + "/hello.txt";
@@ -214,8 +176,8 @@ namespace Brivizo.Tests
         [Fact]
         public void ContentManagerLoadsOnceServesTheCacheAndUnloads()
         {
-            Write("strings.tsv", Encoding.UTF8.GetBytes("key\tEnglish\nhello\tHello\n"));
-            var content = new ContentManager(new GraphicsDevice(null, 1, 1), dir);
+            temp.Write("strings.tsv", Encoding.UTF8.GetBytes("key\tEnglish\nhello\tHello\n"));
+            var content = new ContentManager(new GraphicsDevice(null, 1, 1), temp.FullPath);
 
             var lang = content.LoadLanguage("strings.tsv");
             Assert.Same(lang, content.LoadLanguage("strings.tsv"));
@@ -225,7 +187,7 @@ namespace Brivizo.Tests
 
             IAsset reported = null;
             lang.OnLoad += a => reported = a;
-            Pump(() => lang.Loaded, content.FinalizeContent);
+            PumpFiles(() => lang.Loaded, content);
             Assert.Same(lang, reported);
             Assert.False(content.LoadingContent);
             Assert.True(content.IsContentReady);
@@ -240,7 +202,7 @@ namespace Brivizo.Tests
             Assert.False(content.HasAsset<GameLanguage>("strings.tsv"));
             var again = content.LoadLanguage("strings.tsv");
             Assert.NotSame(lang, again);
-            Pump(() => again.Loaded, content.FinalizeContent);
+            PumpFiles(() => again.Loaded, content);
         }
 
         [Theory]
@@ -250,11 +212,11 @@ namespace Brivizo.Tests
         public void LanguageFileGivesTheStringOfItsColumn(string language, bool hasHeader, string expected)
         {
             string table = "key\tEnglish\tFrench\r\nhello\tHello\tBonjour\r\nbye\tBye\tAu revoir\r\n";
-            Write("lang.tsv", Encoding.UTF8.GetBytes(hasHeader ? table : table.Substring(table.IndexOf('\n') + 1)));
-            var content = new ContentManager(new GraphicsDevice(null, 1, 1), dir);
+            temp.Write("lang.tsv", Encoding.UTF8.GetBytes(hasHeader ? table : table.Substring(table.IndexOf('\n') + 1)));
+            var content = new ContentManager(new GraphicsDevice(null, 1, 1), temp.FullPath);
 
             var lang = content.LoadLanguage("lang.tsv", language, hasHeader);
-            Pump(() => lang.Loaded, content.FinalizeContent);
+            PumpFiles(() => lang.Loaded, content);
 
             Assert.Equal(expected, lang["hello"]);
             Assert.Equal(language == "French" ? "Au revoir" : "Bye", lang["bye"]);

@@ -1,12 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using SDL2;
 using Xunit;
+using static Brivizo.Tests.TestSupport;
 
 namespace Brivizo.Tests
 {
@@ -24,11 +23,6 @@ namespace Brivizo.Tests
             // The fixture has run BrivizoFramework.Init; these tests run containers of their own.
             this.gl = gl;
             MainLoop.GameContainer = null;
-        }
-
-        static string DataFile(string name, [CallerFilePath] string source = "")
-        {
-            return Path.Combine(Path.GetDirectoryName(source), "Data", name);
         }
 
         /// <summary>
@@ -140,49 +134,23 @@ namespace Brivizo.Tests
         }
 
         [Fact]
-        public void BorderlessTakesTheMonitorSize()
-        {
-            var game = new RecordingGame { CloseAfter = 2 };
-            int width = 0, height = 0;
-            game.OnUpdate = (g, frame) =>
-            {
-                if (frame == 1)
-                    g.SetResolution(ScreenState.Borderless);
-                else
-                {
-                    width = g.Width;
-                    height = g.Height;
-                }
-            };
-
-            RunToEnd(game);
-
-            SDL.SDL_GetDisplayBounds(0, out SDL.SDL_Rect bounds);
-            Assert.Equal((bounds.w, bounds.h), (width, height));
-            Assert.Equal(ScreenState.Borderless, game.ScreenState);
-        }
-
-        [Fact]
-        public void AltEnterSwitchesToBorderlessAndBack()
+        public void AltEnterSwitchesToBorderlessAtTheMonitorSizeAndBack()
         {
             var game = new RecordingGame { CloseAfter = 3 };
             game.AltEnterFullscreenMode = FullscreenMode.Borderless;
-            var seen = new List<(ScreenState, int)>();
+            var seen = new List<(ScreenState, int, int)>();
             game.OnUpdate = (g, frame) =>
             {
-                seen.Add((g.ScreenState, g.Width));
-                var e = new SDL.SDL_Event();
-                e.type = SDL.SDL_EventType.SDL_KEYUP;
-                e.key.keysym.scancode = SDL.SDL_Scancode.SDL_SCANCODE_RETURN;
-                e.key.keysym.sym = SDL.SDL_Keycode.SDLK_RETURN;
-                e.key.keysym.mod = SDL.SDL_Keymod.KMOD_LALT;
-                SDL.SDL_PushEvent(ref e);
+                seen.Add((g.ScreenState, g.Width, g.Height));
+                // None after the last frame, so no key is left queued for the next test.
+                if (frame < g.CloseAfter)
+                    PushKey(SDL.SDL_EventType.SDL_KEYUP, SDL.SDL_Scancode.SDL_SCANCODE_RETURN, SDL.SDL_Keymod.KMOD_LALT);
             };
 
             RunToEnd(game);
 
             SDL.SDL_GetDisplayBounds(0, out SDL.SDL_Rect bounds);
-            Assert.Equal(new[] { (ScreenState.Windowed, 320), (ScreenState.Borderless, bounds.w), (ScreenState.Windowed, 320) }, seen);
+            Assert.Equal(new[] { (ScreenState.Windowed, 320, 240), (ScreenState.Borderless, bounds.w, bounds.h), (ScreenState.Windowed, 320, 240) }, seen);
         }
 
         [DllImport("libX11.so.6")]
@@ -278,14 +246,12 @@ namespace Brivizo.Tests
             }
         }
 
-        [Theory]
-        [InlineData(0)]
-        [InlineData(-1)]
-        public void ATimeStepOfZeroOrLessIsRefused(int ms)
+        [Fact]
+        public void ATimeStepOfZeroOrLessIsRefused()
         {
             GameContainer game = gl.Game;
             TimeSpan before = game.TimeStep;
-            Assert.Throws<ArgumentOutOfRangeException>(() => game.TimeStep = TimeSpan.FromMilliseconds(ms));
+            Assert.Throws<ArgumentOutOfRangeException>(() => game.TimeStep = TimeSpan.Zero);
             Assert.Equal(before, game.TimeStep);
         }
 

@@ -1,12 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using Brivizo.Gif;
 using Brivizo.Serialization;
 using Brivizo.Targa;
 using Xunit;
+using static Brivizo.Tests.TestSupport;
 
 namespace Brivizo.Tests
 {
@@ -15,15 +14,6 @@ namespace Brivizo.Tests
     /// </summary>
     public class DataFormatTests
     {
-        static readonly (int, int, int, int) Red = (255, 0, 0, 255), Lime = (0, 255, 0, 255), Blue = (0, 0, 255, 255);
-
-        static string DataFile(string name, [CallerFilePath] string source = "")
-        {
-            return Path.Combine(Path.GetDirectoryName(source), "Data", name);
-        }
-
-        static (int, int, int, int) Rgba(Color c) => (c.R, c.G, c.B, c.A);
-
         static AnimatedGif LoadGif()
         {
             return new AnimatedGif(new BinaryData(System.IO.File.ReadAllBytes(DataFile("content_anim.gif"))));
@@ -43,16 +33,16 @@ namespace Brivizo.Tests
             var first = gif.Frames[0].Image.GetPixelData();
             var second = gif.Frames[1].Image.GetPixelData();
             var third = gif.Frames[2].Image.GetPixelData();
-            Assert.Equal(Red, Rgba(first.GetPixel(1, 1)));
+            AssertColor(Red, first.GetPixel(1, 1), 0);
             // Later frames draw over the earlier ones (disposal None) in the same colours.
-            Assert.Equal(Red, Rgba(second.GetPixel(0, 0)));
-            Assert.Equal(Lime, Rgba(second.GetPixel(1, 1)));
-            Assert.Equal(Lime, Rgba(second.GetPixel(2, 2)));
-            Assert.Equal(Red, Rgba(second.GetPixel(3, 3)));
-            Assert.Equal(Blue, Rgba(third.GetPixel(2, 0)));
-            Assert.Equal(Blue, Rgba(third.GetPixel(3, 1)));
-            Assert.Equal(Lime, Rgba(third.GetPixel(1, 1)));
-            Assert.Equal(Red, Rgba(third.GetPixel(0, 0)));
+            AssertColor(Red, second.GetPixel(0, 0), 0);
+            AssertColor(Lime, second.GetPixel(1, 1), 0);
+            AssertColor(Lime, second.GetPixel(2, 2), 0);
+            AssertColor(Red, second.GetPixel(3, 3), 0);
+            AssertColor(Blue, third.GetPixel(2, 0), 0);
+            AssertColor(Blue, third.GetPixel(3, 1), 0);
+            AssertColor(Lime, third.GetPixel(1, 1), 0);
+            AssertColor(Red, third.GetPixel(0, 0), 0);
         }
 
         [Fact]
@@ -62,7 +52,7 @@ namespace Brivizo.Tests
 
             Assert.Equal((4, 4), (gif.Width, gif.Height));
             Assert.Equal(16, gif.Pixels.Length);
-            Assert.All(Enumerable.Range(0, 16), i => Assert.Equal(Red, Rgba(gif.Palette[gif.Pixels[i]])));
+            Assert.All(Enumerable.Range(0, 16), i => AssertColor(Red, gif.Palette[gif.Pixels[i]], 0));
         }
 
         [Fact]

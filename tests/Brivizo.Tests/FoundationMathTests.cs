@@ -26,15 +26,15 @@ namespace Brivizo.Tests
             return Matrix4.Transpose(m) * new Vector4(x, y, z, 1);
         }
 
-        [Theory]
-        [InlineData(0, 0, 0, -1, 1, -1)]       // top-left, depth 0 -> near plane
-        [InlineData(800, 600, 1, 1, -1, 1)]    // bottom-right, depth 1 -> far plane
-        [InlineData(400, 300, 0.5, 0, 0, 0)]   // centre
-        public void OrthographicProjectionOfScreenSpriteMapsPixelsToClipSpace(double x, double y, double z, double cx, double cy, double cz)
+        [Fact]
+        public void OrthographicProjectionOfScreenSpriteMapsPixelsToClipSpace()
         {
             // ScreenSprite's projection: Y grows downwards, 0 at the top.
             Matrix4 m = Matrix4.CreateOrthographicOffCenter(0, 800, 600, 0.0, 0.0, -1.0);
-            AssertVector(new Vector4(cx, cy, cz, 1), Apply(m, x, y, z));
+            // Top-left at depth 0 on the near plane, bottom-right at depth 1 on the far plane.
+            AssertVector(new Vector4(-1, 1, -1, 1), Apply(m, 0, 0, 0));
+            AssertVector(new Vector4(1, -1, 1, 1), Apply(m, 800, 600, 1));
+            AssertVector(new Vector4(0, 0, 0, 1), Apply(m, 400, 300, 0.5));
         }
 
         [Fact]
@@ -170,17 +170,16 @@ namespace Brivizo.Tests
             }
         }
 
-        [Theory]
-        [InlineData(1, 0)]
-        [InlineData(0, 1)]
-        [InlineData(-3, -4)]
-        public void RotatingUpByTheRotationOfAVectorPointsAlongIt(double x, double y)
+        [Fact]
+        public void RotatingUpByTheRotationOfAVectorPointsAlongIt()
         {
             // Mode7's SetCamera overloads agree only if (0, 1).Rotate(v.GetRotation()) is along v.
-            var v = new Vector2(x, y);
-            Vector2 dir = new Vector2(0, 1).Rotate(v.GetRotation()) * v.Length();
-            Assert.Equal(x, dir.X, 9);
-            Assert.Equal(y, dir.Y, 9);
+            foreach (var v in new[] { new Vector2(1, 0), new Vector2(0, 1), new Vector2(-3, -4) })
+            {
+                Vector2 dir = new Vector2(0, 1).Rotate(v.GetRotation()) * v.Length();
+                Assert.Equal(v.X, dir.X, 9);
+                Assert.Equal(v.Y, dir.Y, 9);
+            }
         }
 
         [Fact]

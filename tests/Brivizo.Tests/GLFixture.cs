@@ -1,8 +1,6 @@
 using System;
-using System.Diagnostics;
 using System.Reflection;
 using System.Runtime.InteropServices;
-using System.Threading;
 using Brivizo.OpenGL.WebGL;
 using SDL2;
 using Xunit;
@@ -101,15 +99,7 @@ namespace Brivizo.Tests
         /// </summary>
         public void Pump(Func<bool> done, ContentManager content = null)
         {
-            var clock = Stopwatch.StartNew();
-            while (!done())
-            {
-                Assert.True(clock.Elapsed < TimeSpan.FromSeconds(10), "timed out waiting for content");
-                File.EmptyQueue();
-                File.Update();
-                (content ?? Game.Content).FinalizeContent();
-                Thread.Sleep(2);
-            }
+            TestSupport.PumpFiles(done, content ?? Game.Content);
         }
 
         /// <summary>

@@ -1,10 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
-using System.Runtime.CompilerServices;
+using System.Linq;
 using Brivizo.Collections;
 using Brivizo.Gif;
 using Brivizo.OpenGL.WebGL;
 using Xunit;
+using static Brivizo.Tests.TestSupport;
 
 namespace Brivizo.Tests
 {
@@ -16,9 +18,8 @@ namespace Brivizo.Tests
     public class GraphicsTests : IDisposable
     {
         readonly GLFixture gl;
-        readonly string contentDir;
-        readonly string contentName;
         readonly ContentManager content;
+        readonly TempFolder folder;
 
         public GraphicsTests(GLFixture gl)
         {
@@ -26,43 +27,14 @@ namespace Brivizo.Tests
             // A manager of the test's own, so an asset that fails to load stays with it.
             content = new ContentManager(gl.Device, "Content");
             // Shader includes must lie under the content root, so the test's files go there.
-            contentName = "gfxtest-" + Guid.NewGuid().ToString("N");
-            contentDir = Path.Combine(Platform.AppContentPath, content.ContentRoot, contentName);
-            Directory.CreateDirectory(contentDir);
+            folder = TempFolder.UnderContentRoot(content);
         }
 
         public void Dispose()
         {
-            gl.Device.SetRenderTarget(null);
             content.Dispose();
-            Directory.Delete(contentDir, true);
+            folder.Dispose();
         }
-
-        static string DataFile(string name, [CallerFilePath] string source = "")
-        {
-            return Path.Combine(Path.GetDirectoryName(source), "Data", name);
-        }
-
-        /// <summary>
-        /// Writes a file under the content root and returns its content name.
-        /// </summary>
-        string Content(string name, string text)
-        {
-            System.IO.File.WriteAllText(Path.Combine(contentDir, name), text);
-            return contentName + "/" + name;
-        }
-
-        static void AssertColor(Color expected, Color actual, int tolerance = 2)
-        {
-            Assert.True(
-                Math.Abs(expected.R - actual.R) <= tolerance && Math.Abs(expected.G - actual.G) <= tolerance &&
-                Math.Abs(expected.B - actual.B) <= tolerance && Math.Abs(expected.A - actual.A) <= tolerance,
-                $"expected ({expected.R},{expected.G},{expected.B},{expected.A}), got ({actual.R},{actual.G},{actual.B},{actual.A})");
-        }
-
-        static readonly Color Red = new Color(255, 0, 0, 255);
-        static readonly Color Lime = new Color(0, 255, 0, 255);
-        static readonly Color Blue = new Color(0, 0, 255, 255);
 
         [Fact]
         public void RenderTargetIsClearedWithItsAttachmentAndReadBack()
@@ -73,17 +45,20 @@ namespace Brivizo.Tests
                 var extra = new Texture(16, 8, false);
                 target.SetAttachment(1, extra);
 
-                device.SetRenderTarget(target);
-                Assert.Equal(new Rectangle(0, 0, 16, 8), device.Viewport);
-                device.Clear(new Color(10, 20, 30, 255));
+                // Restores the backbuffer even when an assertion fails.
+                using (device.SetRenderTarget(target, true))
+                {
+                    Assert.Equal(new Rectangle(0, 0, 16, 8), device.Viewport);
+                    device.Clear(new Color(10, 20, 30, 255));
 
-                AssertColor(new Color(10, 20, 30, 255), gl.Pixel(0, 0));
-                AssertColor(new Color(10, 20, 30, 255), gl.Pixel(15, 7));
-                // The extra colour attachment is a draw buffer too, so it is cleared as well.
-                AssertColor(new Color(10, 20, 30, 255), gl.Pixel(15, 7, attachment: 1));
+                    AssertColor(new Color(10, 20, 30, 255), gl.Pixel(0, 0));
+                    AssertColor(new Color(10, 20, 30, 255), gl.Pixel(15, 7));
+                    // The extra colour attachment is a draw buffer too, so it is cleared as well.
+                    AssertColor(new Color(10, 20, 30, 255), gl.Pixel(15, 7, attachment: 1));
 
-                device.SetRenderTarget(null);
-                Assert.Equal(new Rectangle(0, 0, GLFixture.Width, GLFixture.Height), device.Viewport);
+                    device.SetRenderTarget(null);
+                    Assert.Equal(new Rectangle(0, 0, GLFixture.Width, GLFixture.Height), device.Viewport);
+                }
             }
         }
 
@@ -93,8 +68,8 @@ namespace Brivizo.Tests
             GraphicsDevice device = gl.Device;
             using (var outer = new RenderTarget(8, 8, false))
             using (var inner = new RenderTarget(4, 4, false))
+            using (device.SetRenderTarget(outer, true))
             {
-                device.SetRenderTarget(outer);
                 device.Viewport = new Rectangle(2, 2, 4, 4);
                 using (device.SetRenderTarget(inner, true))
                 {
@@ -216,11 +191,11 @@ namespace Brivizo.Tests
         public void EffectFromJsonCompilesIncludeLinksAndTakesUniform()
         {
             // tint.glsl includes tintuniform.glsl in turn.
-            Content("tintuniform.glsl", "uniform vec4 tint;\n");
-            Content("tint.glsl", TintInclude);
-            string frag = Content("tint.frag", TintFragment);
+            folder.WriteContent("tintuniform.glsl", "uniform vec4 tint;\n");
+            folder.WriteContent("tint.glsl", TintInclude);
+            string frag = folder.WriteContent("tint.frag", TintFragment);
             // No vertex shader named: the built-in batch vertex shader is used.
-            string json = Content("tint.json",
+            string json = folder.WriteContent("tint.json",
                 "{ \"Programs\": [ { \"Name\": \"tint\", \"FragmentShader\": \"" + frag + "\", \"FragmentDefines\": [ \"TINTED\" ] } ] }");
 
             Effect effect = content.Load<Effect>(json);
@@ -232,8 +207,8 @@ namespace Brivizo.Tests
             GraphicsDevice device = gl.Device;
             using (var target = new RenderTarget(8, 8, false))
             using (var batch = new SpriteBatch(device))
+            using (device.SetRenderTarget(target, true))
             {
-                device.SetRenderTarget(target);
                 device.Clear(Color.Black);
                 batch.Begin(BatchSortMode.None, TextureFilter.Linear, TextureWrap.Repeat, effect);
                 batch.DrawRectangle(new RectangleF(0, 0, 8, 8), new Color(255, 255, 255, 255));
@@ -246,13 +221,47 @@ namespace Brivizo.Tests
         [Fact]
         public void ShaderCompileErrorNamesFileAndLine()
         {
-            Content("broken.glsl", "float ok() { return 1.0; }\nfloat bad() { return 2.0 }\n");
-            string frag = Content("broken.frag", "#include \"broken.glsl\"\nvoid main() { gl_FragColor = vec4(ok()); }\n");
+            folder.WriteContent("broken.glsl", "float ok() { return 1.0; }\nfloat bad() { return 2.0 }\n");
+            string frag = folder.WriteContent("broken.frag", "#include \"broken.glsl\"\nvoid main() { gl_FragColor = vec4(ok()); }\n");
 
             Shader shader = content.LoadShader(frag);
             var error = Assert.Throws<ShaderException>(() => gl.Pump(() => shader.Ready, content));
 
-            Assert.True(error.Message.Contains("\"" + Path.Combine(contentDir, "broken.glsl") + "\", line 2:"), error.Message);
+            Assert.True(error.Message.Contains("\"" + Path.Combine(folder.FullPath, "broken.glsl") + "\", line 2:"), error.Message);
+        }
+
+        /// <summary>
+        /// An include whose full path is known, as ShaderInclude.FinalizeContent sets it.
+        /// </summary>
+        class PathInclude : ShaderInclude
+        {
+            public PathInclude(string fullPath, string code) : base(code)
+            {
+                FullPath = fullPath;
+            }
+        }
+
+        [Fact]
+        public void NestedShaderIncludesAreInlinedAndListedByFile()
+        {
+            string main = "precision mediump float;\n#include \"fx/common.glsl\"\nvoid main() { gl_FragColor = vec4(common()); }\n";
+            string common = "#include \"lib/math.glsl\"\nfloat common() { return sq(0.5); }\n";
+            string math = "float sq(float x) { return x * x; }\n";
+
+            // Names resolve from the including file's folder; nested includes are not listed.
+            Assert.Equal(new[] { "/game/shaders/fx/common.glsl" }, Shader.GetIncludes(main, "/game/shaders/main.frag"));
+
+            var includes = new List<ShaderInclude>
+            {
+                new PathInclude("/game/shaders/fx/common.glsl", common),
+                new PathInclude("/game/shaders/fx/lib/math.glsl", math),
+            };
+            string source = Shader.ReplaceIncludes(null, main, "/game/shaders/main.frag", includes, out List<string> filenames);
+
+            // #line markers appear only with a device's DebugShaderSource on.
+            string code = string.Join("\n", source.Split('\n').Where(l => !l.StartsWith("#line")));
+            Assert.Equal("precision mediump float;\n" + math + "float common() { return sq(0.5); }\nvoid main() { gl_FragColor = vec4(common()); }\n", code);
+            Assert.Equal(new[] { "/game/shaders/main.frag", "/game/shaders/fx/common.glsl", "/game/shaders/fx/lib/math.glsl" }, filenames);
         }
 
         [Fact]
@@ -261,8 +270,8 @@ namespace Brivizo.Tests
             GraphicsDevice device = gl.Device;
             using (var target = new RenderTarget(16, 16, true, false))
             using (var batch = new SpriteBatch(device))
+            using (device.SetRenderTarget(target, true))
             {
-                device.SetRenderTarget(target);
                 device.Clear(Color.Black);
 
                 // Left half red, writing 1 into the stencil buffer.

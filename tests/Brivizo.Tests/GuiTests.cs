@@ -1,14 +1,12 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Text;
-using System.Threading;
 using Brivizo.Gui;
 using Brivizo.Gui.FlowLang;
 using SDL2;
 using Xunit;
+using static Brivizo.Tests.TestSupport;
 
 namespace Brivizo.Tests
 {
@@ -19,8 +17,6 @@ namespace Brivizo.Tests
     [Collection("GL")]
     public class GuiTests : IDisposable
     {
-        const string SansFile = "/usr/share/fonts/truetype/dejavu/DejaVuSans.ttf";
-
         readonly GLFixture gl;
         readonly GameContainer game;
         readonly List<IDisposable> disposables = new List<IDisposable>();
@@ -30,17 +26,18 @@ namespace Brivizo.Tests
         {
             this.gl = gl;
             game = gl.Game;
-            // The GUI draws to the backbuffer, which another test may have left unbound.
-            game.GraphicsDevice.SetRenderTarget(null);
             // A GUI pumps the input itself; whatever earlier tests left queued is drained.
             game.Input.ProcessInput(TimeSpan.Zero);
             game.Input.TextBuffer.Clear();
+            // Every GUI here has text, so a font is there whatever test ran first.
+            LoadFont();
         }
 
         public void Dispose()
         {
-            foreach (var item in disposables)
-                item.Dispose();
+            // Last made, first disposed.
+            for (int i = disposables.Count - 1; i >= 0; i--)
+                disposables[i].Dispose();
         }
 
         /// <summary>
@@ -77,7 +74,6 @@ namespace Brivizo.Tests
 
         GuiManager<StaticGui, GameContainer> StartStatic()
         {
-            LoadFont();
             var manager = new GuiManager<StaticGui, GameContainer>(false, game, null, null, null, null, StaticGui.Main, typeof(StaticGui));
             disposables.Add(manager);
             return manager;
@@ -96,26 +92,6 @@ namespace Brivizo.Tests
             game.EndFrame(time, TimeSpan.FromMilliseconds(16));
         }
 
-        static void PushKey(SDL.SDL_EventType type, SDL.SDL_Scancode code, SDL.SDL_Keymod mod = SDL.SDL_Keymod.KMOD_NONE)
-        {
-            var e = new SDL.SDL_Event();
-            e.type = type;
-            e.key.state = type == SDL.SDL_EventType.SDL_KEYDOWN ? SDL.SDL_PRESSED : SDL.SDL_RELEASED;
-            e.key.keysym.scancode = code;
-            e.key.keysym.sym = SDL.SDL_GetKeyFromScancode(code);
-            e.key.keysym.mod = mod;
-            Assert.Equal(1, SDL.SDL_PushEvent(ref e));
-        }
-
-        /// <summary>
-        /// A key pressed and released within one frame: it types, but never reads as down.
-        /// </summary>
-        static void PushKey(SDL.SDL_Scancode code, SDL.SDL_Keymod mod = SDL.SDL_Keymod.KMOD_NONE)
-        {
-            PushKey(SDL.SDL_EventType.SDL_KEYDOWN, code, mod);
-            PushKey(SDL.SDL_EventType.SDL_KEYUP, code, mod);
-        }
-
         /// <summary>
         /// A key held down for one frame.
         /// </summary>
@@ -125,25 +101,6 @@ namespace Brivizo.Tests
             Frame(manager);
             PushKey(SDL.SDL_EventType.SDL_KEYUP, code);
             Frame(manager);
-        }
-
-        static unsafe void PushText(string text)
-        {
-            var e = new SDL.SDL_Event();
-            e.type = SDL.SDL_EventType.SDL_TEXTINPUT;
-            byte[] bytes = Encoding.UTF8.GetBytes(text);
-            for (int i = 0; i < bytes.Length; i++)
-                e.text.text[i] = bytes[i];
-            Assert.Equal(1, SDL.SDL_PushEvent(ref e));
-        }
-
-        static void PushMouse(SDL.SDL_EventType type)
-        {
-            var e = new SDL.SDL_Event();
-            e.type = type;
-            e.button.button = (byte)SDL.SDL_BUTTON_LEFT;
-            e.button.state = type == SDL.SDL_EventType.SDL_MOUSEBUTTONDOWN ? SDL.SDL_PRESSED : SDL.SDL_RELEASED;
-            Assert.Equal(1, SDL.SDL_PushEvent(ref e));
         }
 
         /// <summary>
@@ -301,73 +258,60 @@ namespace DynGui
         static string TitleOf(IGameObserver gui)
             => ((Label)((WidgetManager<GameContainer>)gui).Screen.Children["title"]).Text;
 
+        /// <summary>
+        /// Writes Gui.cs (titled "one") into a folder of its own and starts a dynamic GuiManager
+        /// on it, which compiles it and watches the folder.
+        /// </summary>
+        GuiManager<IGameObserver, GameContainer> StartDynamic(out string file)
+        {
+            var folder = new TempFolder(Path.GetTempPath());
+            // Deleted after the manager, once nothing watches it.
+            disposables.Add(folder);
+            file = Path.Combine(folder.FullPath, "Gui.cs");
+            System.IO.File.WriteAllText(file, DynamicGuiSource.Replace("VERSION", "one"));
+            var manager = new GuiManager<IGameObserver, GameContainer>(true, game, folder.FullPath, "DynGui", new List<string>(), new List<string>(), null);
+            disposables.Add(manager);
+            return manager;
+        }
+
+        /// <summary>
+        /// Runs frames until the change made to the GUI's source has been picked up.
+        /// </summary>
+        void FrameUntilReloaded(GuiManager manager, Func<bool> done)
+        {
+            WaitUntil(done, () => Frame(manager), "no reload after the change", 20);
+        }
+
         [Fact]
         public void DynamicGuiCompilesRunsAndReloadsAfterAChange()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "brivizo-gui-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            try
-            {
-                string file = Path.Combine(dir, "Gui.cs");
-                System.IO.File.WriteAllText(file, DynamicGuiSource.Replace("VERSION", "one"));
+            var manager = StartDynamic(out string file);
+            var first = manager.Instance;
+            Assert.Equal("one", TitleOf(first));
+            Assert.Same(manager.Loader.Assembly, manager.GuiAssembly);
+            Frame(manager);
 
-                var manager = new GuiManager<IGameObserver, GameContainer>(true, game, dir, "DynGui", new List<string>(), new List<string>(), null);
-                disposables.Add(manager);
-                var first = manager.Instance;
-                Assert.Equal("one", TitleOf(first));
-                Assert.Same(manager.Loader.Assembly, manager.GuiAssembly);
-                Frame(manager);
-
-                System.IO.File.WriteAllText(file, DynamicGuiSource.Replace("VERSION", "two"));
-                var clock = Stopwatch.StartNew();
-                while (manager.Instance == first)
-                {
-                    Assert.True(clock.Elapsed < TimeSpan.FromSeconds(20), "no reload after the change");
-                    Thread.Sleep(20);
-                    Frame(manager);
-                }
-                Assert.Equal("two", TitleOf(manager.Instance));
-                Assert.NotSame(first.GetType().Assembly, manager.Instance.GetType().Assembly);
-            }
-            finally
-            {
-                Directory.Delete(dir, true);
-            }
+            System.IO.File.WriteAllText(file, DynamicGuiSource.Replace("VERSION", "two"));
+            FrameUntilReloaded(manager, () => manager.Instance != first);
+            Assert.Equal("two", TitleOf(manager.Instance));
+            Assert.NotSame(first.GetType().Assembly, manager.Instance.GetType().Assembly);
         }
 
         [Fact]
         public void DynamicGuiReportsACompileErrorOnReloadAndKeepsRunning()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "brivizo-gui-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            try
-            {
-                string file = Path.Combine(dir, "Gui.cs");
-                System.IO.File.WriteAllText(file, DynamicGuiSource.Replace("VERSION", "one"));
-                var manager = new GuiManager<IGameObserver, GameContainer>(true, game, dir, "DynGui", new List<string>(), new List<string>(), null);
-                disposables.Add(manager);
-                var errors = new List<Exception>();
-                manager.OnCompileError = errors.Add;
-                var first = manager.Instance;
+            var manager = StartDynamic(out string file);
+            var errors = new List<Exception>();
+            manager.OnCompileError = errors.Add;
+            var first = manager.Instance;
 
-                System.IO.File.WriteAllText(file, DynamicGuiSource.Replace("VERSION", "one").Replace("new Gui(game);", "new Gui(game)"));
-                var clock = Stopwatch.StartNew();
-                while (errors.Count == 0)
-                {
-                    Assert.True(clock.Elapsed < TimeSpan.FromSeconds(20), "no reload after the change");
-                    Thread.Sleep(20);
-                    Frame(manager);
-                }
-                // The last good assembly runs again.
-                Assert.Contains("Gui.cs", errors[0].Message);
-                Assert.NotSame(first, manager.Instance);
-                Assert.Same(first.GetType().Assembly, manager.Instance.GetType().Assembly);
-                Assert.Equal("one", TitleOf(manager.Instance));
-            }
-            finally
-            {
-                Directory.Delete(dir, true);
-            }
+            System.IO.File.WriteAllText(file, DynamicGuiSource.Replace("VERSION", "one").Replace("new Gui(game);", "new Gui(game)"));
+            FrameUntilReloaded(manager, () => errors.Count > 0);
+            // The last good assembly runs again.
+            Assert.Contains("Gui.cs", errors[0].Message);
+            Assert.NotSame(first, manager.Instance);
+            Assert.Same(first.GetType().Assembly, manager.Instance.GetType().Assembly);
+            Assert.Equal("one", TitleOf(manager.Instance));
         }
 
         /// <summary>

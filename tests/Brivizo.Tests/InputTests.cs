@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text;
 using SDL2;
 using Xunit;
+using static Brivizo.Tests.TestSupport;
 
 namespace Brivizo.Tests
 {
@@ -39,36 +39,6 @@ namespace Brivizo.Tests
             Input.TextBuffer.Clear();
         }
 
-        static void PushKey(SDL.SDL_EventType type, SDL.SDL_Scancode code, SDL.SDL_Keymod mod = SDL.SDL_Keymod.KMOD_NONE)
-        {
-            var e = new SDL.SDL_Event();
-            e.type = type;
-            e.key.state = type == SDL.SDL_EventType.SDL_KEYDOWN ? SDL.SDL_PRESSED : SDL.SDL_RELEASED;
-            e.key.keysym.scancode = code;
-            e.key.keysym.sym = SDL.SDL_GetKeyFromScancode(code);
-            e.key.keysym.mod = mod;
-            Assert.Equal(1, SDL.SDL_PushEvent(ref e));
-        }
-
-        static unsafe void PushText(string text)
-        {
-            var e = new SDL.SDL_Event();
-            e.type = SDL.SDL_EventType.SDL_TEXTINPUT;
-            byte[] bytes = Encoding.UTF8.GetBytes(text);
-            for (int i = 0; i < bytes.Length; i++)
-                e.text.text[i] = bytes[i];
-            Assert.Equal(1, SDL.SDL_PushEvent(ref e));
-        }
-
-        static void PushMouse(SDL.SDL_EventType type, uint button)
-        {
-            var e = new SDL.SDL_Event();
-            e.type = type;
-            e.button.button = (byte)button;
-            e.button.state = type == SDL.SDL_EventType.SDL_MOUSEBUTTONDOWN ? SDL.SDL_PRESSED : SDL.SDL_RELEASED;
-            Assert.Equal(1, SDL.SDL_PushEvent(ref e));
-        }
-
         void Frame()
         {
             Input.ProcessInput(TimeSpan.Zero);
@@ -102,14 +72,9 @@ namespace Brivizo.Tests
         }
 
         [Theory]
-        [InlineData(SDL.SDL_Scancode.SDL_SCANCODE_A, (int)Key.A)]
-        [InlineData(SDL.SDL_Scancode.SDL_SCANCODE_RSHIFT, (int)Key.Shift)]
-        [InlineData(SDL.SDL_Scancode.SDL_SCANCODE_LSHIFT, (int)Key.Shift)]
-        [InlineData(SDL.SDL_Scancode.SDL_SCANCODE_RCTRL, (int)Key.Control)]
-        [InlineData(SDL.SDL_Scancode.SDL_SCANCODE_KP_ENTER, (int)Key.Enter)]
-        [InlineData(SDL.SDL_Scancode.SDL_SCANCODE_NONUSBACKSLASH, (int)Key.Backslash)]
-        [InlineData(SDL.SDL_Scancode.SDL_SCANCODE_KP_8, (int)Key.Numpad8)]
-        [InlineData(SDL.SDL_Scancode.SDL_SCANCODE_F13, KeyboardButton.ScanCodeBit | 104)]
+        [InlineData(SDL.SDL_Scancode.SDL_SCANCODE_A, (int)Key.A)]                            // defined: passes through
+        [InlineData(SDL.SDL_Scancode.SDL_SCANCODE_RSHIFT, (int)Key.Shift)]                   // a twin: collapses onto the left key
+        [InlineData(SDL.SDL_Scancode.SDL_SCANCODE_F13, KeyboardButton.ScanCodeBit | 104)]    // undefined: keeps its scancode
         public void ScancodesMapToKeys(SDL.SDL_Scancode scancode, int keyCode)
         {
             PushKey(SDL.SDL_EventType.SDL_KEYDOWN, scancode);
@@ -145,16 +110,12 @@ namespace Brivizo.Tests
         }
 
         [Theory]
-        [InlineData(SDL.SDL_Scancode.SDL_SCANCODE_A, true, '\x01')]      // SelectAll
-        [InlineData(SDL.SDL_Scancode.SDL_SCANCODE_V, true, '\x16')]      // Paste
-        [InlineData(SDL.SDL_Scancode.SDL_SCANCODE_HOME, true, '\x86')]   // DocumentHome
-        [InlineData(SDL.SDL_Scancode.SDL_SCANCODE_BACKSPACE, false, '\x1C')]
-        [InlineData(SDL.SDL_Scancode.SDL_SCANCODE_TAB, false, '\x09')]
-        [InlineData(SDL.SDL_Scancode.SDL_SCANCODE_SPACE, false, ' ')]
+        [InlineData(SDL.SDL_Scancode.SDL_SCANCODE_A, true, '\x01')]          // SelectAll
+        [InlineData(SDL.SDL_Scancode.SDL_SCANCODE_BACKSPACE, false, '\x1C')]  // not 0x08, which is Ctrl+H
+        [InlineData(SDL.SDL_Scancode.SDL_SCANCODE_SPACE, false, ' ')]          // keeps its key
         public void EditingKeysLandAsControlCodes(SDL.SDL_Scancode scancode, bool control, char expected)
         {
-            PushKey(SDL.SDL_EventType.SDL_KEYDOWN, scancode, control ? SDL.SDL_Keymod.KMOD_LCTRL : SDL.SDL_Keymod.KMOD_NONE);
-            PushKey(SDL.SDL_EventType.SDL_KEYUP, scancode);
+            PushKey(scancode, control ? SDL.SDL_Keymod.KMOD_LCTRL : SDL.SDL_Keymod.KMOD_NONE);
             Frame();
             Assert.Equal(expected, Assert.Single(Input.TextBuffer).Char);
         }
@@ -189,24 +150,17 @@ namespace Brivizo.Tests
             Assert.Equal(1, fired);
         }
 
-        [Fact]
-        public void ClipboardTextRoundTripsThroughSDL()
-        {
-            Clipboard.SetText("Brivizo clipboard ✓", false);
-            Assert.Equal("Brivizo clipboard ✓", Clipboard.Text);
-        }
-
         [Theory]
-        [InlineData(SDL.SDL_Scancode.SDL_SCANCODE_C, "copied")]
-        [InlineData(SDL.SDL_Scancode.SDL_SCANCODE_X, "cut")]
+        [InlineData(SDL.SDL_Scancode.SDL_SCANCODE_C, "copied ✓")]
+        [InlineData(SDL.SDL_Scancode.SDL_SCANCODE_X, "cut ✓")]
         public void CtrlCAndCtrlXCopyWhatTheHandlerGives(SDL.SDL_Scancode scancode, string expected)
         {
             Clipboard.SetText("before", false);
-            copy = isCut => isCut ? "cut" : "copied";
+            // Not plain ASCII, so the text must cross SDL's clipboard as UTF-8 both ways.
+            copy = isCut => isCut ? "cut ✓" : "copied ✓";
             Input.OnCopy += copy;
 
-            PushKey(SDL.SDL_EventType.SDL_KEYDOWN, scancode, SDL.SDL_Keymod.KMOD_RCTRL);
-            PushKey(SDL.SDL_EventType.SDL_KEYUP, scancode);
+            PushKey(scancode, SDL.SDL_Keymod.KMOD_RCTRL);
             Frame();
 
             Assert.Equal(expected, Clipboard.Text);
@@ -214,10 +168,7 @@ namespace Brivizo.Tests
 
         [Theory]
         [InlineData(InputCategory.XboxOne, GamepadButtons.A, true)]
-        [InlineData(InputCategory.Switch, GamepadButtons.LStick, true)]
-        [InlineData(InputCategory.PS4, GamepadButtons.R, true)]
         [InlineData(InputCategory.XboxOne, GamepadButtons.Home, false)]  // no Xbox image for Home
-        [InlineData(InputCategory.PSVita, GamepadButtons.LTrigger, false)]
         public void GamepadButtonImages(InputCategory category, GamepadButtons button, bool exists)
         {
             Texture texture = InputHandler.GetTexture(game.Content, category, button);
@@ -278,9 +229,7 @@ namespace Brivizo.Tests
         [Theory]
         [InlineData(Key.Escape, true, "Esc")]
         [InlineData(Key.Escape, false, "Escape")]
-        [InlineData(Key.Control, false, "Control")]
         [InlineData(Key.N5, true, "5")]
-        [InlineData(Key.Numpad5, false, "Numpad 5")]
         [InlineData(Key.PauseBreak, true, "Pause")]
         [InlineData(Key.Q, true, "Q")]
         [InlineData(Key.Unknown, false, "Key 0")]

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -12,6 +11,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Brivizo.DotNet.WebSockets;
 using Xunit;
+using static Brivizo.Tests.TestSupport;
 
 namespace Brivizo.Tests
 {
@@ -29,17 +29,6 @@ namespace Brivizo.Tests
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
             return port;
-        }
-
-        static void WaitFor(Func<bool> done, Action pump)
-        {
-            var clock = Stopwatch.StartNew();
-            while (!done())
-            {
-                Assert.True(clock.Elapsed < TimeSpan.FromSeconds(10), "timed out");
-                pump();
-                Thread.Sleep(2);
-            }
         }
 
         /// <summary>
@@ -86,7 +75,7 @@ namespace Brivizo.Tests
             request.OnFinish += (r, info) => finished = info;
             request.OnError += (r, info) => failed = info;
             send(request);
-            WaitFor(() => finished != null, HttpRequest.ProcessActiveRequests);
+            WaitUntil(() => finished != null, HttpRequest.ProcessActiveRequests);
             error = failed;
             return finished;
         }
@@ -187,7 +176,7 @@ namespace Brivizo.Tests
             // Sent before the connection is open: both wait for the handshake.
             socket.Send(new ClientMessage(ClientMessageType.Text, "héllo"));
             socket.Send(new ClientMessage(ClientMessageType.Binary, new byte[] { 1, 2, 250 }));
-            WaitFor(() => events.Messages.Count == 2 || events.Error != null, socket.Update);
+            WaitUntil(() => events.Messages.Count == 2 || events.Error != null, socket.Update);
 
             Assert.Null(events.Error);
             Assert.Equal(ClientMessageType.Text, events.Messages[0].Type);
@@ -196,7 +185,7 @@ namespace Brivizo.Tests
             Assert.Equal(new byte[] { 1, 2, 250 }, events.Messages[1].Binary);
 
             socket.Close(WSStatus.NormalClosure, "done");
-            WaitFor(() => events.Status != null || events.Error != null, socket.Update);
+            WaitUntil(() => events.Status != null || events.Error != null, socket.Update);
             Assert.Null(events.Error);
             Assert.Equal(WebSocketCloseStatus.NormalClosure, clientStatus);
             Assert.Equal(WSStatus.GoingAway, events.Status);
@@ -262,12 +251,12 @@ namespace Brivizo.Tests
 
             var socket = new ClientSocket(url);
             var events = new Events(socket);
-            WaitFor(() => events.Status != null || events.Error != null, socket.Update);
+            WaitUntil(() => events.Status != null || events.Error != null, socket.Update);
 
             Assert.Null(events.Error);
             Assert.Equal(WSStatus.NormalClosure, events.Status);
             Assert.Equal("bye", events.Reason);
-            WaitFor(() => closeEcho != null, () => { });
+            WaitUntil(() => closeEcho != null, () => { });
             Assert.Equal((int)OpCode.Pong, pongCode);
             Assert.Equal("hi", Encoding.ASCII.GetString(pong));
             Assert.Equal((int)OpCode.Close, closeCode);
@@ -292,7 +281,7 @@ namespace Brivizo.Tests
 
             var socket = new ClientSocket(url);
             var events = new Events(socket);
-            WaitFor(() => events.Error != null || events.Status != null, socket.Update);
+            WaitUntil(() => events.Error != null || events.Status != null, socket.Update);
 
             Assert.Null(events.Status);
             Assert.NotNull(events.Error);

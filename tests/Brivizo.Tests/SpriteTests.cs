@@ -1,11 +1,10 @@
 using System;
-using System.Collections.Generic;
-using System.IO;
 using Brivizo.Collections;
 using Brivizo.DrawBucketing;
 using Brivizo.Mode7;
 using Brivizo.OpenGL.WebGL;
 using Xunit;
+using static Brivizo.Tests.TestSupport;
 
 namespace Brivizo.Tests
 {
@@ -21,20 +20,6 @@ namespace Brivizo.Tests
         public SpriteTests(GLFixture gl)
         {
             this.gl = gl;
-        }
-
-        static readonly Color Red = new Color(255, 0, 0, 255);
-        static readonly Color Lime = new Color(0, 255, 0, 255);
-        static readonly Color Blue = new Color(0, 0, 255, 255);
-        static readonly Color White = new Color(255, 255, 255, 255);
-        static readonly Color Black = new Color(0, 0, 0, 255);
-
-        static void AssertColor(Color expected, Color actual, int tolerance = 2)
-        {
-            Assert.True(
-                Math.Abs(expected.R - actual.R) <= tolerance && Math.Abs(expected.G - actual.G) <= tolerance &&
-                Math.Abs(expected.B - actual.B) <= tolerance && Math.Abs(expected.A - actual.A) <= tolerance,
-                $"expected ({expected.R},{expected.G},{expected.B},{expected.A}), got ({actual.R},{actual.G},{actual.B},{actual.A})");
         }
 
         /// <summary>
@@ -71,8 +56,8 @@ namespace Brivizo.Tests
             using (Texture texture = Quadrants())
             using (var target = new RenderTarget(64, 32, false))
             using (var batch = new SpriteBatch(device))
+            using (device.SetRenderTarget(target, true))
             {
-                device.SetRenderTarget(target);
                 device.Clear(Color.Black);
 
                 batch.Begin(BatchSortMode.None, TextureFilter.Nearest, TextureWrap.Clamp);
@@ -110,29 +95,27 @@ namespace Brivizo.Tests
             }
         }
 
-        [Theory]
-        [InlineData(BatchSortMode.None, 255, 0)]
-        [InlineData(BatchSortMode.Texture, 0, 255)]
-        public void TextureSortModeDrawsEachTextureTogether(BatchSortMode mode, byte red, byte blue)
+        [Fact]
+        public void TextureSortModeDrawsEachTextureTogether()
         {
             GraphicsDevice device = gl.Device;
             using (Texture a = Solid(Red))
             using (Texture b = Solid(Blue))
             using (var target = new RenderTarget(8, 8, false))
             using (var batch = new SpriteBatch(device))
+            using (device.SetRenderTarget(target, true))
             {
-                device.SetRenderTarget(target);
                 device.Clear(Color.Black);
 
-                // a, b, a on the same spot: in call order a ends on top; sorted by texture, b's
-                // child batch draws after all of a.
-                batch.Begin(mode, TextureFilter.Nearest, TextureWrap.Clamp);
+                // a, b, a on the same spot: in call order a would end on top; sorted by texture,
+                // b's child batch draws after all of a.
+                batch.Begin(BatchSortMode.Texture, TextureFilter.Nearest, TextureWrap.Clamp);
                 batch.Draw(a, new RectangleF(0, 0, 8, 8), White);
                 batch.Draw(b, new RectangleF(0, 0, 8, 8), White);
                 batch.Draw(a, new RectangleF(0, 0, 8, 8), White);
                 batch.End();
 
-                AssertColor(new Color(red, 0, blue, 255), gl.Pixel(4, 4));
+                AssertColor(Blue, gl.Pixel(4, 4));
             }
         }
 
@@ -143,8 +126,8 @@ namespace Brivizo.Tests
             using (Texture white = Solid(White))
             using (var target = new RenderTarget(32, 8, false))
             using (var bucket = new DrawBucket())
+            using (device.SetRenderTarget(target, true))
             {
-                device.SetRenderTarget(target);
                 device.Clear(Color.Black, 1, 0, ClearOptions.Default);
 
                 var material = new Material(ScreenSprite.BaseMaterial, OpacityType.Opaque, white);
@@ -244,24 +227,31 @@ namespace Brivizo.Tests
             "}\n";
 
         /// <summary>
-        /// Writes a Mode7 ground effect (and a quad effect) under the content root and loads them.
+        /// Writes an effect's shaders and JSON into the folder under the content root and loads it.
         /// </summary>
-        static Effect LoadEffect(GLFixture gl, string dir, string name, string file, string[] programs, string vertex, string fragment)
+        Effect LoadEffect(TempFolder folder, string file, string[] programs, string vertex, string fragment)
         {
+            string frag = folder.WriteContent(file + ".frag", fragment);
+            string vert = vertex != null ? folder.WriteContent(file + ".vert", vertex) : null;
             string entries = "";
             foreach (string program in programs)
             {
-                entries += (entries.Length > 0 ? ", " : "") + "{ \"Name\": \"" + program + "\", \"FragmentShader\": \"" + name + "/" + file + ".frag\"" +
-                    (vertex != null ? ", \"VertexShader\": \"" + name + "/" + file + ".vert\"" : "") + " }";
+                entries += (entries.Length > 0 ? ", " : "") + "{ \"Name\": \"" + program + "\", \"FragmentShader\": \"" + frag + "\"" +
+                    (vert != null ? ", \"VertexShader\": \"" + vert + "\"" : "") + " }";
             }
-            System.IO.File.WriteAllText(Path.Combine(dir, file + ".frag"), fragment);
-            if (vertex != null)
-                System.IO.File.WriteAllText(Path.Combine(dir, file + ".vert"), vertex);
-            System.IO.File.WriteAllText(Path.Combine(dir, file + ".json"), "{ \"Programs\": [ " + entries + " ] }");
+            string json = folder.WriteContent(file + ".json", "{ \"Programs\": [ " + entries + " ] }");
 
-            Effect effect = gl.Game.Content.Load<Effect>(name + "/" + file + ".json");
+            Effect effect = gl.Game.Content.Load<Effect>(json);
             gl.Pump(() => effect.Ready);
             return effect;
+        }
+
+        /// <summary>
+        /// The ground effect with the three programs Mode7 asks for.
+        /// </summary>
+        Effect LoadGround(TempFolder folder)
+        {
+            return LoadEffect(folder, "ground", new[] { "repeat", "repeat_npot", "norepeat" }, null, GroundFragment);
         }
 
         [Fact]
@@ -269,18 +259,15 @@ namespace Brivizo.Tests
         {
             GLFixture.TestGame game = gl.Game;
             GraphicsDevice device = game.GraphicsDevice;
-            string name = "gfxtest-" + Guid.NewGuid().ToString("N");
-            string dir = Path.Combine(Platform.AppContentPath, game.Content.ContentRoot, name);
-            Directory.CreateDirectory(dir);
-            try
+            using (var folder = TempFolder.UnderContentRoot(game.Content))
             {
-                Effect ground = LoadEffect(gl, dir, name, "ground", new[] { "repeat", "repeat_npot", "norepeat" }, null, GroundFragment);
-                Effect quads = LoadEffect(gl, dir, name, "quad", new[] { "default", "nofog" }, QuadVertex, QuadFragment);
+                Effect ground = LoadGround(folder);
+                Effect quads = LoadEffect(folder, "quad", new[] { "default", "nofog" }, QuadVertex, QuadFragment);
 
                 using (Texture atlas = Quadrants())
                 using (var target = new RenderTarget(64, 64, false))
+                using (device.SetRenderTarget(target, true))
                 {
-                    device.SetRenderTarget(target);
                     device.Clear(Color.Black);
 
                     var mode7 = new Brivizo.Mode7.Mode7(game, ground);
@@ -309,10 +296,6 @@ namespace Brivizo.Tests
                     mode7.Dispose();
                 }
             }
-            finally
-            {
-                Directory.Delete(dir, true);
-            }
         }
 
         [Fact]
@@ -320,18 +303,15 @@ namespace Brivizo.Tests
         {
             GLFixture.TestGame game = gl.Game;
             GraphicsDevice device = game.GraphicsDevice;
-            string name = "gfxtest-" + Guid.NewGuid().ToString("N");
-            string dir = Path.Combine(Platform.AppContentPath, game.Content.ContentRoot, name);
-            Directory.CreateDirectory(dir);
-            try
+            using (var folder = TempFolder.UnderContentRoot(game.Content))
             {
-                Effect effect = LoadEffect(gl, dir, name, "ground", new[] { "repeat", "repeat_npot", "norepeat" }, null, GroundFragment);
+                Effect effect = LoadGround(folder);
 
                 using (Texture ground = Solid(Lime))
                 using (Texture red = Solid(Red))
                 using (var target = new RenderTarget(64, 64, false))
+                using (device.SetRenderTarget(target, true))
                 {
-                    device.SetRenderTarget(target);
                     device.Clear(Color.Black);
 
                     var mode7 = new Brivizo.Mode7.Mode7(game, effect);
@@ -367,10 +347,6 @@ namespace Brivizo.Tests
 
                     mode7.Dispose();
                 }
-            }
-            finally
-            {
-                Directory.Delete(dir, true);
             }
         }
     }

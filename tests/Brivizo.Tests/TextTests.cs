@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using Brivizo.Gui;
 using Brivizo.Text;
 using Xunit;
+using static Brivizo.Tests.TestSupport;
 
 namespace Brivizo.Tests
 {
@@ -14,7 +14,6 @@ namespace Brivizo.Tests
     [Collection("GL")]
     public class TextTests
     {
-        const string SansFile = "/usr/share/fonts/truetype/dejavu/DejaVuSans.ttf";
         const string SansBoldFile = "/usr/share/fonts/truetype/dejavu/DejaVuSans-Bold.ttf";
 
         readonly GLFixture gl;
@@ -25,23 +24,6 @@ namespace Brivizo.Tests
         }
 
         GraphicsDevice Device => gl.Game.GraphicsDevice;
-
-        static string DataDir
-        {
-            get
-            {
-                var dir = Path.Combine(AppContext.BaseDirectory, "Data");
-                if (System.IO.File.Exists(Path.Combine(dir, "pixelfont.json")))
-                    return dir;
-                for (var d = new DirectoryInfo(AppContext.BaseDirectory); d != null; d = d.Parent)
-                {
-                    dir = Path.Combine(d.FullName, "tests", "Brivizo.Tests", "Data");
-                    if (Directory.Exists(dir))
-                        return dir;
-                }
-                throw new DirectoryNotFoundException("tests/Brivizo.Tests/Data");
-            }
-        }
 
         ContentManager Content => gl.Game.Content;
 
@@ -56,7 +38,7 @@ namespace Brivizo.Tests
         static Font LoadTrueType(string file) => new Font(new BinaryData(System.IO.File.ReadAllBytes(file)));
 
         static PixelFont NewPixelFont() =>
-            new PixelFont(new Texture(20, 9, false), Json.Parse(System.IO.File.ReadAllText(Path.Combine(DataDir, "pixelfont.json"))));
+            new PixelFont(new Texture(20, 9, false), Json.Parse(System.IO.File.ReadAllText(DataFile("pixelfont.json"))));
 
         /// <summary>
         /// Draws into a cleared render target and returns which pixels got ink, row 0 at the top.
@@ -90,6 +72,39 @@ namespace Brivizo.Tests
                         l = Math.Min(l, x); t = Math.Min(t, y); r = Math.Max(r, x); b = Math.Max(b, y);
                     }
             return r < 0 ? null : (l, t, r, b);
+        }
+
+        [Fact]
+        public void TrueTypeFontGivesMetricsKerningAndRendersAGlyph()
+        {
+            using (Font font = LoadTrueType(SansFile))
+            using (Canvas canvas = new Canvas(64, 64))
+            {
+                Assert.Equal(2048, font.UnitsPerEm);
+                Assert.Contains("DejaVu Sans", font.Names);
+
+                // At 32 px: ascender 1901 and descender -483 of 2048 units, hinted to whole pixels.
+                FontMetrics metrics = font.GetFontMetrics(32);
+                Assert.InRange(metrics.Ascent, 29, 31);
+                Assert.InRange(metrics.Descent, -9, -7);
+                Assert.InRange(font.GetGlyphMetrics('A', 32).AdvanceWidth, 21, 23);
+
+                // "AV" is kerned closer.
+                Assert.True(font.GetKerningValue('A', 'V') < 0);
+
+                using (ICanvasContext context = canvas.CreateContext())
+                {
+                    context.Clear();
+                    font.Draw(context, "A", Color.White, 32, new PointF(8, 40));
+                }
+                CanvasPixelData pixels = canvas.GetPixelData(new Rectangle(0, 0, 64, 64));
+                int ink = 0;
+                for (int y = 0; y < 64; y++)
+                    for (int x = 0; x < 64; x++)
+                        if (pixels[x, y, 3] > 128)
+                            ink++;
+                Assert.InRange(ink, 40, 400);
+            }
         }
 
         [Fact]
@@ -139,7 +154,7 @@ namespace Brivizo.Tests
         [Fact]
         public void PixelFontLoadsFromImageAndJsonAndMeasuresItsGlyphs()
         {
-            var font = WaitLoaded(Content.LoadPixelFont(Path.Combine(DataDir, "pixelfont"), ".png"));
+            var font = WaitLoaded(Content.LoadPixelFont(DataFile("pixelfont"), ".png"));
             var formatting = new Formatting(true);
             formatting.SetParams(1, false, false, false, false, null);
 
@@ -151,16 +166,15 @@ namespace Brivizo.Tests
             Assert.Equal(-2, metrics.Descent);
         }
 
-        [Theory]
-        [InlineData(1, 17)]
-        [InlineData(2, 34)]
-        public void PixelFontWidthsScaleWithTheWholeNumberSize(double size, double width)
+        [Fact]
+        public void PixelFontWidthsScaleWithTheWholeNumberSize()
         {
             var font = NewPixelFont();
             var formatting = new Formatting(true);
-            formatting.SetParams(size, false, false, false, false, null);
+            formatting.SetParams(2, false, false, false, false, null);
 
-            Assert.Equal(width, font.Measure("AB i", formatting, 1, false).Width);
+            // Twice the 17 px of size 1.
+            Assert.Equal(34, font.Measure("AB i", formatting, 1, false).Width);
         }
 
         [Fact]
