@@ -203,7 +203,7 @@ namespace Brivizo.Gui {
 		protected virtual void BeginBatch(SpriteFontBatch batch, double scale) {
 			// Unscaled text uses nearest filtering so glyphs stay pixel-sharp. Scaled text is
 			// filtered linearly.
-			batch.Begin(false, BatchSortMode.None, scale == 1.0? TextureFilter.Nearest : TextureFilter.Linear, TextureWrap.Repeat);
+			batch.Begin(Manager.Compressed, BatchSortMode.None, scale == 1.0? TextureFilter.Nearest : TextureFilter.Linear, TextureWrap.Repeat);
 		}
 
 		Dictionary<uint, Dictionary<int, SpriteFontGlyph>> GetGlyphDictionary(double size) {

@@ -365,7 +365,7 @@ namespace Brivizo {
 			};
 			str.WordWrap();
 
-			str.Draw(new Vector2(area.Left, area.Top), HdrColor.White, stroke, (HdrColor)(strokeColor ?? color), null, null, new TextAlign(hAlign, vAlign), visibleStartIndex, (visibleEndIndex < 0 ? text.Length : visibleEndIndex));
+			str.Draw(new Vector2(area.Left, area.Top), HdrColor.White, stroke, (HdrColor)(strokeColor ?? color), null, null, new TextAlign(hAlign, vAlign), visibleStartIndex, (visibleEndIndex < 0 ? text.Length : visibleEndIndex) - visibleStartIndex);
 		}
 
 		public void DrawAligned(string text, int x, int y, Color color, HAlign hAlign, VAlign vAlign, int size = 1, bool allowMarkup = false, int visibleStartIndex = 0, int visibleEndIndex = -1, bool stroke = true, Color? strokeColor = null) {

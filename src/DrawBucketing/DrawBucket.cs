@@ -356,6 +356,8 @@ namespace Brivizo.DrawBucketing
 							break;
 						}
 					}
+					// A batch that ended inside a merged run still draws that run.
+					if (indexCount > 0) bucket.drawCalls.Add(new BucketBatchCall(offset, indexCount, i - 1));
 
 					this.current = new BucketBatch(bucket.vertexData, indexData, bucket.drawCalls);
 

@@ -366,7 +366,7 @@ namespace Brivizo.Gui {
 		public bool Italic { get { return wrapped.Italic; } set { wrapped.Italic = value; } }
 
 		[GenerateDocs]
-		public bool Kerning { get; set; }
+		public bool Kerning { get { return wrapped != null && wrapped.Kerning; } set { wrapped.Kerning = value; } }
 
 		[GenerateDocs]
 		public bool AllowMarkup { get { return wrapped.AllowMarkup; } set { wrapped.AllowMarkup = value; } }

@@ -524,7 +524,8 @@ namespace Brivizo.Mode7 {
 		}
 
 		/// <summary>
-		/// Draw sets this effect's parameters every frame, so it must be set before the first Draw.
+		/// Draw sets this effect's parameters every frame that has quads, so it must be set before
+		/// the first Draw with quads.
 		/// It needs the default and nofog programs.
 		/// </summary>
 		public void SetQuadEffect(Effect effect) {

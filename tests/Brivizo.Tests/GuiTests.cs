@@ -147,6 +147,21 @@ namespace Brivizo.Tests
         }
 
         [Fact]
+        public void AKerningLabelSetsItsTextTighter()
+        {
+            var manager = StartStatic();
+            var screen = manager.Instance.Screen;
+            var kerned = new Label(screen) { Font = "GuiTestSans", FontSize = 30, Text = "AVAVAV", Kerning = true };
+            var plain = new Label(screen) { Font = "GuiTestSans", FontSize = 30, Text = "AVAVAV", Y = 40 };
+            screen.AddChild("kerned", kerned);
+            screen.AddChild("plain", plain);
+            Frame(manager);
+
+            // Auto-sized around the text: "AV" pairs kern closer.
+            Assert.True(kerned.Width < plain.Width, $"kerned {kerned.Width}, plain {plain.Width}");
+        }
+
+        [Fact]
         public void ClickFocusesTheTextBoxWhichTakesTypedAndPastedTextAndUndoes()
         {
             var manager = StartStatic();

@@ -153,6 +153,33 @@ namespace Brivizo.Tests
             }
         }
 
+        [Fact]
+        public void DrawBucketDrawsTheMergedRunOfABatchThatEndsOnTheIndexRange()
+        {
+            GraphicsDevice device = gl.Device;
+            using (Texture white = Solid(White))
+            using (var target = new RenderTarget(16, 8, false))
+            using (var bucket = new DrawBucket())
+            using (device.SetRenderTarget(target, true))
+            {
+                device.Clear(Color.Black, 1, 0, ClearOptions.Default);
+
+                // 16-bit indices reach 65536 vertices, 16384 sprites: the 16385th, farther back,
+                // starts a second batch. All share one material, so they merge into one run.
+                var material = new Material(ScreenSprite.BaseMaterial, OpacityType.Opaque, white);
+                for (int i = 0; i < 16384; i++)
+                    bucket.Add(ScreenSprite.Draw(material, new RectangleF(0, 0, 8, 8), new HdrColor(255, 0, 0, 255), depth: 0.2));
+                bucket.Add(ScreenSprite.Draw(material, new RectangleF(8, 0, 8, 8), new HdrColor(0, 0, 255, 255), depth: 0.9));
+
+                bucket.Sort();
+                bucket.Draw();
+
+                Assert.Equal(2, bucket.BatchCount);
+                AssertColor(Red, gl.Pixel(4, 4));
+                AssertColor(Blue, gl.Pixel(12, 4));
+            }
+        }
+
         /// <summary>
         /// An entity that draws a 4x4 red square centred on its projected position.
         /// </summary>

@@ -152,6 +152,22 @@ namespace Brivizo.Tests
         }
 
         [Fact]
+        public void MultiFontOnACompressedAtlasDrawsTheSameInk()
+        {
+            var font = LoadSpriteFont(SansFile);
+            var formatting = new Formatting(true);
+            formatting.SetParams(24, false, false, false, true, null);
+            var plain = new MultiFont(new SpriteFontManager(Device, 512, 512, false), new FontCollection(font, null, null, null));
+            var compressed = new MultiFont(new SpriteFontManager(Device, 512, 512, true), new FontCollection(font, null, null, null));
+
+            var expected = Ink(Render(160, 64, () => plain.Draw("Hello", 0, 5, formatting, 1, 20, 40, HdrColor.White, HdrColor.White)));
+            var actual = Ink(Render(160, 64, () => compressed.Draw("Hello", 0, 5, formatting, 1, 20, 40, HdrColor.White, HdrColor.White)));
+
+            Assert.NotNull(expected);
+            Assert.Equal(expected, actual);
+        }
+
+        [Fact]
         public void PixelFontLoadsFromImageAndJsonAndMeasuresItsGlyphs()
         {
             var font = WaitLoaded(Content.LoadPixelFont(DataFile("pixelfont"), ".png"));
@@ -164,6 +180,20 @@ namespace Brivizo.Tests
             var metrics = font.GetFontMetrics(formatting, 1);
             Assert.Equal(7, metrics.Ascent);
             Assert.Equal(-2, metrics.Descent);
+        }
+
+        [Fact]
+        public void PixelFontDrawIntoShowsOnlyTheVisibleRange()
+        {
+            var font = WaitLoaded(Content.LoadPixelFont(DataFile("pixelfont"), ".png"));
+
+            // Characters 2 up to 3: the third A alone. In the top-left of the area the baseline
+            // is at the ascent, 7.
+            var drawn = Ink(Render(64, 32, () => font.Draw("AAAA", 0, 7, Color.White, 1, false, 2, 3)));
+            var into = Ink(Render(64, 32, () => font.DrawInto("AAAA", new Rectangle(0, 0, 64, 32), Color.White, HAlign.Left, VAlign.Top, 1, false, 2, 3)));
+
+            Assert.Equal((12, 0, 16, 6), drawn);
+            Assert.Equal(drawn, into);
         }
 
         [Fact]
