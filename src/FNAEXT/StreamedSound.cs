@@ -101,6 +101,7 @@ namespace Brivizo.FNAEXT
 			{
 				CreateStream(loop);
 			}
+			stream.IsLooped = loop;
 			stream.LoopPoint = LoopTo;
 			stream.Play();
 			Manager.AddInstance(this);

@@ -176,6 +176,25 @@ namespace Brivizo.Tests
         }
 
         [Fact]
+        public void MusicWhoseDurationWasReadLoopsWhenPlayedLooping()
+        {
+            var manager = new AudioManager(audio);
+            Music music = Load(() => content.LoadMusic("tone", manager));
+            music.Play();
+            music.Stop();
+            // Read while stopped, Duration opens a stream that the next Play reuses.
+            AssertNear(ToneLength, music.Duration);
+
+            var clock = Stopwatch.StartNew();
+            music.Play(1.0, loop: true);
+            Assert.True(music.Loops);
+            RunAudio(clock, TimeSpan.FromSeconds(1.3));
+            Assert.Equal(AudioState.Playing, music.State);
+
+            music.Stop();
+        }
+
+        [Fact]
         public void ManagerPastItsVoiceCapStopsTheOldestAndVolumesMultiply()
         {
             var manager = new AudioManager(audio, 2);

@@ -35,6 +35,7 @@ namespace Brivizo.Tests
             public readonly List<TimeSpan> StepElapsed = new List<TimeSpan>();
             public int CloseAfter = 3;
             public Action<RecordingGame, int> OnUpdate;
+            public uint WindowId;
             int frames;
 
             public RecordingGame() : base(320, 240) { }
@@ -53,6 +54,8 @@ namespace Brivizo.Tests
             {
                 Calls.Add("Update");
                 UpdateElapsed.Add(elapsed);
+                // The game's GL context is current on its own window during the frame.
+                WindowId = SDL.SDL_GetWindowID(SDL.SDL_GL_GetCurrentWindow());
                 frames++;
                 OnUpdate?.Invoke(this, frames);
                 if (frames == CloseAfter)
@@ -92,6 +95,9 @@ namespace Brivizo.Tests
                 .Concat(new[] { "Exit", "Dispose" });
             Assert.Equal(expected, game.Calls);
             Assert.True(game.Closed);
+            // Disposing the container closes its window.
+            Assert.NotEqual(0u, game.WindowId);
+            Assert.Equal(IntPtr.Zero, SDL.SDL_GetWindowFromID(game.WindowId));
 
             if (fixedStep)
             {

@@ -169,10 +169,19 @@ namespace Brivizo.Tests
         [Theory]
         [InlineData(InputCategory.XboxOne, GamepadButtons.A, true)]
         [InlineData(InputCategory.XboxOne, GamepadButtons.Home, false)]  // no Xbox image for Home
+        [InlineData(InputCategory.Switch, GamepadButtons.LStick, true)]
+        [InlineData(InputCategory.PSVita, GamepadButtons.R, true)]
         public void GamepadButtonImages(InputCategory category, GamepadButtons button, bool exists)
         {
             Texture texture = InputHandler.GetTexture(game.Content, category, button);
             Assert.Equal(exists, texture != null);
+        }
+
+        [Fact]
+        public void TheRButtonImageIsNotTheRTriggers()
+        {
+            Assert.NotSame(InputHandler.GetTexture(game.Content, InputCategory.PS4, GamepadButtons.RTrigger),
+                InputHandler.GetTexture(game.Content, InputCategory.PS4, GamepadButtons.R));
         }
 
         [Fact]
