@@ -423,12 +423,11 @@ namespace Brivizo
 
         private static void CompileArgs_OnBeginInclude(StringBuilder str, UniPrep.CompileArgs args, int currentLine, int prevFile)
         {
-            // The shaders are GLSL 1.x (#version 100/120), where the line after "#line N" is N + 1.
-            str.AppendLine(string.Format("#line {0} {1}", currentLine - 1, args.CurrentFile));
+            str.AppendLine(string.Format("#line {0} {1}", currentLine, args.CurrentFile));
         }
         private static void CompileArgs_OnEndInclude(StringBuilder str, UniPrep.CompileArgs args, int currentLine)
         {
-            str.AppendLine(string.Format("#line {0} {1}", currentLine - 1, args.CurrentFile));
+            str.AppendLine(string.Format("#line {0} {1}", currentLine, args.CurrentFile));
         }
 
         public static string GetFullSource(ContentManager content, string source, string filename, 

@@ -55,14 +55,15 @@ namespace UniPrep
                     index = args.Files.Count - 1;
                 }
                 args.CurrentFile = index;
-                args.BeginInclude(output, 1, prevFile);
+                // The line number given is the last line already read of the file that follows:
+                // none of the included file yet, then the #include line (line i + 1) of this one.
+                args.BeginInclude(output, 0, prevFile);
                 Process(text ?? "", args, output);
                 // The included text may end without a newline; the including file goes on on a new line.
                 if (output.Length > 0 && output[output.Length - 1] != '\n')
                     output.Append('\n');
                 args.CurrentFile = prevFile;
-                // Lines are numbered from 1, so the line after the #include on line i + 1 is i + 2.
-                args.EndInclude(output, i + 2);
+                args.EndInclude(output, i + 1);
             }
         }
 
