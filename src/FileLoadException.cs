@@ -8,24 +8,24 @@ using System;
 /// </summary>
 public class FileLoadException : Exception
 {
-    public FileLoadException(string path, bool isFileMissing)
+    public FileLoadException(string path, bool fileNotFound)
     {
         this.Path = path;
-        this.FileNotFound = isFileMissing;
+        this.FileNotFound = fileNotFound;
     }
 
-    public FileLoadException(string path, bool isFileMissing, string message)
+    public FileLoadException(string path, bool fileNotFound, string message)
         : base(message)
     {
         this.Path = path;
-        this.FileNotFound = isFileMissing;
+        this.FileNotFound = fileNotFound;
     }
 
-    public FileLoadException(string path, bool isFileMissing, string message, Exception innerException)
+    public FileLoadException(string path, bool fileNotFound, string message, Exception innerException)
         : base(message, innerException)
     {
         this.Path = path;
-        this.FileNotFound = isFileMissing;
+        this.FileNotFound = fileNotFound;
     }
 
     public string Path { get; private set; }

@@ -150,7 +150,7 @@ namespace Brivizo.Video
             file += ".ogv";
             if (!File.Exists(file))
             {
-                throw new FileLoadException(file, isFileMissing: true, "Can't open video file '" + file + "': file not found");
+                throw new FileLoadException(file, fileNotFound: true, "Can't open video file '" + file + "': file not found");
             }
 
             if (Theorafile.tf_fopen(file, out video) < 0)
