@@ -407,11 +407,11 @@ namespace Brivizo
                     string.Format("Couldn't resolve included file '{0}' inside shader '{1}'", includeFile, filename));
             };
 
-            // With no filename the main file is named _internal_file, under the content root when
-            // content is given.
+            // With no filename the main file is named _internal_file, under the content root's full
+            // path (as ShaderInclude builds FullPath) when content is given.
             string internalFile = "_internal_file";
             if (content != null)
-                internalFile = Platform.CombinePaths(content.ContentRoot, internalFile);
+                internalFile = Platform.CombinePaths(Platform.CombinePaths(Platform.AppContentPath, content.ContentRoot), internalFile);
             preArgs.Files.Add(filename ?? internalFile);
 
             // Index 0 is the main file added above; GetGlErrorLocation maps a compiler-reported
@@ -592,11 +592,9 @@ namespace Brivizo
         public static Shader Compile(ContentManager content, string source, ShaderType type, string filename, List<ShaderInclude> includes, params string[] defines)
         {
             Shader shader = new Shader();
-            // filename is kept only as sourceFile: the compile below passes no filename, so
-            // preprocessing and error locations use the internal name.
             shader.sourceFile = filename;
 
-            CompileInto(content, source, type, shader, includes, defines);
+            CompileInto(content, source, type, shader, filename, includes, defines);
 
             return shader;
         }

@@ -79,12 +79,12 @@ namespace Brivizo.FNAEXT
             // Opacity is expected in 0..1 and is floored, so 0.5 gives 127. The byte cast does not
             // clamp values outside that range.
             byte opac = (byte)Math.Floor(opacity * 255f);
-            SDL_SetSurfaceAlphaMod(surface, opac);
+            SDL_SetSurfaceAlphaMod(sourceBitmap, opac);
             SDL_BlitSurface(sourceBitmap, ref sourceSDL, surface, ref destSDL);
-            // Restores full alpha mod so later blits that use this surface are not left faded.
+            // Restores full alpha mod so later blits from the source are not left faded.
             // When opacity was already 255 there is nothing to undo.
             if (opac != 255)
-                SDL_SetSurfaceAlphaMod(surface, 255);
+                SDL_SetSurfaceAlphaMod(sourceBitmap, 255);
         }
         public void Draw(Canvas source, Point destination, float opacity)
         {
@@ -97,10 +97,10 @@ namespace Brivizo.FNAEXT
             var destSDL = destRect.ToSDL2Rect();
 
             byte opac = (byte)Math.Floor(opacity * 255f);
-            SDL_SetSurfaceAlphaMod(surface, opac);
+            SDL_SetSurfaceAlphaMod(sourceBitmap, opac);
             SDL_BlitScaled(sourceBitmap, ref sourceSDL, surface, ref destSDL);
             if (opac != 255)
-                SDL_SetSurfaceAlphaMod(surface, 255);
+                SDL_SetSurfaceAlphaMod(sourceBitmap, 255);
         }
         public void Draw(Canvas source, Rectangle destRect, float opacity)
         {

@@ -171,7 +171,7 @@ namespace Brivizo.Targa
 							x = xStart;
 							yStart += yStep;
 						}
-						if (EndOfData(data, pixelData, yStart, origin))
+						if (yStart < 0 || yStart >= pixelData.Height)
 						{
 							return;
 						}

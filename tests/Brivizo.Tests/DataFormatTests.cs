@@ -94,12 +94,12 @@ namespace Brivizo.Tests
 
         static CanvasPixelData Pattern(int width, bool alpha)
         {
-            // Row 0: one long run (longer than a 128-pixel packet) then a change; row 1: no two
+            // Row 0 (written last): a full 128-pixel run, then a run of three that ends the file; row 1: no two
             // neighbours alike (raw packets over 128); row 2: pairs.
             var pixels = new CanvasPixelData(width, 3);
             for (int x = 0; x < width; x++)
             {
-                pixels.SetPixel(x, 0, x < width - 1 ? 10 : 20, 30, 40, alpha ? 128 : 255);
+                pixels.SetPixel(x, 0, x < width - 3 ? 10 : 20, 30, 40, alpha ? 128 : 255);
                 pixels.SetPixel(x, 1, x % 256, (x * 7) % 256, 255 - x % 256, alpha ? x % 256 : 255);
                 pixels.SetPixel(x, 2, x / 2 % 2 * 200, 50, 60, 255);
             }

@@ -169,6 +169,30 @@ namespace Brivizo.Tests
             }
         }
 
+        [Fact]
+        public void CanvasDrawWithOpacityBlendsOverWhatIsThere()
+        {
+            var redPixels = new CanvasPixelData(2, 1);
+            redPixels.SetPixel(0, 0, Red);
+            redPixels.SetPixel(1, 0, Red);
+            var whitePixels = new CanvasPixelData(1, 1);
+            whitePixels.SetPixel(0, 0, White);
+
+            using (var canvas = new Canvas(redPixels))
+            using (var white = new Canvas(whitePixels))
+            {
+                using (var context = (Brivizo.FNAEXT.CanvasContext)canvas.CreateContext())
+                {
+                    context.Draw(white, new Point(0, 0), 0.5f);
+                    context.Draw(white, new Rectangle(1, 0, 1, 1), 0.5f);
+                }
+
+                CanvasPixelData pixels = canvas.GetPixelData();
+                AssertColor(new Color(255, 127, 127, 255), pixels.GetPixel(0, 0));
+                AssertColor(new Color(255, 127, 127, 255), pixels.GetPixel(1, 0));
+            }
+        }
+
         const string TintInclude =
             "#include \"tintuniform.glsl\"\n" +
             "vec4 tinted(vec4 c) { return c * tint; }\n";
@@ -187,23 +211,22 @@ namespace Brivizo.Tests
             "#endif\n" +
             "}\n";
 
-        [Fact]
-        public void EffectFromJsonCompilesIncludeLinksAndTakesUniform()
+        /// <summary>
+        /// Writes tint.frag with its includes (tint.glsl includes tintuniform.glsl in turn) and
+        /// an Effect JSON whose one program uses it; returns the JSON's content name.
+        /// </summary>
+        string WriteTintEffect(string name, string defines)
         {
-            // tint.glsl includes tintuniform.glsl in turn.
             folder.WriteContent("tintuniform.glsl", "uniform vec4 tint;\n");
             folder.WriteContent("tint.glsl", TintInclude);
             string frag = folder.WriteContent("tint.frag", TintFragment);
             // No vertex shader named: the built-in batch vertex shader is used.
-            string json = folder.WriteContent("tint.json",
-                "{ \"Programs\": [ { \"Name\": \"tint\", \"FragmentShader\": \"" + frag + "\", \"FragmentDefines\": [ \"TINTED\" ] } ] }");
+            return folder.WriteContent(name + ".json",
+                "{ \"Programs\": [ { \"Name\": \"" + name + "\", \"FragmentShader\": \"" + frag + "\"" + defines + " } ] }");
+        }
 
-            Effect effect = content.Load<Effect>(json);
-            gl.Pump(() => effect.Ready, content);
-            Assert.True(effect.Programs.HasProgram("tint"));
-
-            effect["tint"].SetValue(new Vector4(0, 1, 0, 1));
-
+        Color DrawnWith(Effect effect)
+        {
             GraphicsDevice device = gl.Device;
             using (var target = new RenderTarget(8, 8, false))
             using (var batch = new SpriteBatch(device))
@@ -211,11 +234,35 @@ namespace Brivizo.Tests
             {
                 device.Clear(Color.Black);
                 batch.Begin(BatchSortMode.None, TextureFilter.Linear, TextureWrap.Repeat, effect);
-                batch.DrawRectangle(new RectangleF(0, 0, 8, 8), new Color(255, 255, 255, 255));
+                batch.DrawRectangle(new RectangleF(0, 0, 8, 8), White);
                 batch.End();
-
-                AssertColor(Lime, gl.Pixel(4, 4));
+                return gl.Pixel(4, 4);
             }
+        }
+
+        [Fact]
+        public void EffectFromJsonCompilesIncludeLinksAndTakesUniform()
+        {
+            Effect effect = content.Load<Effect>(WriteTintEffect("tint", ", \"FragmentDefines\": [ \"TINTED\" ]"));
+            gl.Pump(() => effect.Ready, content);
+            Assert.True(effect.Programs.HasProgram("tint"));
+
+            effect["tint"].SetValue(new Vector4(0, 1, 0, 1));
+
+            AssertColor(Lime, DrawnWith(effect));
+        }
+
+        [Fact]
+        public void SecondEffectOnALoadedShaderWithIncludesRecompilesIt()
+        {
+            Effect tinted = content.Load<Effect>(WriteTintEffect("tint", ", \"FragmentDefines\": [ \"TINTED\" ]"));
+            gl.Pump(() => tinted.Ready, content);
+
+            // The shader file is cached now, so this Effect gets it through Recompile.
+            Effect plain = content.Load<Effect>(WriteTintEffect("plain", ""));
+            gl.Pump(() => plain.Ready, content);
+
+            AssertColor(new Color(255, 0, 255, 255), DrawnWith(plain));
         }
 
         [Fact]
