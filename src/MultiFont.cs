@@ -333,13 +333,13 @@ namespace Brivizo.Gui {
 								var g = GetGlyph(batch, (uint)(c), backup, scale);
 								if(g != null) {
 									// Draw glyph
-									var w = g.Metrics.AdvanceWidth;
+									var w = g.Metrics.AdvanceWidth * scale;
 
 									// Do kerning
 									if(backup.Kerning && e.Next > 0) {
 										var kern = GetKerning(c, e.Next, backup, scale);
 										if(kern != 0)
-											w += kern * scale;
+											w += kern;
 									}
 
 									// Gradient colors
@@ -367,14 +367,14 @@ namespace Brivizo.Gui {
 							}
 							else {
 								// Selection
-								var w = GetGlyphMetrics(c, backup, scale).AdvanceWidth;
+								var w = GetGlyphMetrics(c, backup, scale).AdvanceWidth * scale;
 								if(backup.Kerning && e.Next > 0) {
 									var kern = GetKerning(c, e.Next, backup, scale);
 									if(kern != 0)
 										w += kern;
 								}
 								if(e.Index >= selection.Start && e.Index < selection.End) {
-									var rect = new RectangleF(X, oy - strokeMetrics.Ascent * scale, w*scale, strokeMetrics.Linespace * scale);
+									var rect = new RectangleF(X, oy - strokeMetrics.Ascent * scale, w, strokeMetrics.Linespace * scale);
 									if(e.Index >= visibleStartIndex && e.Index < visibleEndIndex)
 										batch.DrawRectangle(rect, selectionColor.Value);
 								}

@@ -14,7 +14,8 @@ namespace Brivizo.Gui
         private Color? defaultColor;
 
         /// <summary>
-        /// With <paramref name="allowFormatting"/> false, markup tags leave the style unchanged.
+        /// With <paramref name="allowFormatting"/> false, style tags (bold, italic, underline, size)
+        /// leave the style unchanged; colour tags and the reset tag still apply.
         /// </summary>
         public Formatting(bool allowFormatting)
         {
@@ -53,7 +54,7 @@ namespace Brivizo.Gui
         /// </summary>
         public void ApplyMarkup(MarkupTag tag)
         {
-            if (!allowFormatting || tag == null)
+            if (tag == null || (!allowFormatting && !tag.IsColor && !tag.ResetAll))
                 return;
             switch (tag.Name)
             {

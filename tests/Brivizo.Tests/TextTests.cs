@@ -168,6 +168,25 @@ namespace Brivizo.Tests
         }
 
         [Fact]
+        public void MultiFontDrawnAtScaleTwoIsAsWideAsItsMeasure()
+        {
+            var font = new MultiFont(Device.DefaultFontManager, new FontCollection(LoadSpriteFont(SansFile), null, null, null));
+            var formatting = new Formatting(true);
+            formatting.SetParams(24, false, false, false, true, null);
+            double width = font.Measure("Hello", 0, 5, formatting.Clone(), 2, true).Width;
+
+            var glyphs = Ink(Render(300, 100, () => font.Draw("Hello", 0, 5, formatting, 2, 10, 70, HdrColor.White, HdrColor.White))).Value;
+            // With clear text, the selection boxes of all five characters make one box from the pen start.
+            var clear = new HdrColor(0, 0, 0, 0);
+            var selected = Ink(Render(300, 100, () => font.Draw("Hello", 0, 5, formatting, 2, 10, 70, clear, clear,
+                selection: new TextSelection("Hello", 0, 5), selectionColor: White))).Value;
+
+            Assert.InRange(glyphs.R - glyphs.L, width - 14, width);
+            Assert.Equal(10, selected.L);
+            Assert.InRange(selected.R, 10 + width - 2, 10 + width);
+        }
+
+        [Fact]
         public void PixelFontLoadsFromImageAndJsonAndMeasuresItsGlyphs()
         {
             var font = WaitLoaded(Content.LoadPixelFont(DataFile("pixelfont"), ".png"));
@@ -194,6 +213,32 @@ namespace Brivizo.Tests
 
             Assert.Equal((12, 0, 16, 6), drawn);
             Assert.Equal(drawn, into);
+        }
+
+        [Fact]
+        public void PixelFontDrawWithMarkupColoursTheTaggedPart()
+        {
+            var font = WaitLoaded(Content.LoadPixelFont(DataFile("pixelfont"), ".png"));
+            using var target = new RenderTarget(16, 16, false);
+            using (Device.SetRenderTarget(target, true))
+            {
+                Device.Clear(new Color(0, 0, 0, 0));
+                font.Draw("A\x6[color=#00FF00]B", 0, 7, Color.White, allowMarkup: true, stroke: false);
+
+                // A takes x 0 to 4, B x 6 to 9; rows 0 to 6 above the baseline.
+                var pixels = gl.ReadPixels(0, 0, 16, 16, 16);
+                Color brightest(int from, int to)
+                {
+                    Color best = new Color(0, 0, 0, 0);
+                    for (int y = 0; y < 7; y++)
+                        for (int x = from; x < to; x++)
+                            if (pixels[(y * 16 + x) * 4 + 3] > best.A)
+                                best = new Color(pixels[(y * 16 + x) * 4], pixels[(y * 16 + x) * 4 + 1], pixels[(y * 16 + x) * 4 + 2], pixels[(y * 16 + x) * 4 + 3]);
+                    return best;
+                }
+                AssertColor(White, brightest(0, 5));
+                AssertColor(Lime, brightest(6, 10));
+            }
         }
 
         [Fact]
