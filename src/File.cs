@@ -335,8 +335,8 @@ namespace Brivizo
 				}
 			}
 
-			// The result is registered before the file is queued. A missing file fails the result
-			// through the queue, so it reaches onError like any other load error.
+			// The result is registered before the file is queued. The existence check inside the
+			// Load* helpers throws to the caller of Load, not through onError.
 			FileResult<T> res = new FileResult<T>(c, type, location, name, onLoad, onError);
 			loadingList.Add(res);
 
@@ -647,21 +647,21 @@ namespace Brivizo
 
 		private static void LoadCanvas<T>(FileResult<T> res, string location, FileLoadedDelegate onLoad, string name = null) where T : class, IFileResult
 		{
-			if (!CheckExistsFile(location, res)) return;
+			CheckExistsFile(location);
 
 			QueueItem(LoadImage, res);
 		}
 
 		private static void LoadBinary<T>(FileResult<T> res, string location, FileLoadedDelegate onLoad, string name = null) where T : class, IFileResult
 		{
-			if (!CheckExistsFile(location, res)) return;
+			CheckExistsFile(location);
 			
 			QueueItem(LoadBytes, res);
 		}
 
 		private static void LoadText<T>(FileResult<T> res, string location, FileLoadedDelegate onLoad, string name = null) where T : class, IFileResult
 		{
-			if (!CheckExistsFile(location, res)) return;
+			CheckExistsFile(location);
 
 			QueueItem(LoadString, res);
 		}
@@ -670,39 +670,36 @@ namespace Brivizo
 		{
 			// Sound and music are stored without their extension. AudioContext.AudioExtension is
 			// appended both here and when reading.
-			if (!CheckExistsFile(location + AudioContext.AudioExtension, res)) return;
+			CheckExistsFile(location + AudioContext.AudioExtension);
 
 			QueueItem(LoadSound, res);
 		}
 
 		private static void LoadMusic<T>(FileResult<T> res, string location, FileLoadedDelegate onLoad, string name = null) where T : class, IFileResult
 		{
-			if (!CheckExistsFile(location + AudioContext.AudioExtension, res)) return;
+			CheckExistsFile(location + AudioContext.AudioExtension);
 
 			QueueItem(LoadMusic, res);
 		}
 
 		private static void LoadGif<T>(FileResult<T> res, string location, FileLoadedDelegate onLoad, string name = null) where T : class, IFileResult
 		{
-			if (!CheckExistsFile(location, res)) return;
+			CheckExistsFile(location);
 
 			QueueItem(LoadGif, res);
 		}
 
 		/// <summary>
-		/// Checks if the given file exists, on disk or as a virtual file; if not, res fails with a FileLoadException
+		/// Checks if the given file exists, on disk or as a virtual file
 		/// </summary>
 		/// <param name="file"></param>
-		/// <param name="res"></param>
-		private static bool CheckExistsFile(string file, FileResult res)
+		/// <exception cref="FileLoadException"></exception>
+		private static void CheckExistsFile(string file)
 		{
 			if (!System.IO.File.Exists(file) && GetVirtualFile(file) == null)
 			{
-				res.Error = new FileLoadException(file, true, "File not found '" + file + "'");
-				finishedFiles.Enqueue(res);
-				return false;
+				throw new FileLoadException(file, true, "File not found '" + file + "'");
 			}
-			return true;
 		}
 
 		//Delegate to match the file loading functions

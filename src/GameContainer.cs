@@ -177,7 +177,7 @@ namespace Brivizo {
                 ResolutionSwitch newResolution = this.newResolution;
                 this.newResolution = null;
 
-                Size oldSize = new Size(Width, Height);
+                Size oldSize = new Size(graphicsDevice.BackbufferWidth, graphicsDevice.BackbufferHeight);
 
                 Window.CommitResolutionChange(newResolution);
                 graphicsDevice.SetResolution(newResolution.Width, newResolution.Height);

@@ -24,7 +24,8 @@ namespace Brivizo.Gui
             InputZone? over = null;
             for (int i = zones.Count - 1; i >= 0; i--)
             {
-                if (zones[i].Active && Contains(zones[i].Rectangle, mouse))
+                // A zone whose widget has left its manager (removed since the last frame) is not hit.
+                if (zones[i].Active && !(zones[i].Source is IWidget w && w.Manager == null) && Contains(zones[i].Rectangle, mouse))
                 {
                     over = zones[i];
                     break;

@@ -27,6 +27,7 @@ namespace Brivizo
         Slash = 56,
         CapsLock = 57,
         F1 = 58, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
+        PrintScreen = 70,
         ScrollLock = 71,
         PauseBreak = 72,
         Insert = 73,

@@ -55,21 +55,16 @@ namespace Brivizo.Tests
         }
 
         [Fact]
-        public void MissingFileCallsOnErrorAndWithoutHandlerThrowsFromUpdate()
+        public void MissingFileThrowsToTheCallerOfLoad()
         {
             string missing = Path.Combine(temp.FullPath, "missing.txt");
-            FileResult failed = null;
-            var res = File.Load<TextFile>(missing, r => throw new Exception("onLoad called"), r => failed = r, FileLocation.Direct);
-            PumpFiles(() => failed != null);
-            Assert.Same(res, failed);
-            Assert.False(res.Loaded);
-            var error = Assert.IsType<FileLoadException>(res.Error);
-            Assert.True(error.FileNotFound);
 
-            // No onError: the error escapes File.Update, as MainLoop would see it.
-            File.Load<TextFile>(missing, (FileLoadedDelegate)null, FileLocation.Direct);
+            var error = Assert.Throws<FileLoadException>(() => File.Load<TextFile>(missing,
+                r => throw new Exception("onLoad called"), r => throw new Exception("onError called"), FileLocation.Direct));
+
+            Assert.True(error.FileNotFound);
             File.EmptyQueue();
-            Assert.Throws<FileLoadException>(() => File.Update());
+            File.Update();
         }
 
         [Fact]

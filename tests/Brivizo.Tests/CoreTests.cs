@@ -140,6 +140,39 @@ namespace Brivizo.Tests
         }
 
         [Fact]
+        public void AWindowResizedFromOutsideScalesTheViewport()
+        {
+            var game = new RecordingGame { CloseAfter = 300 };
+            var changes = new List<(int, int)>();
+            Rectangle viewport = default;
+            game.OnResolutionChanged += (sender, w, h) => changes.Add((w, h));
+            game.OnUpdate = (g, frame) =>
+            {
+                if (frame == 1)
+                {
+                    g.Resizable = true;
+                    g.SetResolution(ScreenState.Windowed, 400, 300);
+                }
+                else if (frame == 3)
+                {
+                    // As a user or window manager would: through the X server, not through SDL.
+                    IntPtr display = XOpenDisplay(IntPtr.Zero);
+                    XResizeWindow(display, X11Window(SDL.SDL_GL_GetCurrentWindow()), 500, 350);
+                    XCloseDisplay(display);
+                }
+                else if (changes.Contains((500, 350)))
+                {
+                    viewport = g.GraphicsDevice.Viewport;
+                    g.Close();
+                }
+            };
+
+            RunToEnd(game);
+
+            Assert.Equal((0, 0, 500, 350), (viewport.Left, viewport.Top, viewport.Width, viewport.Height));
+        }
+
+        [Fact]
         public void AltEnterSwitchesToBorderlessAtTheMonitorSizeAndBack()
         {
             var game = new RecordingGame { CloseAfter = 3 };
@@ -170,20 +203,27 @@ namespace Brivizo.Tests
         static extern int XFree(IntPtr data);
         [DllImport("libX11.so.6")]
         static extern int XCloseDisplay(IntPtr display);
+        [DllImport("libX11.so.6")]
+        static extern int XResizeWindow(IntPtr display, IntPtr window, uint width, uint height);
+
+        static IntPtr X11Window(IntPtr sdlWindow)
+        {
+            var info = new SDL.SDL_SysWMinfo();
+            SDL.SDL_VERSION(out info.version);
+            Assert.Equal(SDL.SDL_bool.SDL_TRUE, SDL.SDL_GetWindowWMInfo(sdlWindow, ref info));
+            return info.info.x11.window;
+        }
 
         /// <summary>
         /// Width and height of the icon the X server holds for the window (_NET_WM_ICON), or (0, 0).
         /// </summary>
         static (long, long) IconSize(IntPtr sdlWindow)
         {
-            var info = new SDL.SDL_SysWMinfo();
-            SDL.SDL_VERSION(out info.version);
-            Assert.Equal(SDL.SDL_bool.SDL_TRUE, SDL.SDL_GetWindowWMInfo(sdlWindow, ref info));
             IntPtr display = XOpenDisplay(IntPtr.Zero);
             try
             {
                 IntPtr atom = XInternAtom(display, "_NET_WM_ICON", false);
-                XGetWindowProperty(display, info.info.x11.window, atom, 0, 2, false, IntPtr.Zero,
+                XGetWindowProperty(display, X11Window(sdlWindow), atom, 0, 2, false, IntPtr.Zero,
                     out _, out int format, out ulong items, out _, out IntPtr prop);
                 if (prop == IntPtr.Zero)
                     return (0, 0);

@@ -202,6 +202,24 @@ namespace Brivizo.Tests
         }
 
         [Fact]
+        public void ATopLevelWidgetRemovedUnderThePointerIsNoLongerHit()
+        {
+            var manager = StartStatic();
+            var gui = manager.Instance;
+            var menu = new TextBox(null) { Manager = gui, Font = "GuiTestSans", FontSize = 16, X = 300, Y = 100, Width = 200, Height = 30 };
+            gui.AddChild(menu);
+            SDL.SDL_WarpMouseInWindow(SDL.SDL_GL_GetCurrentWindow(), 350, 115);
+            Frame(manager);
+            Frame(manager);
+
+            // The frames after the removal run, and the GUI goes on taking clicks.
+            gui.RemoveChild(menu);
+            Frame(manager);
+            Click(manager, 50, 115);
+            Assert.True(gui.Box.HasFocus);
+        }
+
+        [Fact]
         public void CtrlCCopiesTheSelectionOfTheFocusedTextBox()
         {
             var manager = StartStatic();

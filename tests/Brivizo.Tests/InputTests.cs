@@ -74,6 +74,7 @@ namespace Brivizo.Tests
         [Theory]
         [InlineData(SDL.SDL_Scancode.SDL_SCANCODE_A, (int)Key.A)]                            // defined: passes through
         [InlineData(SDL.SDL_Scancode.SDL_SCANCODE_RSHIFT, (int)Key.Shift)]                   // a twin: collapses onto the left key
+        [InlineData(SDL.SDL_Scancode.SDL_SCANCODE_PRINTSCREEN, (int)Key.PrintScreen)]        // defined between F12 and Scroll Lock
         [InlineData(SDL.SDL_Scancode.SDL_SCANCODE_F13, KeyboardButton.ScanCodeBit | 104)]    // undefined: keeps its scancode
         public void ScancodesMapToKeys(SDL.SDL_Scancode scancode, int keyCode)
         {
