@@ -232,8 +232,11 @@ namespace Brivizo.Tests
                     Color best = new Color(0, 0, 0, 0);
                     for (int y = 0; y < 7; y++)
                         for (int x = from; x < to; x++)
-                            if (pixels[(y * 16 + x) * 4 + 3] > best.A)
-                                best = new Color(pixels[(y * 16 + x) * 4], pixels[(y * 16 + x) * 4 + 1], pixels[(y * 16 + x) * 4 + 2], pixels[(y * 16 + x) * 4 + 3]);
+                        {
+                            int p = (y * 16 + x) * 4;
+                            if (pixels[p + 3] > best.A)
+                                best = new Color(pixels[p], pixels[p + 1], pixels[p + 2], pixels[p + 3]);
+                        }
                     return best;
                 }
                 AssertColor(White, brightest(0, 5));
