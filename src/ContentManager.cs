@@ -227,7 +227,8 @@ namespace Brivizo {
 		/// <summary>
 		/// Lookup order: the exact key first, then any other cached type for the same name that
 		/// converts, else a new asset. The new asset is cached and queued before asset.Load runs,
-		/// so it is returned possibly unready and only FinalizeContent completes it.
+		/// so it is returned possibly unready and only FinalizeContent completes it. If asset.Load
+		/// throws FileLoadException, the asset is taken back out and the exception goes on.
 		/// </summary>
 		public virtual T Load<T>( string filename, params object[] args ) where T : IAsset, new() {
 			var assetPath = GetAssetPath<T>( filename );
@@ -251,7 +252,13 @@ namespace Brivizo {
 			assets[key] = asset;
 			AddAssetType( assetName, typeof( T ) );
 			loadingAssets.Add( asset );
-			asset.Load( this, assetPath, assetName, args );
+			try {
+				asset.Load( this, assetPath, assetName, args );
+			} catch( FileLoadException ) {
+				assets.Remove( key );
+				loadingAssets.Remove( asset );
+				throw;
+			}
 			// The first SpriteFont loaded becomes DefaultFont unless one was already set.
 			if( asset is SpriteFont && DefaultFont == null ) {
 				var spr = (SpriteFont)(object)asset;

@@ -18,6 +18,12 @@ namespace Brivizo.Tests
     public class ContentTests : IDisposable
     {
         readonly TempFolder temp = new TempFolder(Path.GetTempPath());
+        readonly GLFixture gl;
+
+        public ContentTests(GLFixture gl)
+        {
+            this.gl = gl;
+        }
 
         public void Dispose()
         {
@@ -65,6 +71,17 @@ namespace Brivizo.Tests
             Assert.True(error.FileNotFound);
             File.EmptyQueue();
             File.Update();
+        }
+
+        [Fact]
+        public void MissingAssetThrowsAtTheCallAndTheGameRunsOn()
+        {
+            ContentManager content = gl.Game.Content;
+            Assert.Throws<FileLoadException>(() => content.LoadPixelFont("nosuchpix", ".png"));
+
+            int frames = 0;
+            gl.Pump(() => ++frames > 3);
+            Assert.True(content.IsContentReady);
         }
 
         [Fact]
