@@ -178,7 +178,7 @@ namespace Brivizo.Audio
 		public void FinalizeContent()
 		{
 			// Must follow Load. Applies the loaded stream once; Loaded then stays true.
-			if (fileRes.Loaded && !Loaded)
+			if (!Loaded && fileRes.Loaded)
 			{
 				// The stream is set before AttachToManager, so a buffered loop point is applied
 				// and the manager is reached. loadManager is cleared afterwards, so Manager then
