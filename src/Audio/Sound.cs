@@ -100,7 +100,7 @@ namespace Brivizo.Audio
 
 		public void FinalizeContent()
 		{
-			if (fileRes.Loaded && !Loaded)
+			if (!Loaded && fileRes.Loaded)
 			{
 				// Must follow Load. The buffer is set before AttachToManager so the manager is
 				// reached; loadManager is cleared afterwards, so Manager then reports the buffer's
