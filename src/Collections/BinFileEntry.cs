@@ -126,7 +126,7 @@ namespace Brivizo.Collections
 		public void Decompress()
 		{
 			// Repeat calls are no-ops.
-			if (decompressed)
+			if (decompressed || !Compressed)
 				return;
 			decompressedData = GZip.Inflate(Data, Offset, Size);
 			decompressed = true;
