@@ -404,6 +404,7 @@ namespace Brivizo {
 				if( assets.ContainsKey( key ) ) {
 					var asset = assets[key];
 					assets.Remove( key );
+					loadingAssets.Remove( asset );
 					var spritesToRemove = new List<string>();
 					foreach( var kvp in spriteFonts ) {
 						if( kvp.Value == asset ) {
