@@ -95,14 +95,14 @@ namespace Brivizo.DrawBucketing
 		}
 
 		/// <summary>
-		/// Hashes the dictionary references, not their contents. Two instances that are equal only
-		/// because both custom tables are empty can still hash differently.
+		/// Hashes the dictionary references, not their contents. An empty custom table adds nothing,
+		/// so instances that are equal because both custom tables are empty hash the same.
 		/// </summary>
 		public override int GetHashCode()
 		{
 			return this.Program.GetHashCode()
 				^ ((this.DefaultUniforms != null) ? this.DefaultUniforms.GetHashCode() : 0)
-				^ ((this.CustomUniforms != null) ? this.CustomUniforms.GetHashCode() : 0);
+				^ ((this.CustomUniforms != null && this.CustomUniforms.Count > 0) ? this.CustomUniforms.GetHashCode() : 0);
 		}
 
 		public static bool operator ==(ProgramUniforms lhs, ProgramUniforms rhs)
