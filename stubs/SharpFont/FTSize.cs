@@ -8,7 +8,7 @@ namespace SharpFont
     /// A face's size object. It belongs to the face: FreeType updates it in place on every
     /// SetCharSize and frees it with the face.
     /// </summary>
-    public unsafe class FTSize : IDisposable
+    public unsafe class FTSize
     {
         private IntPtr reference;
 
@@ -23,14 +23,6 @@ namespace SharpFont
         public SizeMetrics Metrics
         {
             get { return new SizeMetrics(((FT_SizeRec*)reference)->metrics); }
-        }
-
-        /// <summary>
-        /// Drops this wrapper. The size object is the face's, so nothing native is freed.
-        /// </summary>
-        public void Dispose()
-        {
-            reference = IntPtr.Zero;
         }
     }
 
