@@ -353,9 +353,10 @@ namespace Brivizo {
                     input.Dispose();
                 }
 
-                // The graphics device is disposed without a null check, so disposing a container
-                // before Init throws here.
-                graphicsDevice.Dispose();
+                // The graphics device only exists after Init, so it is disposed only when present.
+                if (graphicsDevice != null) {
+                    graphicsDevice.Dispose();
+                }
                 window.Dispose();
                 // AudioContext.Exit and the font clearing act on static, shared state, not just on
                 // this container.
