@@ -614,6 +614,9 @@ namespace Brivizo.Gif
 
 				// read repeat count. """
 				repeatCount = reader.ReadUInt16();
+
+				// read terminator. """
+				reader.ReadByte();
 			}
 
 			/// <summary>
