@@ -45,10 +45,12 @@ namespace Brivizo.Gif
                 suffix[code] = (byte)code;
             }
 
-            fixed(byte* block_data_ptr = ((IBinaryDataDotNet)blocks).Data)
+            byte[] blockArray = ((IBinaryDataDotNet)blocks).Data;
+            fixed(byte* block_data_ptr = blockArray)
             {
                 byte* block_data = block_data_ptr;
-                byte temp_byte = *block_data++;
+                byte* block_end = block_data_ptr + blockArray.Length;
+                byte temp_byte = blockArray.Length > 0 ? *block_data++ : (byte)0;
 
                 int index = 0, bufferLength = width * height, bitReadOffset = 0;
 
@@ -58,6 +60,7 @@ namespace Brivizo.Gif
                 {
                     if (arrOffset == 0)
                     {
+                        if (block_end - block_data < (bitReadOffset + curBits) / 8) break;
                         code = ReadBits(ref block_data, curBits, ref bitReadOffset, ref temp_byte);
                         if (code > curFreeCode || code == eoiCode) break;
                         if (code == clearCode)
