@@ -46,9 +46,9 @@ public readonly struct GlyphMetrics
 
     public GlyphMetrics(GlyphMetrics source, double scale)
     {
-        bearingX = source.bearingX;
-        bearingY = source.bearingY;
-        advanceWidth = source.advanceWidth;
+        bearingX = source.bearingX * scale;
+        bearingY = source.bearingY * scale;
+        advanceWidth = source.advanceWidth * scale;
         xMin = source.xMin * scale;
         yMin = source.yMin * scale;
         xMax = source.xMax * scale;

@@ -367,7 +367,7 @@ namespace Brivizo.Gui {
 							}
 							else {
 								// Selection
-								var w = GetGlyphMetrics(c, backup, scale).AdvanceWidth * scale;
+								var w = GetGlyphMetrics(c, backup, scale).AdvanceWidth;
 								if(backup.Kerning && e.Next > 0) {
 									var kern = GetKerning(c, e.Next, backup, scale);
 									if(kern != 0)
