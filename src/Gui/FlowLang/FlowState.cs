@@ -170,9 +170,9 @@ namespace Brivizo.Gui.FlowLang
                 result = default(T);
                 isCastable = false;
             }
-            // Records whether conversion between this pair of runtime types worked, so later
-            // failures skip the try/catch.
-            canCast[key] = isCastable;
+            // Records that conversion between this pair of runtime types worked; failures are not
+            // recorded, because another value of the same type may still convert.
+            if (isCastable) { canCast[key] = true; }
             return result;
         }
         public JsonValue this[string attributeName]
