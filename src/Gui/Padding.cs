@@ -188,11 +188,11 @@ namespace Brivizo.Gui {
 			if (Left == Top && Top == Right && Right == Bottom) {
 				return Left.ToStringInvariant();
 			} else if (Left == Right && Top == Bottom) {
-				// Unlike the single-value branch these use the current culture, so a comma decimal
-				// separator would produce text the parser splits wrongly.
-				return Left + ", " + Top;
+				// Like the single-value branch these use the invariant culture, so the decimal
+				// separator never clashes with the comma the parser splits on.
+				return Left.ToStringInvariant() + ", " + Top.ToStringInvariant();
 			} else {
-				return Left + ", " + Top + ", " + Right + ", " + Bottom;
+				return Left.ToStringInvariant() + ", " + Top.ToStringInvariant() + ", " + Right.ToStringInvariant() + ", " + Bottom.ToStringInvariant();
 			}
 		}
 
