@@ -243,10 +243,10 @@ namespace Brivizo.Gui
             if (length < 0) { length = value.Length - startIndex; } else { }
             var endIndex = startIndex + length;
             formatting = formatting ?? new Formatting(allowFormatting);
+            AlignLines(align);
             // Reset before drawing, because wrapping left the shared formatting holding the last
             // markup state of the string.
             formatting.Reset();
-            AlignLines(align);
             foreach (var line in lines)
             {
                 font.Draw(value, line.Index, line.Length, formatting, scale, position.X + line.AlignedX, position.Y + line.AlignedY + line.Ascent, topColor, bottomColor, stroke, strokeTopColor, strokeBottomColor, selection, selectionColor, allowMarkup, startIndex, endIndex);
@@ -370,14 +370,15 @@ namespace Brivizo.Gui
         {
             if (!allowFormatting) { formatting = formatting ?? new Formatting(allowFormatting); return formatting.Clone(); }
             if (!AllowMarkup) { formatting = formatting ?? new Formatting(allowFormatting); return formatting.Clone(); }
+            WordWrap();
             var line = LineFromIndex(index);
             // Markup is replayed up to but not including index, capped at the last character.
             var length = Math.Min(value.Length - 1, index);
             var format = line.Formatting.Clone();
             // Starts from reset defaults rather than the line's stored formatting, and then
-            // replays only the tags within this line.
+            // replays every tag from the start of the string.
             format.Reset();
-            for (var i = line.Index; i < length; i++)
+            for (var i = 0; i < length; i++)
             {
                 if (value[i] == '\x6')
                 {

@@ -241,7 +241,18 @@ namespace Brivizo.Tests
                 }
                 AssertColor(White, brightest(0, 5));
                 AssertColor(Lime, brightest(6, 10));
+
+                // A ScreenString drawn for the first time starts from the default colour too.
+                Device.Clear(new Color(0, 0, 0, 0));
+                new ScreenString(font, 1, "A\x6[color=#00FF00]B", false).Draw(Vector2.Zero, HdrColor.White);
+                pixels = gl.ReadPixels(0, 0, 16, 16, 16);
+                AssertColor(White, brightest(0, 5));
+                AssertColor(Lime, brightest(6, 10));
             }
+
+            // Before any layout, the tag's colour carries on to the next line.
+            var text = new ScreenString(font, 1, "A\x6[color=#00FF00]B\nAA", false);
+            Assert.Equal(Lime, text.FormattingAtIndex(text.Value.Length - 1).Color);
         }
 
         [Fact]
