@@ -407,7 +407,7 @@ namespace Brivizo.Gui
 				{
 					int advance = this.Text.IsSurrogatePair(Selection.Cursor, false) ? 2 : 1;
 					
-					sb.Append(this.Text, 0, Math.Max(0, Selection.Cursor + advance-1));
+					sb.Append(this.Text, 0, Math.Max(0, Selection.Cursor));
 					sb.Append(this.Text, Selection.Cursor + advance, this.Text.Length - (Selection.Cursor + advance));
 					Selection.Clear(Selection.Cursor);
 				}

@@ -202,6 +202,23 @@ namespace Brivizo.Tests
         }
 
         [Fact]
+        public void DeleteBeforeASurrogatePairRemovesBothHalves()
+        {
+            var manager = StartStatic();
+            var box = manager.Instance.Box;
+            box.Text = "ab\U0001F600";
+            Frame(manager);
+            Click(manager, 50, 115);
+
+            PushKey(SDL.SDL_Scancode.SDL_SCANCODE_HOME);
+            PushKey(SDL.SDL_Scancode.SDL_SCANCODE_RIGHT);
+            PushKey(SDL.SDL_Scancode.SDL_SCANCODE_RIGHT);
+            PushKey(SDL.SDL_Scancode.SDL_SCANCODE_DELETE);
+            Frame(manager);
+            Assert.Equal("ab", box.Text);
+        }
+
+        [Fact]
         public void ATopLevelWidgetRemovedUnderThePointerIsNoLongerHit()
         {
             var manager = StartStatic();
