@@ -141,15 +141,14 @@ public static class MainLoop
 
 					// Update the game until the accumulated time is not enough
 					// to skip and interpolate accumulated time is smaller than a frame.
+					gameContainer.StartFrame( startTime + TimeSpan.FromTicks( accumulator.Ticks / timeStep.Ticks * timeStep.Ticks ), timeStep );
 					while( accumulator >= timeStep )
 					{
 						accumulator -= timeStep;
 						startTime += timeStep;
+						gameContainer.Update( startTime, timeStep );
+						gameContainer.Step( startTime, timeStep );
 					}
-
-					gameContainer.StartFrame( startTime, timeStep );
-					gameContainer.Update( startTime, timeStep );
-					gameContainer.Step( startTime, timeStep );
 
 					// Interpolate the time and render the game.
 					double alpha = accumulator.Divide( timeStep );

@@ -115,6 +115,20 @@ namespace Brivizo.Tests
         }
 
         [Fact]
+        public void AFixedStepFrameSeveralStepsLongUpdatesOncePerStep()
+        {
+            var game = new RecordingGame { IsFixedTimeStep = true, TimeStep = TimeSpan.FromSeconds(1.0 / 120) };
+            // The first update takes 100 ms, so the next frame has about twelve steps to catch up on.
+            game.OnUpdate = (g, frame) => { if (frame == 1) System.Threading.Thread.Sleep(100); };
+
+            RunToEnd(game);
+
+            var simulated = TimeSpan.FromTicks(game.UpdateElapsed.Sum(e => e.Ticks));
+            Assert.True(simulated >= TimeSpan.FromMilliseconds(100), $"simulated {simulated}");
+            Assert.Equal(game.UpdateElapsed.Count, game.StepElapsed.Count);
+        }
+
+        [Fact]
         public void SetResolutionResizesTheWindowAndRaisesOnResolutionChanged()
         {
             var game = new RecordingGame { CloseAfter = 2 };
