@@ -493,7 +493,7 @@ namespace Brivizo.Mode7 {
 		/// </summary>
 		public static HdrColor MixFogColor(HdrColor baseColor, HdrColor fogColor) {
 			if (fogColor.A == 0) return baseColor;
-			if (fogColor.A == 1) return fogColor;
+			if (fogColor.A == 1) return fogColor * baseColor.A;
 			if (baseColor.A == 0) return baseColor;
 			
 			HdrColor unmulbaseColor = ColorHelper.Unmultiply(baseColor);
