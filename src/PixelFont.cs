@@ -317,11 +317,14 @@ namespace Brivizo {
 					return glyph;
 				}
 			} else {
-				// Stroke lookup needs strokes to be non-null. A glyph that has no outline gets a
+				// Stroke lookup also works when strokes is null. A glyph that has no outline gets a
 				// texture-less stroke entry, cached here, so the stroke pass still advances by the
 				// right width.
-				if (!strokes.TryGetValue(chr, out var glyph)) {
+				if (strokes == null || !strokes.TryGetValue(chr, out var glyph)) {
 					if (glyphs.ContainsKey(chr)) {
+						if (strokes == null) {
+							return new Glyph(null, glyphs[chr].Metrics, false);
+						}
 						strokes[chr] = new Glyph(null, glyphs[chr].Metrics, false);
 						return strokes[chr];
 					} else {
@@ -331,7 +334,7 @@ namespace Brivizo {
 								return r;
 							}
 						}
-						if (!fallback) {
+						if (!fallback || chr == Characters.NonUnicodeQuestionMark) {
 							return null;
 						}
 						return GetGlyph(Characters.NonUnicodeQuestionMark, stroke, true);
@@ -460,6 +463,8 @@ namespace Brivizo {
 										currentTopColor = ((currentFormatting.Color ?? Color.White) * ((!currentStroke) ? topColor : (strokeTopColor ?? Color.White)));
 										currentBottomColor = ((currentFormatting.Color ?? Color.White) * ((!currentStroke) ? bottomColor : (strokeBottomColor ?? Color.White)));
 									}
+								}
+								if (info != null) {
 									chars.Skip(info.Length - 1);
 								}
 							}
@@ -521,10 +526,10 @@ namespace Brivizo {
 								}
 							}
 
-							// The selection box width is advance * scale even though advance
-							// already includes scale, while the glyph passes move by advance only.
+							// The selection box width is advance, which already includes scale,
+							// matching how the glyph passes move.
 							if (chars.Index >= selection.Start && chars.Index < selection.End) {
-								var rect = new RectangleF(fx, fy - selectionFontMetrics.Ascent, advance * scale, selectionFontMetrics.Linespace);
+								var rect = new RectangleF(fx, fy - selectionFontMetrics.Ascent, advance, selectionFontMetrics.Linespace);
 								if (chars.Index >= visibleStartIndex && chars.Index < visibleEndIndex) {
 									batch.DrawRectangle(rect, selectionColor.Value, 0);
 								}
@@ -648,6 +653,8 @@ namespace Brivizo {
 							MarkupTag info = Markup.Read(text, chars.Index);
 							if (info != null && !info.IsSize) {
 								formatting.ApplyMarkup(info);
+							}
+							if (info != null) {
 								chars.Skip(info.Length - 1);
 							}
 						}
