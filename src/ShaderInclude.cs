@@ -72,6 +72,8 @@ namespace Brivizo
                 if (this.loaded)
                     // We were already loaded
                     return;
+                // No file result to wait on
+                return;
             }
 
             // Nothing happens until the file result reports loaded, so callers must keep polling.
