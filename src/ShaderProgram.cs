@@ -58,6 +58,7 @@ namespace Brivizo
             this.attributes = cloneSource.attributes;
             this.uniforms = cloneSource.uniforms;
             this.parameters = cloneSource.parameters;
+            GC.SuppressFinalize(this);
         }
         public ShaderProgram(GraphicsDevice graphicsDevice, Shader vertexShader = null, Shader fragmentShader = null)
         {
@@ -110,12 +111,14 @@ namespace Brivizo
                     // The program is deleted before rethrowing so a failed link leaves no GL
                     // object behind.
                     GL.DeleteProgram(program);
+                    GC.SuppressFinalize(this);
                     throw;
                 }
                 // Clean up in any other case and throw wrapped error
                 catch (Exception ex)
                 {
                     GL.DeleteProgram(program);
+                    GC.SuppressFinalize(this);
                     string prevTaskName = null;
                     switch (prevTask)
                     {
