@@ -126,8 +126,8 @@ namespace Brivizo {
             => !lhs.Equals(rhs);
 
         public int CompareTo(StencilState other) {
-            // Matching hash codes order as 0 without further checks.
-            if (hashcode == other.hashcode)
+            // Matching packed fields order as 0 without further checks.
+            if (masks == other.masks && funcOps == other.funcOps)
                 return 0; // For performance
 
             // DontCare orders as equal to any state.
