@@ -31,7 +31,8 @@ namespace Brivizo {
                 // To fix this we need to wait for it load and then set our source data
                 texture.OnLoad += (IAsset asset) => {
                     // baseTex is read when the event fires, not when the handler is attached.
-                    Source = new Rectangle(0, 0, baseTex.Width, baseTex.Height);
+                    if (baseTex == texture)
+                        Source = new Rectangle(0, 0, baseTex.Width, baseTex.Height);
                 };
             }
         }
