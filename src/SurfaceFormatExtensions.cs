@@ -16,11 +16,12 @@ namespace Brivizo {
 				case SurfaceFormat.NormalizedByte2:
 				case SurfaceFormat.HalfSingle:
 					return 16;
+				case SurfaceFormat.Alpha8:
+					return 8;
 				case SurfaceFormat.Color:
 				case SurfaceFormat.NormalizedByte4:
 				case SurfaceFormat.Rgba1010102:
 				case SurfaceFormat.Rg32:
-				case SurfaceFormat.Alpha8:
 				case SurfaceFormat.Single:
 				case SurfaceFormat.HalfVector2:
 				case SurfaceFormat.ColorBgraEXT:
