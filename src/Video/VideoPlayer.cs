@@ -79,10 +79,13 @@ namespace Brivizo.Video
                 height
             );
 
-            // Draw the video
-            provider.BeginDrawTexture(batch, goodRect, color);
-            batch.Draw(Texture, goodRect, (HdrColors)color);
-            provider.EndDrawTexture(batch);
+            // Draw the video, only if a video is loaded
+            if (Texture != null)
+            {
+                provider.BeginDrawTexture(batch, goodRect, color);
+                batch.Draw(Texture, goodRect, (HdrColors)color);
+                provider.EndDrawTexture(batch);
+            }
             #endregion
         }
         #endregion
