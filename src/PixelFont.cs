@@ -731,7 +731,7 @@ namespace Brivizo {
 		/// called repeatedly. The pending handles are then released and OnLoad is raised once.
 		/// </summary>
 		public void FinalizeContent() {
-			if (assetJson.Loaded && assetTexture.Loaded) {
+			if (!Loaded && assetJson.Loaded && assetTexture.Loaded) {
 				Init(assetTexture, Json.Parse(assetJson.Value.Contents));
 				Loaded = true;
 				assetTexture = null;
