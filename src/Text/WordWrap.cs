@@ -156,9 +156,9 @@ namespace Brivizo.Text
 							cursorPos.Value.Y >= curHeight - metrics.Linesize - metrics.Linegap / 2 &&
 							cursorPos.Value.Y < curHeight + metrics.Linegap / 2)
 						{
-							double xxx = maxWidth - curMaxWidth;
-							if (cursorPos.Value.X >= xxx &&
-								cursorPos.Value.X < xxx + measuredWidth)
+							double glyphX = maxWidth - curMaxWidth;
+							if (cursorPos.Value.X >= glyphX &&
+								cursorPos.Value.X < glyphX + measuredWidth)
 							{
 								newCursorIndex = i;
 
@@ -169,7 +169,7 @@ namespace Brivizo.Text
 								{
 									char c = m.Value[j];
 									double glyphW = font.GetGlyphMetrics(c, size).AdvanceWidth * scale;
-									if (xxx + glyphW / 2 >= cursorPos.Value.X)
+									if (glyphX + glyphW / 2 >= cursorPos.Value.X)
 									{
 										break;
 									}
@@ -178,11 +178,11 @@ namespace Brivizo.Text
 										glyphW += font.GetKerningValue(c, m.Value[j + 1], fontScale) * scale;
 									}
 
-									xxx += glyphW;
+									glyphX += glyphW;
 									newCursorIndex++;
 								}
 							}
-							else if (cursorPos.Value.X < xxx)
+							else if (cursorPos.Value.X < glyphX)
 							{
 								newCursorIndex = i;
 							}
@@ -240,9 +240,9 @@ namespace Brivizo.Text
 							cursorPos.Value.Y >= curHeight - metrics.Linesize - metrics.Linegap / 2 &&
 							cursorPos.Value.Y < curHeight + metrics.Linegap / 2)
 						{
-							double xxx = 0;
-							if (cursorPos.Value.X >= xxx &&
-								cursorPos.Value.X < xxx + measuredWidth)
+							double glyphX = 0;
+							if (cursorPos.Value.X >= glyphX &&
+								cursorPos.Value.X < glyphX + measuredWidth)
 							{
 								newCursorIndex = i;
 
@@ -250,7 +250,7 @@ namespace Brivizo.Text
 								{
 									char c = m.Value[j];
 									double glyphW = font.GetGlyphMetrics(c, size).AdvanceWidth * scale;
-									if (xxx + glyphW / 2 >= cursorPos.Value.X)
+									if (glyphX + glyphW / 2 >= cursorPos.Value.X)
 									{
 										break;
 									}
@@ -259,11 +259,11 @@ namespace Brivizo.Text
 										glyphW += font.GetKerningValue(c, m.Value[j + 1], fontScale) * scale;
 									}
 
-									xxx += glyphW;
+									glyphX += glyphW;
 									newCursorIndex++;
 								}
 							}
-							else if (cursorPos.Value.X < xxx)
+							else if (cursorPos.Value.X < glyphX)
 							{
 								newCursorIndex = i;
 							}
@@ -319,9 +319,9 @@ namespace Brivizo.Text
 								cursorPos.Value.Y >= curHeight - metrics.Linesize - metrics.Linegap / 2 &&
 								cursorPos.Value.Y < curHeight + metrics.Linegap / 2)
 							{
-								double xxx = 0;
-								if (cursorPos.Value.X >= xxx &&
-									cursorPos.Value.X < xxx + chunk.Width)
+								double glyphX = 0;
+								if (cursorPos.Value.X >= glyphX &&
+									cursorPos.Value.X < glyphX + chunk.Width)
 								{
 									newCursorIndex = i;
 
@@ -329,7 +329,7 @@ namespace Brivizo.Text
 									{
 										char c = chunk.Chunk[j];
 										double glyphW = font.GetGlyphMetrics(c, size).AdvanceWidth * scale;
-										if (xxx + glyphW / 2 >= cursorPos.Value.X)
+										if (glyphX + glyphW / 2 >= cursorPos.Value.X)
 										{
 											break;
 										}
@@ -338,11 +338,11 @@ namespace Brivizo.Text
 											glyphW += font.GetKerningValue(c, chunk.Chunk[j + 1], fontScale) * scale;
 										}
 
-										xxx += glyphW;
+										glyphX += glyphW;
 										newCursorIndex++;
 									}
 								}
-								else if (cursorPos.Value.X < xxx)
+								else if (cursorPos.Value.X < glyphX)
 								{
 									newCursorIndex = i;
 								}
