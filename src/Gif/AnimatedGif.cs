@@ -107,9 +107,9 @@ namespace Brivizo.Gif
             if (screen.HasGlobalColorTable)
                 globalTable = new GifColorTable(reader, GifHelper.EntriesFromColorTableSize(screen.GlobalColorTableSize));
 
-            for (var blockType = reader.ReadByte(); blockType != 0x3b; blockType = reader.ReadByte())
+            for (var blockType = reader.ReadByte(); blockType != TrailerByte; blockType = reader.ReadByte())
             {
-                if (blockType == 0x2C)
+                if (blockType == GifImageDescriptor.Seperator)
                 {
                     var imgDesc = new GifImageDescriptor(reader);
 
@@ -128,7 +128,7 @@ namespace Brivizo.Gif
                     gfxExtension = null;
                     continue;
                 }
-                if (blockType == 0x21)
+                if (blockType == GifExtension.Introducer)
                 {
                     switch ((GifExtensionType)reader.ReadByte())
                     {
