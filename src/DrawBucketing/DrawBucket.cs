@@ -24,8 +24,8 @@ namespace Brivizo.DrawBucketing
 		private const int bufferCount = 2;
 		private const int defaultBufferSize = 1024;
 		private const int initialDataSize = 256;
-		private const int arrayBuffer = 0x8892;
-		private const int elementArrayBuffer = 0x8893;
+		private const int arrayBuffer = GL.ARRAY_BUFFER;
+		private const int elementArrayBuffer = GL.ELEMENT_ARRAY_BUFFER;
 
 		private List<IDrawCall> calls;
 		private VertexBufferData vertexData;
@@ -55,8 +55,8 @@ namespace Brivizo.DrawBucketing
 			indexDataUShort = new IndexBufferData(IndexBufferType.UInt16, initialDataSize * 2);
 
 			BufferUsage = BufferUsage.Stream;
-			vertexBuffers = new GLBuffer[2];
-			indexBuffers = new GLBuffer[2];
+			vertexBuffers = new GLBuffer[bufferCount];
+			indexBuffers = new GLBuffer[bufferCount];
 
 			for (int i = 0; i < bufferCount; i++)
 			{

@@ -17,8 +17,8 @@ namespace Brivizo.DrawBucketing
 		/// Draws always use triangle lists with 16-bit indices unless a subclass overrides
 		/// DrawElements.
 		/// </summary>
-		private const int triangles = 0x0004;
-		private const int unsignedShort = 0x1403;
+		private const int triangles = GL.TRIANGLES;
+		private const int unsignedShort = GL.UNSIGNED_SHORT;
 
 		private DrawKey64 key;
 		#endregion
