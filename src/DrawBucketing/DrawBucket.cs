@@ -339,9 +339,7 @@ namespace Brivizo.DrawBucketing
 						// call. Merged calls share one entry, owned by the last call in the run.
 						if (!(i < bucket.calls.Count - 1 && call.CanMergeWith(bucket.calls[i + 1])))
 						{
-							BucketBatchCall c = new BucketBatchCall(offset, indexCount, i);
-
-							bucket.drawCalls.Add(c);
+							bucket.drawCalls.Add(new BucketBatchCall(offset, indexCount, i));
 							indexCount = 0;
 							// The next entry starts where this one ended, in bytes, because
 							// DrawElements takes a byte offset.

@@ -28,9 +28,9 @@ namespace Brivizo.DrawBucketing
 				throw new ArgumentOutOfRangeException("Could not write vertex: Index was outside the bounds of the array.");
 			}
 			int element = 0;
-			fixed (byte* ax = (byte[])data)
+			fixed (byte* bytes = (byte[])data)
 			{
-				byte* ptr = ax + data.Offset * 4;
+				byte* ptr = bytes + data.Offset * 4;
 				*(float*)ptr = (float)position.X;
 				ptr += 4;
 				*(float*)ptr = (float)position.Y;
@@ -46,13 +46,13 @@ namespace Brivizo.DrawBucketing
 				ptr += 4 + Elements[element].Padding;
 				element++;
 
-				*(float*)ptr = (float)color.R;
+				*(float*)ptr = color.R;
 				ptr += 4;
-				*(float*)ptr = (float)color.G;
+				*(float*)ptr = color.G;
 				ptr += 4;
-				*(float*)ptr = (float)color.B;
+				*(float*)ptr = color.B;
 				ptr += 4;
-				*(float*)ptr = (float)color.A;
+				*(float*)ptr = color.A;
 				ptr += 4 + Elements[element].Padding;
 				element++;
 
