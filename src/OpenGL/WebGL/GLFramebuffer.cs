@@ -6,16 +6,16 @@ namespace Brivizo.OpenGL.WebGL
 	/// </summary>
 	public class GLFramebuffer
 	{
-		private uint tex;
+		private uint framebuffer;
 
-		internal GLFramebuffer(int tex)
+		internal GLFramebuffer(int framebuffer)
 		{
-			this.tex = (uint)tex;
+			this.framebuffer = (uint)framebuffer;
 		}
 
-		internal GLFramebuffer(uint tex)
+		internal GLFramebuffer(uint framebuffer)
 		{
-			this.tex = tex;
+			this.framebuffer = framebuffer;
 		}
 
 		// int conversion
@@ -23,16 +23,16 @@ namespace Brivizo.OpenGL.WebGL
 			=> new GLFramebuffer(t);
 
 		public static implicit operator int(GLFramebuffer t)
-			=> (int)(t?.tex ?? 0);
+			=> (int)(t?.framebuffer ?? 0);
 
 		// uint conversion
 		public static implicit operator GLFramebuffer(uint t)
 			=> new GLFramebuffer(t);
 
 		public static implicit operator uint(GLFramebuffer t)
-			=> t?.tex ?? 0;
+			=> t?.framebuffer ?? 0;
 
 		public override string ToString()
-			=> base.ToString() + " (" + tex + ")";
+			=> base.ToString() + " (" + framebuffer + ")";
 	}
 }

@@ -6,16 +6,16 @@ namespace Brivizo.OpenGL.WebGL
 	/// </summary>
 	public class GLRenderbuffer
 	{
-		private uint tex;
+		private uint renderbuffer;
 
-		internal GLRenderbuffer(int tex)
+		internal GLRenderbuffer(int renderbuffer)
 		{
-			this.tex = (uint)tex;
+			this.renderbuffer = (uint)renderbuffer;
 		}
 
-		internal GLRenderbuffer(uint tex)
+		internal GLRenderbuffer(uint renderbuffer)
 		{
-			this.tex = tex;
+			this.renderbuffer = renderbuffer;
 		}
 
 		// int conversion
@@ -23,16 +23,16 @@ namespace Brivizo.OpenGL.WebGL
 			=> new GLRenderbuffer(t);
 
 		public static implicit operator int(GLRenderbuffer t)
-			=> (int)(t?.tex ?? 0);
+			=> (int)(t?.renderbuffer ?? 0);
 
 		// uint conversion
 		public static implicit operator GLRenderbuffer(uint t)
 			=> new GLRenderbuffer(t);
 
 		public static implicit operator uint(GLRenderbuffer t)
-			=> t?.tex ?? 0;
+			=> t?.renderbuffer ?? 0;
 
 		public override string ToString()
-			=> base.ToString() + " (" + tex + ")";
+			=> base.ToString() + " (" + renderbuffer + ")";
 	}
 }
