@@ -142,19 +142,19 @@ namespace Brivizo.DrawBucketing
 
 			// The bits are printed from most significant to least, upper word first, in groups of
 			// eight.
-			uint vu32 = 0x80000000u;
+			uint bitMask = 0x80000000u;
 
 			for (int i = 0; i < 32; i++)
 			{
 				if (i > 0 && i % 8 == 0)
 					sb.Append(' ');
 
-				sb.Append((upper32 & vu32) == 0 ? '0' : '1');
+				sb.Append((upper32 & bitMask) == 0 ? '0' : '1');
 
-				vu32 >>= 1;
+				bitMask >>= 1;
 			}
 
-			vu32 = 0x80000000u;
+			bitMask = 0x80000000u;
 
 			for (int i = 0; i < 32; i++)
 			{
@@ -163,9 +163,9 @@ namespace Brivizo.DrawBucketing
 				if (i % 8 == 0)
 					sb.Append(' ');
 
-				sb.Append((lower32 & vu32) == 0 ? '0' : '1');
+				sb.Append((lower32 & bitMask) == 0 ? '0' : '1');
 
-				vu32 >>= 1;
+				bitMask >>= 1;
 			}
 
 			return sb.ToString();

@@ -96,10 +96,10 @@ namespace Brivizo.DrawBucketing
 				return false;
 			}
 
-			Material objAsPart = obj as Material;
+			Material other = obj as Material;
 			// Equality uses only the ID, so two materials with the same settings but different IDs
 			// are not equal.
-			return (object)objAsPart != null && ID == objAsPart.ID;
+			return (object)other != null && ID == other.ID;
 		}
 
 		public bool Equals(Material b)

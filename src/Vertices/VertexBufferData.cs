@@ -44,12 +44,12 @@ namespace Brivizo.Vertices
 
 			this.components = components;
 
-			byte[] a = data;
+			byte[] oldData = data;
 
 			this.data = new byte[this.components * 4];
 
 			// Copies the whole old array, which fits because the new one is never smaller.
-			Buffer.BlockCopy(a, 0, data, 0, a.Length);
+			Buffer.BlockCopy(oldData, 0, data, 0, oldData.Length);
 		}
 
 		/// <summary>
@@ -210,10 +210,10 @@ namespace Brivizo.Vertices
         /// </summary>
         public void WriteUInt8(params byte[] values)
         {
-            int mod = values.Length / 4;
+            int fullSlots = values.Length / 4;
             // Ceiling division, so a partial slot still counts as a full slot for both the check
             // and the advance.
-            int x = values.Length % 4 == 0 ? mod : mod + 1;
+            int x = values.Length % 4 == 0 ? fullSlots : fullSlots + 1;
 
             if (this.Offset + x > this.components)
                 throw new ArgumentOutOfRangeException("Cannot write beyond the end of VertexBufferData, use Resize to increase size.");
@@ -364,8 +364,8 @@ namespace Brivizo.Vertices
         /// </summary>
         public void WriteInt8(params sbyte[] values)
         {
-            int mod = values.Length / 4;
-            int x = values.Length % 4 == 0 ? mod : mod + 1;
+            int fullSlots = values.Length / 4;
+            int x = values.Length % 4 == 0 ? fullSlots : fullSlots + 1;
 
             if (this.Offset + x > this.components)
                 throw new ArgumentOutOfRangeException("Cannot write beyond the end of VertexBufferData, use Resize to increase size.");
@@ -495,8 +495,8 @@ namespace Brivizo.Vertices
         /// </summary>
         public void WriteUInt16(params ushort[] values)
         {
-            int mod = values.Length / 2;
-            int x = values.Length % 2 == 0 ? mod : mod + 1;
+            int fullSlots = values.Length / 2;
+            int x = values.Length % 2 == 0 ? fullSlots : fullSlots + 1;
 
             if (this.Offset + x > this.components)
                 throw new ArgumentOutOfRangeException("Cannot write beyond the end of VertexBufferData, use Resize to increase size.");
@@ -624,8 +624,8 @@ namespace Brivizo.Vertices
         /// </summary>
         public void WriteInt16(params short[] values)
         {
-            int mod = values.Length / 2;
-            int x = values.Length % 2 == 0 ? mod : mod + 1;
+            int fullSlots = values.Length / 2;
+            int x = values.Length % 2 == 0 ? fullSlots : fullSlots + 1;
 
             if (this.Offset + x > this.components)
                 throw new ArgumentOutOfRangeException("Cannot write beyond the end of VertexBufferData, use Resize to increase size.");
