@@ -157,10 +157,10 @@ public class CanvasPixelData
     {
         source = Rectangle.Intersect(source, new Rectangle(0, 0, Width, Height));
         // Stride 0 makes the cropped copy tightly packed at source.Width*4.
-        var td = new CanvasPixelData(source.Width, source.Height, 0);
+        var cropped = new CanvasPixelData(source.Width, source.Height, 0);
         for (var y = 0; y < source.Height; y++)
-            Buffer.BlockCopy(data, (source.Top + y) * this.stride + source.Left * 4, td.data, y * td.stride, source.Width * 4);
-        return td;
+            Buffer.BlockCopy(data, (source.Top + y) * this.stride + source.Left * 4, cropped.data, y * cropped.stride, source.Width * 4);
+        return cropped;
     }
 
     /// <summary>

@@ -180,13 +180,13 @@ namespace Brivizo {
 #pragma warning disable IDE0063 // Use simple 'using' statement
 			// A cached, already loaded asset runs onLoad synchronously before returning. Otherwise
 			// it is subscribed to OnLoad, so onLoad must be non-null.
-			var em = Load<T>( filename, args );
-			if( em.Loaded ) {
-				onLoad( em );
+			var asset = Load<T>( filename, args );
+			if( asset.Loaded ) {
+				onLoad( asset );
 			} else {
-				em.OnLoad += onLoad;
+				asset.OnLoad += onLoad;
 			}
-			return em;
+			return asset;
 #pragma warning restore IDE0063 // Use simple 'using' statement
 		}
 

@@ -513,39 +513,39 @@ namespace Brivizo
       // Key.Any is kept off the defined path so it drops to the masking branch below.
       if (key != Key.Any && InputHandler.IsKeyDefined((int)key))
       {
-        var k0 = (int)key;
+        var scancode = (int)key;
         switch (key)
         {
           case Key.Backspace
-            : k0 = (int)SDL.SDL_Scancode.SDL_SCANCODE_BACKSPACE;
+            : scancode = (int)SDL.SDL_Scancode.SDL_SCANCODE_BACKSPACE;
             break;
           case Key.Tab
-            : k0 = (int)SDL.SDL_Scancode.SDL_SCANCODE_TAB;
+            : scancode = (int)SDL.SDL_Scancode.SDL_SCANCODE_TAB;
             break;
           case Key.Enter
-            : k0 = (int)SDL.SDL_Scancode.SDL_SCANCODE_RETURN;
+            : scancode = (int)SDL.SDL_Scancode.SDL_SCANCODE_RETURN;
             break;
           case Key.Shift
-            : k0 = (int)SDL.SDL_Scancode.SDL_SCANCODE_LSHIFT;
+            : scancode = (int)SDL.SDL_Scancode.SDL_SCANCODE_LSHIFT;
             break;
           case Key.Control
-            : k0 = (int)SDL.SDL_Scancode.SDL_SCANCODE_LCTRL;
+            : scancode = (int)SDL.SDL_Scancode.SDL_SCANCODE_LCTRL;
             break;
           case Key.Alt
-            : k0 = (int)SDL.SDL_Scancode.SDL_SCANCODE_LALT;
+            : scancode = (int)SDL.SDL_Scancode.SDL_SCANCODE_LALT;
             break;
           case Key.Space
-            : k0 = (int)SDL.SDL_Scancode.SDL_SCANCODE_SPACE;
+            : scancode = (int)SDL.SDL_Scancode.SDL_SCANCODE_SPACE;
             break;
           case Key.Backslash
-            : k0 = (int)SDL.SDL_Scancode.SDL_SCANCODE_BACKSLASH;
+            : scancode = (int)SDL.SDL_Scancode.SDL_SCANCODE_BACKSLASH;
             break;
         }
-        return k0;
+        return scancode;
       }
-      var k1 = (int)key;
-      k1 &= ~UndefinedKeyFlag;
-      return k1;
+      var code = (int)key;
+      code &= ~UndefinedKeyFlag;
+      return code;
     }
   }
 }
