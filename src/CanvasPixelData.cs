@@ -73,7 +73,7 @@ public class CanvasPixelData
                 );
             }
         }
-        SDL2.SDL.SDL_UnlockSurface((IntPtr)p_SDL_Surface);
+        SDL2.SDL.SDL_UnlockSurface(p_SDL_Surface);
     }
 
     // Sets the pixel data of the canvas to this texture data.
@@ -99,7 +99,7 @@ public class CanvasPixelData
                 Copy(this.data, y * this.stride, dest, this.Width * 4);
             }
         }
-        SDL2.SDL.SDL_UnlockSurface((IntPtr)p_SDL_Surface);
+        SDL2.SDL.SDL_UnlockSurface(p_SDL_Surface);
     }
 
     // Copies a portion of the texture data into a section of the canvas.
@@ -145,7 +145,7 @@ public class CanvasPixelData
                 Copy(this.data, offset, dest, source.Width * 4);
             }
         }
-        SDL2.SDL.SDL_UnlockSurface((IntPtr)p_SDL_Surface);
+        SDL2.SDL.SDL_UnlockSurface(p_SDL_Surface);
     }
 
     public Brivizo.Collections.ByteArray ToByteArray()

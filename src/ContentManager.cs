@@ -210,13 +210,13 @@ namespace Brivizo {
 		T Unbox<T>( object boxedAsset, string assetName ) where T : IAsset, new() {
 			var assetType = boxedAsset.GetType();
 			if( typeof( T ).IsAssignableFrom( assetType ) ) {
-				assets[new AssetKey( assetName, typeof( T ) )] = (IAsset)(T)boxedAsset;
+				assets[new AssetKey( assetName, typeof( T ) )] = (T)boxedAsset;
 				AddAssetType( assetName, typeof( T ) );
 				return (T)boxedAsset;
 			}
 			try {
 				var converted = Convert.ChangeType( boxedAsset, typeof( T ) );
-				assets[new AssetKey( assetName, typeof( T ) )] = (IAsset)(T)converted;
+				assets[new AssetKey( assetName, typeof( T ) )] = (T)converted;
 				AddAssetType( assetName, typeof( T ) );
 				return (T)converted;
 			} catch( InvalidCastException e ) {

@@ -34,6 +34,6 @@ class FNAFileProvider : IFileProvider
     public Canvas ImageToCanvas(FileResult result)
     {
         // IntermediateValue must be the surface pointer returned by LoadImage.
-        return new Canvas((IBitmapProvider)(new SDLBitmap((IntPtr)result.IntermediateValue)));
+        return new Canvas(new SDLBitmap((IntPtr)result.IntermediateValue));
     }
 }

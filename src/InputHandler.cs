@@ -840,7 +840,7 @@ namespace Brivizo
             // Holds the declared Key values for IsKeyDefined, so membership checks do not call
             // Enum.IsDefined on each lookup.
             validKeyValues = new HashSet<Key>();
-            foreach (Key enumValue in ((Key[])Enum.GetValues(typeof(Key))).Cast<Key>())
+            foreach (Key enumValue in (Key[])Enum.GetValues(typeof(Key)))
                 validKeyValues.Add(enumValue);
 
         }

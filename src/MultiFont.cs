@@ -85,7 +85,7 @@ namespace Brivizo.Gui {
 				if(font.HasChar(left)) {
 					// Turns font units into pixels. For example, with 2048 units per em at size
 					// 16, one unit is 16/2048 = 0.0078 pixels.
-					var scalar = ((1.0 / (double)font.UnitsPerEm) * size);
+					var scalar = ((1.0 / font.UnitsPerEm) * size);
 					var result = font.GetKerningValue(left, right, scalar);
 					if(scale != 1.0)
 						return (result * scale);
@@ -330,7 +330,7 @@ namespace Brivizo.Gui {
 								continue;
 							}
 							if(!selecting) {
-								var g = GetGlyph(batch, (uint)(c), backup, scale);
+								var g = GetGlyph(batch, c, backup, scale);
 								if(g != null) {
 									// Draw glyph
 									var w = g.Metrics.AdvanceWidth * scale;

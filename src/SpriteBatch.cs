@@ -811,10 +811,10 @@ namespace Brivizo
 			);
 
 			colorBuffer.SetData(vertexOffset * ColorComponentCount,
-				(float)colors.TopLeft.R, (float)colors.TopLeft.G, (float)colors.TopLeft.B, (float)colors.TopLeft.A,
-				(float)colors.TopRight.R, (float)colors.TopRight.G, (float)colors.TopRight.B, (float)colors.TopRight.A,
-				(float)colors.BottomLeft.R, (float)colors.BottomLeft.G, (float)colors.BottomLeft.B, (float)colors.BottomLeft.A,
-				(float)colors.BottomRight.R, (float)colors.BottomRight.G, (float)colors.BottomRight.B, (float)colors.BottomRight.A
+				colors.TopLeft.R, colors.TopLeft.G, colors.TopLeft.B, colors.TopLeft.A,
+				colors.TopRight.R, colors.TopRight.G, colors.TopRight.B, colors.TopRight.A,
+				colors.BottomLeft.R, colors.BottomLeft.G, colors.BottomLeft.B, colors.BottomLeft.A,
+				colors.BottomRight.R, colors.BottomRight.G, colors.BottomRight.B, colors.BottomRight.A
 			);
 
 			// The offsets move only after all three buffers are written at the old position. One
@@ -845,10 +845,10 @@ namespace Brivizo
 			);
 
 			colorBuffer.SetData(vertexOffset * ColorComponentCount,
-				(float)colors.TopLeft.R, (float)colors.TopLeft.G, (float)colors.TopLeft.B, (float)colors.TopLeft.A,
-				(float)colors.TopRight.R, (float)colors.TopRight.G, (float)colors.TopRight.B, (float)colors.TopRight.A,
-				(float)colors.BottomLeft.R, (float)colors.BottomLeft.G, (float)colors.BottomLeft.B, (float)colors.BottomLeft.A,
-				(float)colors.BottomRight.R, (float)colors.BottomRight.G, (float)colors.BottomRight.B, (float)colors.BottomRight.A
+				colors.TopLeft.R, colors.TopLeft.G, colors.TopLeft.B, colors.TopLeft.A,
+				colors.TopRight.R, colors.TopRight.G, colors.TopRight.B, colors.TopRight.A,
+				colors.BottomLeft.R, colors.BottomLeft.G, colors.BottomLeft.B, colors.BottomLeft.A,
+				colors.BottomRight.R, colors.BottomRight.G, colors.BottomRight.B, colors.BottomRight.A
 			);
 
 			// Same advance as the single-depth AddQuad.

@@ -29,7 +29,7 @@ namespace Brivizo.Collections
                 if (file.Compressed && !file.Decompressed)
                 {
                     var decompressor = file.CreateDecompressor();
-                    while (((Resumable)decompressor).Tick())
+                    while (decompressor.Tick())
                     {
                         // Yields once per decompressor step, so a large file spreads across many
                         // ticks.
