@@ -27,8 +27,7 @@ class FNAFileProvider : IFileProvider
             return null;
         }
         // now convert the surface into the correct format for our renderer
-        img = global::Brivizo.SDLBitmap.INTERNAL_convertSurfaceFormat(img);
-        return img;
+        return global::Brivizo.SDLBitmap.INTERNAL_convertSurfaceFormat(img);
     }
 
     public Canvas ImageToCanvas(FileResult result)

@@ -247,9 +247,8 @@ namespace Brivizo
                 // Either Alt with keypad Enter, Return or Return2 counts, and one match is enough.
                 foreach (FNAEvent.Event e in keyEvent)
                 {
-                    var evt = e;
-                    var key = evt.Evt.key.keysym.sym;
-                    if ((evt.Evt.key.keysym.mod & SDL.SDL_Keymod.KMOD_LALT) > 0 || (evt.Evt.key.keysym.mod & SDL.SDL_Keymod.KMOD_RALT) > 0)
+                    var key = e.Evt.key.keysym.sym;
+                    if ((e.Evt.key.keysym.mod & SDL.SDL_Keymod.KMOD_LALT) > 0 || (e.Evt.key.keysym.mod & SDL.SDL_Keymod.KMOD_RALT) > 0)
                     {
                         if (key == SDL.SDL_Keycode.SDLK_KP_ENTER || key == SDL.SDL_Keycode.SDLK_RETURN || key == SDL.SDL_Keycode.SDLK_RETURN2)
                         {

@@ -130,8 +130,7 @@ public static class MainLoop
 					// Check if there is enough time accumulated.
 					if( accumulator < timeStep )
 					{
-						TimeSpan timeLeft = timeStep - accumulator;
-						return timeLeft;
+						return timeStep - accumulator;
 					}
 
 					// Update FPS value.

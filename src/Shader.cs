@@ -101,7 +101,6 @@ namespace Brivizo
                 Shader dummyShader = new Shader();
                 dummyShader.SetLoaded(false);
                 
-                var @this = this;
                 // The lambda reads defines from the parameter above, not the field; shaderType,
                 // sourceFile and content are fields read when it runs in FinalizeContent, not when
                 // it is queued.
@@ -110,7 +109,7 @@ namespace Brivizo
                     if (Source.IsNullOrEmpty())
                         throw new ShaderException("Could not recompile shader: source was null or empty");
                     
-                    CompileInto(content, @this.Source, shaderType, dummyShader, sourceFile, @this.Includes, defines);
+                    CompileInto(content, Source, shaderType, dummyShader, sourceFile, Includes, defines);
                 });
 
                 return dummyShader;

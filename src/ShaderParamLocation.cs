@@ -23,13 +23,11 @@ namespace Brivizo
 
         public static implicit operator ShaderParamLocation(GLUniformLocation location)
         {
-            ShaderParamLocation loc = new ShaderParamLocation(location);
-            return loc;
+            return new ShaderParamLocation(location);
         }
         public static implicit operator ShaderParamLocation(GLAttributeLocation location)
         {
-            ShaderParamLocation loc = new ShaderParamLocation(location);
-            return loc;
+            return new ShaderParamLocation(location);
         }
         public static implicit operator GLUniformLocation(ShaderParamLocation location)
         {

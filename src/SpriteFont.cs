@@ -797,8 +797,7 @@ public class SpriteFont : IAsset
 			fileRes = null;
 			file = null;
 
-			var onLoad = OnLoad;
-			onLoad?.Invoke (this);
+			OnLoad?.Invoke (this);
 		}
 	}
 

@@ -524,17 +524,15 @@ namespace Brivizo
 			if (destRect.Left < 0 || destRect.Top < 0 || destRect.Right > Width || destRect.Bottom > Height)
 				throw new ArgumentException("Destination rectangle passed to Texture.UpdateRegion extended beyond texture bounds");
 
-			var data = pixelData;
-			
 			// Keeps the kept Canvas in sync with the uploaded pixels; without a Canvas only the
 			// GPU copy changes.
 			if(canvas != null)
-				data.SetPixelData(canvas, destRect.Location);
+				pixelData.SetPixelData(canvas, destRect.Location);
 			
 			try
 			{
 				GL.BindTexture(GL.TEXTURE_2D, glTexture);
-				GL.TexSubImage2D(GL.TEXTURE_2D, 0, destRect.Left, destRect.Top, data, premultiplyAlpha);
+				GL.TexSubImage2D(GL.TEXTURE_2D, 0, destRect.Left, destRect.Top, pixelData, premultiplyAlpha);
 
 				if (mipmap)
 					GL.GenerateMipmap(GL.TEXTURE_2D);
@@ -559,8 +557,6 @@ namespace Brivizo
 			if (destRect.Left < 0 || destRect.Top < 0 || destRect.Right > Width || destRect.Bottom > Height)
 				throw new ArgumentException("Destination rectangle passed to Texture.UpdateRegion extended beyond texture bounds");
 
-			var data = pixelData;
-			
 			// Raw bytes cannot be mirrored into the kept Canvas, so this overload is refused while
 			// one exists rather than letting the two diverge.
 			if(canvas != null)
@@ -569,7 +565,7 @@ namespace Brivizo
 			try
 			{
 				GL.BindTexture(GL.TEXTURE_2D, glTexture);
-				GL.TexSubImage2D(GL.TEXTURE_2D, 0, destRect.Left, destRect.Top, width, height, data, premultiplyAlpha);
+				GL.TexSubImage2D(GL.TEXTURE_2D, 0, destRect.Left, destRect.Top, width, height, pixelData, premultiplyAlpha);
 
 				if (mipmap)
 					GL.GenerateMipmap(GL.TEXTURE_2D);

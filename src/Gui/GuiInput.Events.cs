@@ -102,8 +102,7 @@ namespace Brivizo.Gui
             }
             foreach (var keyEvent in keyEvents)
             {
-                var k = keyEvent;
-                events.Add(() => k(gameTime, mouse));
+                events.Add(() => keyEvent(gameTime, mouse));
             }
         }
 

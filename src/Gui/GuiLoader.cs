@@ -219,9 +219,7 @@ namespace Brivizo.Gui
                 try
                 {
                     // Compile the files in the list and any .cs files with a matching .ui file and get the Assembly containing user compiled code,
-                    var assembly = GuiCompiler.FromFiles(contextType.FullName, guiNamespace, assemblies, namespaces, files);
-
-                    this.assembly = assembly;
+                    this.assembly = GuiCompiler.FromFiles(contextType.FullName, guiNamespace, assemblies, namespaces, files);
                 }
                 catch(Exception e)
                 {
