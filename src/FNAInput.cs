@@ -119,7 +119,7 @@ namespace Brivizo
       // Reset a lost focus gamepad
       if (!Window.HasFocus)
       {
-        for (var i = 0; i < 4; i++)
+        for (var i = 0; i < InputHandler.MaxGamepads; i++)
         {
           var gamepad = inputHandler.Gamepad(i);
           foreach (var b in gamepad.Buttons)
@@ -127,7 +127,7 @@ namespace Brivizo
           gamepad.ClearAxes();
         }
       }
-      for (var i = 0; i < 4; i++)
+      for (var i = 0; i < InputHandler.MaxGamepads; i++)
       {
         // A changed GUID means a device was swapped or plugged into this slot, so the slot's
         // Gamepad object is rebuilt.
@@ -247,7 +247,7 @@ namespace Brivizo
 
       // This fixed code is set down on every key-down and up on every key-up, whichever key it
       // was.
-      k = inputHandler.GetKey(2097152);
+      k = inputHandler.GetKey(Key.Any);
       k.RealTimeState = KeyState.Down;
     }
 
@@ -274,7 +274,7 @@ namespace Brivizo
 
       var shouldPreventDefault = keyUpEvent.PreventDefault;
 
-      k = inputHandler.GetKey(2097152);
+      k = inputHandler.GetKey(Key.Any);
       k.RealTimeState = KeyState.Up;
     }
 

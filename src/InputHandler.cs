@@ -577,14 +577,14 @@ namespace Brivizo
             Vector2 left = new Vector2(leftX, leftY);
             Vector2 right = new Vector2(rightX, rightY);
 
-            const double LStickDeadzone = 7849.0 / 32768.0;
+            const double LStickDeadzone = Brivizo.Gamepad.DefaultLeftDeadZone;
             left = ExcludeCircularDeadZone(left, LStickDeadzone);
             // The rescale can push a diagonal past unit length. A raw (1, 1) has length ≈ 1.414,
             // which becomes (1.414 - 0.2395) / 0.7605 ≈ 1.545, so it is normalized back to 1.
             if (left.LengthSquared() > 1.0)
                 left.Normalize();
 
-            const double RStickDeadZone = 8689.0 / 32768.0;
+            const double RStickDeadZone = Brivizo.Gamepad.DefaultRightDeadZone;
             right = ExcludeCircularDeadZone(right, RStickDeadZone);
             if (right.LengthSquared() > 1.0)
                 right.Normalize();
@@ -604,11 +604,11 @@ namespace Brivizo
         /// </summary>
         private void DeadzoneSquare(Gamepad gamepad, ref double leftX, ref double leftY, ref double rightX, ref double rightY, ref double leftTrigger, ref double rightTrigger)
         {
-            const double LStickDeadzone = 7849.0 / 32768.0;
+            const double LStickDeadzone = Brivizo.Gamepad.DefaultLeftDeadZone;
             leftX = ExcludeAxisDeadzone(leftX, LStickDeadzone);
             leftY = ExcludeAxisDeadzone(leftY, LStickDeadzone);
 
-            const double RStickDeadZone = 8689.0 / 32768.0;
+            const double RStickDeadZone = Brivizo.Gamepad.DefaultRightDeadZone;
             rightX = ExcludeAxisDeadzone(rightX, RStickDeadZone);
             rightY = ExcludeAxisDeadzone(rightY, RStickDeadZone);
 

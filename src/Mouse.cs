@@ -213,7 +213,7 @@ public readonly struct GamepadBind : IBind, IEquatable<GamepadBind>
 	public void Process( Mouse mouse, TimeSpan gameTime, int mode, bool shift, bool control, bool alt, bool compositing )
 	{
 		// Polls the first four gamepad slots and skips those without a pad.
-		for( int i = 0; i < 4; i++ )
+		for( int i = 0; i < InputHandler.MaxGamepads; i++ )
 		{
 			Gamepad gamepad = GetGamepad( i );
 			if( gamepad != null )

@@ -139,7 +139,7 @@ namespace Brivizo.Gui {
 					if(c.IsNonPrintableControl()) {
 						switch(c) {
 							// Markup
-							case 6: {
+							case Markup.Start: {
 								if(allowMarkup) {
 									var tag = Markup.Read(text, e.Index);
 									if(tag != null) {
@@ -381,7 +381,7 @@ namespace Brivizo.Gui {
 								X += w;
 							}
 						}
-						else if(allowMarkup && c == 6) {
+						else if(allowMarkup && c == Markup.Start) {
 							// Markup
 							var tag = Markup.Read(text, e.Index);
 							if(tag != null) {

@@ -455,7 +455,7 @@ namespace Brivizo {
 						if (c.IsNonPrintableControl()) {
 							// Control code 6 starts a markup tag. Size tags are ignored, and the
 							// rest of the tag is skipped so it is not drawn.
-							if (allowMarkup && c == 6) {
+							if (allowMarkup && c == Markup.Start) {
 								MarkupTag info = Markup.Read(text, chars.Index);
 								if (info != null && !info.IsSize) {
 									currentFormatting.ApplyMarkup(info);
@@ -561,7 +561,7 @@ namespace Brivizo {
 			scale = 1.0;
 			chunks = chunks ?? new List<WordChunk>();
 			chunks.Clear();
-			GetChunks(chunks, text, index, length, 4294967295.0, formatting, scale, allowMarkup);
+			GetChunks(chunks, text, index, length, uint.MaxValue, formatting, scale, allowMarkup);
 			return chunks.FirstOrDefault().Size;
 		}
 
@@ -649,7 +649,7 @@ namespace Brivizo {
 				while (chars.MoveNext()) {
 					uint chr = chars.Current;
 					if (chr.IsNonPrintableControl()) {
-						if (allowMarkup && chr == 6) {
+						if (allowMarkup && chr == Markup.Start) {
 							MarkupTag info = Markup.Read(text, chars.Index);
 							if (info != null && !info.IsSize) {
 								formatting.ApplyMarkup(info);

@@ -13,7 +13,7 @@ namespace Brivizo {
 		/// </summary>
 		public const int ChannelComponentCount = 1;
 
-		public const int ChannelDataCapacity = 43690;
+		public const int ChannelDataCapacity = MaxVertices * ChannelComponentCount;
 
 		public const int InitialChannelCapacity = 4;
 

@@ -343,7 +343,7 @@ namespace Brivizo.Gui
                             }
                             else
                             {
-                                if (allowMarkup && codePoint == '\x6')
+                                if (allowMarkup && codePoint == Markup.Start)
                                 {
                                     var command = Brivizo.Text.Markup.Read(this.value, codePoints.Index);
                                     if (command != null)
@@ -380,7 +380,7 @@ namespace Brivizo.Gui
             format.Reset();
             for (var i = 0; i < length; i++)
             {
-                if (value[i] == '\x6')
+                if (value[i] == Markup.Start)
                 {
                     format.ApplyMarkup(Markup.Read(value, i));
                 }
