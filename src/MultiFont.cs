@@ -220,11 +220,11 @@ namespace Brivizo.Gui {
 
 			var d = GetGlyphDictionary(formatting.Size);
 			// Bit flags for the style: bold 1, italic 2, underline 4. Bold italic is 3.
-			int cache = (formatting.Bold? 1 : 0) + (formatting.Italic? 2 : 0) + (formatting.Underline? 4 : 0);
+			int styleKey = (formatting.Bold? 1 : 0) + (formatting.Italic? 2 : 0) + (formatting.Underline? 4 : 0);
 			Dictionary<int, SpriteFontGlyph> d1 = null;
 			// Glyphs marked invalidated, such as ones whose atlas region was taken back, are
 			// rendered again, not reused.
-			if(!d.TryGetValue(chr, out d1) || !d1.TryGetValue(cache, out g) || g == null || g.Invalidated) {
+			if(!d.TryGetValue(chr, out d1) || !d1.TryGetValue(styleKey, out g) || g == null || g.Invalidated) {
 				if(!d.ContainsKey(chr)) {
 					d[chr] = new Dictionary<int, SpriteFontGlyph>();
 				}
@@ -242,7 +242,7 @@ namespace Brivizo.Gui {
 							g = Manager.RequestGlyph(f, chr, formatting.Size);
 							BeginBatch(batch, scale);
 						}
-						d[chr][cache] = g;
+						d[chr][styleKey] = g;
 						return g;
 					}
 				}
@@ -254,7 +254,7 @@ namespace Brivizo.Gui {
 					g = Manager.RequestGlyph(f, chr, formatting.Size);
 					BeginBatch(batch, scale);
 				}
-				d[chr][cache] = g;
+				d[chr][styleKey] = g;
 				return g;
 			}
 			return g;

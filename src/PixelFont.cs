@@ -437,7 +437,7 @@ namespace Brivizo {
 				var currentFontMetrics = GetFontMetrics(currentFormatting, scale);
 				var selectionFontMetrics = GetFontMetrics(currentFormatting, scale);
 
-				var currentPass = pass == 0;
+				var selecting = pass == 0;
 				var currentStroke = pass == 1;
 
 				HdrColor currentTopColor = ((currentFormatting.Color ?? Color.White) * ((!currentStroke) ? topColor : (strokeTopColor ?? Color.White)));
@@ -484,7 +484,7 @@ namespace Brivizo {
 								continue;
 						}
 
-						if (!currentPass) {
+						if (!selecting) {
 							var gl = GetGlyph(c, currentStroke);
 							if (gl != null) {
 								var glyph = gl.Value;

@@ -120,11 +120,11 @@ public class SpriteFont : IAsset
 			// A Next value of 0 marks the end of the text, where there is no pair to kern.
 			if (kerning && iter.Next > 0)
 			{
-				var lsb = font.GetKerningValue (c, iter.Next, fontScale);
+				var kern = font.GetKerningValue (c, iter.Next, fontScale);
 
-				if (lsb != 0)
+				if (kern != 0)
 				{
-					advance += lsb;
+					advance += kern;
 				}
 			}
 
@@ -244,9 +244,9 @@ public class SpriteFont : IAsset
 				continue;
 			}
 
-			var pass = iPass == 0;
-			var activeTop = pass ? strokeTopColor.Value : topColor;
-			var activeBottom = pass ? strokeBottomColor.Value : bottomColor;
+			var stroking = iPass == 0;
+			var activeTop = stroking ? strokeTopColor.Value : topColor;
+			var activeBottom = stroking ? strokeBottomColor.Value : bottomColor;
 			var xBase = position.X;
 			var x = xBase;
 			var y = position.Y;
@@ -302,11 +302,11 @@ public class SpriteFont : IAsset
 
 				if (kerning && iter.Next > 0)
 				{
-					var lsb = font.GetKerningValue (c, iter.Next, fontScale);
+					var kern = font.GetKerningValue (c, iter.Next, fontScale);
 
-					if (lsb != 0)
+					if (kern != 0)
 					{
-						advance += lsb;
+						advance += kern;
 					}
 				}
 
@@ -341,7 +341,7 @@ public class SpriteFont : IAsset
 					),
 					startColor,
 					endColor,
-					pass
+					stroking
 				);
 
 				// Update regions' counter
@@ -548,9 +548,9 @@ public class SpriteFont : IAsset
 				continue;
 			}
 
-			var pass = iPass == 0;
-			var activeTop = pass ? strokeTopColor.Value : topColor;
-			var activeBottom = pass ? strokeBottomColor.Value : bottomColor;
+			var stroking = iPass == 0;
+			var activeTop = stroking ? strokeTopColor.Value : topColor;
+			var activeBottom = stroking ? strokeBottomColor.Value : bottomColor;
 
 			// Begin horizontal alignment
 			var xBase = halign switch
@@ -629,13 +629,13 @@ public class SpriteFont : IAsset
 					}
 
 					var advance = fontGlyph.Metrics.AdvanceWidth;
-					var lsb = 0.0;
+					var kern = 0.0;
 
 					if (kerning && iter.Next > 0)
 					{
 						// When iterating in reverse, iter.Next is the preceding character, so the
 						// pair is swapped to keep the kerning lookup in reading order.
-						lsb = ltr
+						kern = ltr
 							? font.GetKerningValue (c, iter.Next, fontScale)
 							: font.GetKerningValue (iter.Next, c, fontScale);
 					}
@@ -673,7 +673,7 @@ public class SpriteFont : IAsset
 						),
 						startColor,
 						endColor,
-						pass
+						stroking
 					);
 
 					// Update regions' counter
@@ -681,13 +681,13 @@ public class SpriteFont : IAsset
 
 					if (halign != HAlign.Right)
 					{
-						x += (advance + lsb) * scale;
+						x += (advance + kern) * scale;
 					}
 					else
 					{
 						// In reverse the advance was already taken before drawing, so only the
 						// kerning is applied here; it is subtracted because the pen moves left.
-						x -= lsb * scale;
+						x -= kern * scale;
 					}
 				}
 

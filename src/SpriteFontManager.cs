@@ -446,17 +446,17 @@ namespace Brivizo {
 
         protected ClaimedRect ClaimArea(int size) {
             // Side length in 16-pixel cells, at least 1.
-            int wavSize = Math.Max(1, size / 16); // In wavs.
+            int sizeInCells = Math.Max(1, size / 16);
             ClaimedRect claim = null;
 
-            GlyphRegion region = GetRegion(wavSize);
+            GlyphRegion region = GetRegion(sizeInCells);
             if (region != null) {
                 int regYMax = region.Y + region.Height;
                 int regXMax = region.X + region.Width;
 
-                // Scans row by row for the first free square of wavSize cells.
-                for (int y = region.Y; y <= regYMax - wavSize; y++) {
-                    for (int x = region.X; x <= regXMax - wavSize; x++) {
+                // Scans row by row for the first free square of sizeInCells cells.
+                for (int y = region.Y; y <= regYMax - sizeInCells; y++) {
+                    for (int x = region.X; x <= regXMax - sizeInCells; x++) {
                         if (claims[x, y] != null) {
                             continue;
                         }
@@ -464,13 +464,13 @@ namespace Brivizo {
                         claim = new ClaimedRect() {
                             X = x,
                             Y = y,
-                            Width = wavSize,
-                            Height = wavSize,
+                            Width = sizeInCells,
+                            Height = sizeInCells,
                             Region = region
                         };
 
-                        for (int v = y; v < y + wavSize; v++) {
-                            for (int u = x; u < x + wavSize; u++) {
+                        for (int v = y; v < y + sizeInCells; v++) {
+                            for (int u = x; u < x + sizeInCells; u++) {
                                 if (claims[u, v] != null) {
                                     claim = null;
                                     // On overlap, x jumps to the last column of the blocking
@@ -500,8 +500,8 @@ namespace Brivizo {
             }
 
             if (claim != null) {
-                for (int v = 0; v < wavSize; v++) {
-                    for (int u = 0; u < wavSize; u++) {
+                for (int v = 0; v < sizeInCells; v++) {
+                    for (int u = 0; u < sizeInCells; u++) {
                         // Every covered cell points to the claim so overlap checks can read its
                         // extent.
                         claims[u + claim.X, v + claim.Y] = claim;

@@ -199,17 +199,17 @@ namespace Brivizo.Gui
         public override IEnumerable<Assembly> InterfaceAssemblies
         {
             get {
-                var assB = Assembly.GetAssembly(typeof(TIGameContext));
-                var assA = Assembly.GetAssembly(typeof(TIGui));
+                var contextAssembly = Assembly.GetAssembly(typeof(TIGameContext));
+                var guiAssembly = Assembly.GetAssembly(typeof(TIGui));
                 // This avoids yielding the same assembly twice when the gui interface and the
                 // context type share one assembly.
-                if (assA != assB)
+                if (guiAssembly != contextAssembly)
                 {
-                    yield return assA;
-                    yield return assB;
+                    yield return guiAssembly;
+                    yield return contextAssembly;
                 }
                 else
-                    yield return assA;
+                    yield return guiAssembly;
             }
         }
 

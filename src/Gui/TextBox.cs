@@ -611,12 +611,12 @@ namespace Brivizo.Gui
 					line = wrapped.Lines[caret.Line];
 				}
 				
-				Formatting ch = wrapped.FormattingAtIndex(Selection.Cursor);
-				var fontMetrics = wrapped.Font.GetFontMetrics(ch, 1);
+				Formatting caretFormatting = wrapped.FormattingAtIndex(Selection.Cursor);
+				var fontMetrics = wrapped.Font.GetFontMetrics(caretFormatting, 1);
 				
 				var batch = Manager.Batch;
 				
-				double strokeWidth = wrapped.Font.GetStrokeSize(ch.Size);
+				double strokeWidth = wrapped.Font.GetStrokeSize(caretFormatting.Size);
 				
 				var crect = new RectangleF(this.DrawX + caret.Position.X + this.Padding.Left,
 				                               this.DrawY + caret.Position.Y - line.Ascent + this.Padding.Top,
