@@ -9,7 +9,7 @@ public static class MainLoop
 {
 	private static GameContainer gameContainer;
 	/// <summary>
-	/// Two thirds of a thirtieth of a second; this field is not read in the shown code.
+	/// Two thirtieths of a second; nothing reads this field.
 	/// </summary>
 	private static readonly TimeSpan backgroundFps = TimeSpan.FromSeconds(2f / 30f);
 	private static TimeSpan lastFrameTime = TimeSpan.Zero;

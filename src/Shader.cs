@@ -432,7 +432,7 @@ namespace Brivizo
         public static string GetFullSource(ContentManager content, string source, string filename, 
             out List<string> filenames, List<ShaderInclude> includes, PlatformType platform, params string[] defines)
         {
-            // We must preprocess includes before anything else, as of b0f21c4.
+            // We must preprocess includes before anything else.
             source = ReplaceIncludes(content, source, filename, includes, out filenames);
 
             // Fetched on every platform, but left off on Android below.
