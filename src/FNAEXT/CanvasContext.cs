@@ -222,14 +222,14 @@ namespace Brivizo.FNAEXT
                     Glyph glyph = ftFont.Glyph.GetGlyph();
                     // With destroy set to false the source glyph survives the stroke, so it is
                     // disposed explicitly on the next line.
-                    Glyph glyph2 = glyph.Stroke(stroker, false);
+                    Glyph outlineGlyph = glyph.Stroke(stroker, false);
                     glyph.Dispose();
-                    // Converts glyph2 in place into a bitmap glyph, which is what ToBitmapGlyph
+                    // Converts outlineGlyph in place into a bitmap glyph, which is what ToBitmapGlyph
                     // reads.
-                    glyph2.ToBitmap(RenderMode.Normal, new FTVector26Dot6(0, 0), true);
+                    outlineGlyph.ToBitmap(RenderMode.Normal, new FTVector26Dot6(0, 0), true);
 
                     // Make it a surface
-                    BitmapGlyph strokeGlyph = glyph2.ToBitmapGlyph();
+                    BitmapGlyph strokeGlyph = outlineGlyph.ToBitmapGlyph();
                     var glyphMap = this.ToSurface(strokeGlyph, color);
 
                     if (glyphMap != IntPtr.Zero)

@@ -65,10 +65,10 @@ namespace Brivizo.Gif
                 fixed (byte* dstv = dstArr, srcv = srcArr)
                 {
                     var stride = pixel_data.Stride;
-                    for (int i2 = imgDesc.Top; i2 < k; i2++)
+                    for (int y = imgDesc.Top; y < k; y++)
                     {
-                        var src = srcv + ((i2 - imgDesc.Top) * imgDesc.Width);
-                        var dst = dstv + (i2 * stride) + (imgDesc.Left * 4);
+                        var src = srcv + ((y - imgDesc.Top) * imgDesc.Width);
+                        var dst = dstv + (y * stride) + (imgDesc.Left * 4);
                         for (int i = imgDesc.Left; i < j; i++)
                         {
                             byte clr = *src;

@@ -34,7 +34,7 @@ namespace Brivizo.Gif
 
             short[] prefix = new short[stackSize];
             byte[] suffix = new byte[stackSize];
-            byte[] length = new byte[stackSize + 1];
+            byte[] pixelStack = new byte[stackSize + 1];
 
             int code, incode;
             int nextToken = 0, arrOffset = 0;
@@ -73,7 +73,7 @@ namespace Brivizo.Gif
                         }
                         if (lastCode == -1)
                         {
-                            length[arrOffset++] = suffix[code];
+                            pixelStack[arrOffset++] = suffix[code];
                             lastCode = code;
                             nextToken = code;
                             continue;
@@ -81,19 +81,19 @@ namespace Brivizo.Gif
                         incode = code;
                         if (code == curFreeCode)
                         {
-                            length[arrOffset++] = (byte)nextToken;
+                            pixelStack[arrOffset++] = (byte)nextToken;
                             code = lastCode;
                         }
                         while (code > clearCode)
                         {
-                            length[arrOffset++] = suffix[code];
+                            pixelStack[arrOffset++] = suffix[code];
                             code = prefix[code];
                         }
                         nextToken = suffix[code] & 0xff;
 
                         if (curFreeCode >= stackSize) break;
 
-                        length[arrOffset++] = (byte)nextToken;
+                        pixelStack[arrOffset++] = (byte)nextToken;
                         prefix[curFreeCode] = (short)lastCode;
                         suffix[curFreeCode] = (byte)nextToken;
                         curFreeCode++;
@@ -105,7 +105,7 @@ namespace Brivizo.Gif
                         lastCode = incode;
                     }
                     arrOffset--;
-                    buffer[index++] = length[arrOffset];
+                    buffer[index++] = pixelStack[arrOffset];
                 }
                 for (int i = index; i < bufferLength; i++)
                 {

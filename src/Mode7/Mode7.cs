@@ -624,9 +624,9 @@ namespace Brivizo.Mode7 {
 			for (int y = 0; y < data.Height; y++) {
 				// Row 0 (at the horizon) gets 255 and row 31 gets 0, eased in between. Equal RGBA
 				// keeps the gradient premultiplied.
-				byte x = (byte) (ease.Ease((double) (data.Height - 1 - y) / (double) (data.Height - 1)) * 255d);
-				for (int ex = 0; ex < data.Width; ex++) {
-					data.SetPixel(ex, y, x, x, x, x);
+				byte shade = (byte) (ease.Ease((double) (data.Height - 1 - y) / (double) (data.Height - 1)) * 255d);
+				for (int x = 0; x < data.Width; x++) {
+					data.SetPixel(x, y, shade, shade, shade, shade);
 				}
 			}
 			this.defaultFogCanvas = new Canvas(data);
