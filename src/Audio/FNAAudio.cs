@@ -263,14 +263,14 @@ namespace Brivizo.Audio
 				listener = new VorbisCallback(stream, callbacks, handle);
 				ovFuncListeners[id] = listener;
 			}
-			Vorbisfile.ov_open_callbacks((IntPtr)handle, out src,
+			Vorbisfile.ov_open_callbacks(handle, out src,
 				IntPtr.Zero, IntPtr.Zero, callbacks);
 			return src;
 		}
 
 		private unsafe static int CloseFunc(nint source)
 		{
-			IncrementalID id = *(IncrementalID*)(void*)(nint)source;
+			IncrementalID id = *(IncrementalID*)(void*)source;
 			VorbisCallback listener;
 			bool removed;
 			// Only the caller that removes the entry frees the stream and handle, so a repeated
@@ -301,7 +301,7 @@ namespace Brivizo.Audio
 
 		private unsafe static nint ReadFunc(nint ptr, nint size, nint nmemb, nint source)
 		{
-			IncrementalID id = *(IncrementalID*)(void*)(nint)source;
+			IncrementalID id = *(IncrementalID*)(void*)source;
 			VorbisCallback listener;
 			lock (ovFuncLock)
 			{
@@ -328,7 +328,7 @@ namespace Brivizo.Audio
 
 		private unsafe static int SeekFunc(nint source, long offset, Vorbisfile.SeekWhence whence)
 		{
-			IncrementalID id = *(IncrementalID*)(void*)(nint)source;
+			IncrementalID id = *(IncrementalID*)(void*)source;
 			VorbisCallback listener;
 			lock (ovFuncLock)
 			{
@@ -360,7 +360,7 @@ namespace Brivizo.Audio
 
 		private unsafe static IntPtr TellFunc(nint source)
 		{
-			IncrementalID id = *(IncrementalID*)(void*)(nint)source;
+			IncrementalID id = *(IncrementalID*)(void*)source;
 			VorbisCallback listener;
 			// Reports position 0 once the source is closed or unregistered.
 			lock (ovFuncLock)

@@ -37,7 +37,7 @@ namespace Brivizo.FNAEXT
             var SDLRect = rectangle.ToSDL2Rect();
             // The packed colour is written as the raw pixel value, so its channel layout must
             // match the target surface's pixel format.
-            SDL_FillRect(surface, ref SDLRect, (uint)color.Packed);
+            SDL_FillRect(surface, ref SDLRect, color.Packed);
         }
         public void Clear(Color color)
         {
@@ -110,7 +110,7 @@ namespace Brivizo.FNAEXT
         {
             // Converts font units to pixels. For example, 2048 units per em at size 16 gives 16 /
             // 2048 = 0.0078125 pixels per unit.
-            double kerningUnitScale = (1d / (double)font.UnitsPerEm) * fontSize;
+            double kerningUnitScale = (1d / font.UnitsPerEm) * fontSize;
 
             double drawX = position.X;
             double drawY = position.Y;
@@ -188,7 +188,7 @@ namespace Brivizo.FNAEXT
         /// </summary>
         public void StrokeText(Font font, string text, Color color, double fontSize, PointF position, double strokeSize, bool kerning = true)
         {
-            double kerningUnitScale = (1d / (double)font.UnitsPerEm) * fontSize;
+            double kerningUnitScale = (1d / font.UnitsPerEm) * fontSize;
 
             double drawX = position.X;
             double drawY = position.Y;

@@ -91,13 +91,13 @@ namespace Brivizo.Gif
 		public byte LocalColorTableSize
 		{
 			// Reads the raw three-bit field. It is not the number of table entries.
-			get { return (byte)(flags & (byte)colorTableSizeMask); }
+			get { return (byte)(flags & colorTableSizeMask); }
 			// Clears the old size bits before OR-ing in the new ones, so a smaller size never
 			// keeps leftover bits from a larger one.
 			set 
 			{
 				// set size
-				byte size = (byte)(value & (byte)colorTableSizeMask);
+				byte size = (byte)(value & colorTableSizeMask);
 
 				// clear bits
 				flags = GifHelper.Unset(flags, colorTableSizeMask);
@@ -190,7 +190,7 @@ namespace Brivizo.Gif
 		{
 			// The type is cast to a single byte for the extension label. Any bits above the low
 			// eight are dropped.
-			extensionType = (byte)(((byte)(type)) & (byte)0xFF);
+			extensionType = (byte)type;
 		}
 
 		/// <summary>

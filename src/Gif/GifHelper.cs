@@ -44,7 +44,7 @@ namespace Brivizo.Gif
 
         public static byte Set(byte val, byte mask)
         {
-            val |= (byte)mask;
+            val |= mask;
             return val;
         }
 
@@ -61,7 +61,7 @@ namespace Brivizo.Gif
 
         public static uint Set(uint val, uint mask)
         {
-            val |= (uint)mask;
+            val |= mask;
             return val;
         }
 

@@ -220,7 +220,7 @@ namespace Brivizo.Video
                     gl.glTexImage2D(
                         GLenum.GL_TEXTURE_2D,
                         0,
-                        (int)GLenum.GL_LUMINANCE,
+                        GLenum.GL_LUMINANCE,
                         yuvTextures[i].Width,
                         yuvTextures[i].Height,
                         0,
