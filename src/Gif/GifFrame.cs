@@ -19,14 +19,14 @@ namespace Brivizo.Gif
 
             Image = new Canvas(screen.Width, screen.Height);
 
-            Disposal = gfxExtension != null ? gfxExtension.DisposalMethod : (GifDisposalMethod)0xFFFF;
+            Disposal = gfxExtension != null ? gfxExtension.DisposalMethod : GifDisposalMethod.DontCare;
             Delay = gfxExtension?.Delay ?? 0;
             Transparency = gfxExtension?.Transparency ?? false;
 
             if (frames.Count > 0)
             {
                 var prev = frames[frames.Count - 1];
-                if (prev.Disposal == GifDisposalMethod.DontCare || prev.Disposal == 0 || prev.Disposal == GifDisposalMethod.DoNotDispose)
+                if (prev.Disposal == GifDisposalMethod.DontCare || prev.Disposal == GifDisposalMethod.NotSpecified || prev.Disposal == GifDisposalMethod.DoNotDispose)
                 {
                     using (var ctx = Image.CreateContext())
                     {

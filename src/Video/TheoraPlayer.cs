@@ -36,7 +36,7 @@ namespace Brivizo.Video
 
         // AUDIO STUFF
 
-        private static readonly float[] audioData = new float[8192];
+        private static readonly float[] audioData = new float[audioBufferSize];
         private DynamicSoundEffectInstance audioStream = null;
         private const int audioBufferSize = 8192;
         
