@@ -33,14 +33,12 @@ class FNAFontProvider : IFontProvider, IDisposable
     }
 
     /// <summary>
-    /// Resizes only on change, releasing the previous FTSize reference first; the face owns it.
+    /// Resizes only on change. The FTSize belongs to the face, which updates it in place.
     /// </summary>
     FTSize SafeGetSize(double fontSize)
     {
         if (fontSize != this.lastSize)
         {
-            if (this.size != null)
-                this.size = null;
             // Char width 0 means it equals the height. At 72 dpi, points equal pixels.
             font.SetCharSize((Fixed26Dot6)0, (Fixed26Dot6)fontSize, 72, 72);
             this.lastSize = fontSize;

@@ -67,14 +67,9 @@ namespace Brivizo
         /// </summary>
         public virtual void FinalizeContent()
         {
+            // Already loaded, or no file result to wait on.
             if (this.fileRes == null)
-            {
-                if (this.loaded)
-                    // We were already loaded
-                    return;
-                // No file result to wait on
                 return;
-            }
 
             // Nothing happens until the file result reports loaded, so callers must keep polling.
             if (this.fileRes.Loaded && !this.loaded)
