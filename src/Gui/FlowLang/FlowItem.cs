@@ -120,22 +120,6 @@ namespace Brivizo.Gui.FlowLang
             return item;
         }
         public readonly Dictionary<string, object> Attributes;
-
-        /// <summary>
-        /// The cast cache is per thread, so it needs no locking; each thread learns failures
-        /// separately.
-        /// </summary>
-        [ThreadStatic]
-        static Dictionary<CastTypes, bool> _canCast;
-        static Dictionary<CastTypes, bool> canCast
-        {
-            get
-            {
-                if (_canCast != null) { return _canCast; } else { }
-                _canCast = new Dictionary<CastTypes, bool>();
-                return _canCast;
-            }
-        }
         public T Attribute<T>(string name)
         {
             return Attr<T>(name);
@@ -148,31 +132,17 @@ namespace Brivizo.Gui.FlowLang
             if (!Attributes.TryGetValue(name, out value)) { return default(T); }
             if (value == null) { return default(T); }
             if (value is T) { return (T)value; }
-            var key = new CastTypes(value.GetType(), typeof(T));
-            var isCastable = true;
-            // Only known failures short-circuit; a cached success still converts again, because
-            // the result depends on the value.
-            if (canCast.TryGetValue(key, out isCastable))
-            {
-                if (!isCastable)
-                {
-                    return default(T);
-                }
-            }
+            // Every value is converted on its own: a failure for one value says nothing about
+            // another value of the same type.
             T result;
             try
             {
                 result = TypeHelper.Convert<T>(value);
-                isCastable = true;
             }
             catch
             {
                 result = default(T);
-                isCastable = false;
             }
-            // Records that conversion between this pair of runtime types worked; failures are not
-            // recorded, because another value of the same type may still convert.
-            if (isCastable) { canCast[key] = true; }
             return result;
         }
         public JsonValue this[string attributeName]
