@@ -52,8 +52,8 @@ namespace Brivizo
         private bool stencilEnabled;
         private int stencilRef;
         /// <summary>
-        /// Last state handed to ApplyStencilState; null until the first call, so the first real
-        /// state is always applied.
+        /// Last state handed to ApplyStencilState; null until the first call and after
+        /// SetDefaultState, so the next real state is always applied.
         /// </summary>
         private StencilState? lastStencilState = null;
 
@@ -579,8 +579,8 @@ namespace Brivizo
         }
 
         /// <summary>
-        /// Sets the GL state the renderer expects and resyncs depthWrite and stencilEnabled with
-        /// it; other shadow fields are not reset.
+        /// Sets the GL state the renderer expects and resyncs depthWrite, stencilEnabled and
+        /// lastStencilState with it; other shadow fields are not reset.
         /// </summary>
         public void SetDefaultState(bool premultipliedAlpha)
         {
@@ -592,6 +592,7 @@ namespace Brivizo
                 GL.Enable(GLConsts.DEPTH_TEST);
                 GL.Disable(GLConsts.STENCIL_TEST);
                 stencilEnabled = false;
+                lastStencilState = null;
 
                 GL.BlendEquation(GLConsts.FUNC_ADD);
 

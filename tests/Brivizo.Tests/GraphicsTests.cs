@@ -336,6 +336,15 @@ namespace Brivizo.Tests
                 AssertColor(Red, gl.Pixel(3, 8));
                 AssertColor(Blue, gl.Pixel(12, 8));
 
+                // SetDefaultState turns the test off; the same mask applied again turns it back on.
+                device.SetDefaultState(true);
+                StencilState.MaskWhereStencil(StencilFunc.Equal, 1).Apply();
+                batch.Begin();
+                batch.DrawRectangle(new RectangleF(0, 0, 16, 16), Lime);
+                batch.End();
+
+                AssertColor(Red, gl.Pixel(3, 8));
+
                 // With the stencil test off again the top row is drawn across both halves.
                 StencilState.Disabled.Apply();
                 batch.Begin();
