@@ -324,7 +324,7 @@ namespace Brivizo.Gui {
 							// Line breaks
 							if(c == '\n' || c == '\r') {
 								X = ox;
-								oy += metrics.Linespace * scale;
+								oy += metrics.Linespace;
 								// CRLF counts as one line break.
 								if(c == '\r' && e.Next == '\n') e.MoveNext();
 								continue;
@@ -374,7 +374,7 @@ namespace Brivizo.Gui {
 										w += kern;
 								}
 								if(e.Index >= selection.Start && e.Index < selection.End) {
-									var rect = new RectangleF(X, oy - strokeMetrics.Ascent * scale, w, strokeMetrics.Linespace * scale);
+									var rect = new RectangleF(X, oy - strokeMetrics.Ascent, w, strokeMetrics.Linespace);
 									if(e.Index >= visibleStartIndex && e.Index < visibleEndIndex)
 										batch.DrawRectangle(rect, selectionColor.Value);
 								}

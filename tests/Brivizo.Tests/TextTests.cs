@@ -184,6 +184,11 @@ namespace Brivizo.Tests
             Assert.InRange(glyphs.R - glyphs.L, width - 14, width);
             Assert.Equal(10, selected.L);
             Assert.InRange(selected.R, 10 + width - 2, 10 + width);
+
+            // A second line starts one scaled line space below the first.
+            double linespace = font.GetFontMetrics(formatting, 2).Linespace;
+            var lines = Render(100, 200, () => font.Draw("H\nH", 0, 3, formatting, 2, 10, 70, HdrColor.White, HdrColor.White));
+            Assert.InRange(Ink(lines, 71).Value.T - Ink(lines, 0, 71).Value.T, linespace - 1, linespace + 1);
         }
 
         [Fact]
