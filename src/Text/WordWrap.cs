@@ -82,6 +82,10 @@ namespace Brivizo.Text
 					{
 						newSelStart = new Vector2(maxWidth - curMaxWidth + 0, curHeight);
 					}
+					if (i == selEnd || (m.Value.Length == 2 && i + 1 == selEnd))
+					{
+						newSelEnd = new Vector2(maxWidth - curMaxWidth + 0, curHeight);
+					}
 
 					// A line's hit band runs from half a gap above its top to half a gap below its
 					// bottom. A click past the end of the text on that line lands on the newline.
@@ -102,6 +106,10 @@ namespace Brivizo.Text
 					if (i == selStart)
 					{
 						newSelStart = new Vector2(maxWidth - curMaxWidth + 0, curHeight);
+					}
+					if (i == selEnd)
+					{
+						newSelEnd = new Vector2(maxWidth - curMaxWidth + 0, curHeight);
 					}
 
 					if (cursorPos != null &&
@@ -149,6 +157,15 @@ namespace Brivizo.Text
 							string valBeforeIndex = m.Value.Substring(0, selStart - i);
 							double beforeWidth = WordWrap.Measure(font, valBeforeIndex, size, scale: scale, kerning: kerning);
 							newSelStart = new Vector2(maxWidth - curMaxWidth + beforeWidth, curHeight);
+						}
+						if (selEnd == i)
+						{
+							newSelEnd = new Vector2(maxWidth - curMaxWidth, curHeight);
+						}
+						else if (selEnd > i && selEnd < i + m.Value.Length)
+						{
+							double beforeWidth = WordWrap.Measure(font, m.Value.Substring(0, selEnd - i), size, scale: scale, kerning: kerning);
+							newSelEnd = new Vector2(maxWidth - curMaxWidth + beforeWidth, curHeight);
 						}
 
 						if (cursorPos != null &&
@@ -215,6 +232,7 @@ namespace Brivizo.Text
 						// selStart and i both move forward by one so they stay in wrapped-text
 						// coordinates after the inserted '\n'.
 						selStart++;
+						selEnd++;
 						i++;
 						// Only breaks inserted before the cursor is found are counted. They are
 						// subtracted at the end to get back a raw index.
@@ -233,6 +251,15 @@ namespace Brivizo.Text
 							string valBeforeIndex = m.Value.Substring(0, selStart - i);
 							double beforeWidth = WordWrap.Measure(font, valBeforeIndex, size, scale: scale, kerning: kerning);
 							newSelStart = new Vector2(beforeWidth, curHeight);
+						}
+						if (selEnd == i)
+						{
+							newSelEnd = new Vector2(0, curHeight);
+						}
+						else if (selEnd > i && selEnd < i + m.Value.Length)
+						{
+							double beforeWidth = WordWrap.Measure(font, m.Value.Substring(0, selEnd - i), size, scale: scale, kerning: kerning);
+							newSelEnd = new Vector2(beforeWidth, curHeight);
 						}
 
 						if (cursorPos != null &&
@@ -295,6 +322,7 @@ namespace Brivizo.Text
 								builder.Append('\n');
 								curHeight += newlineHeight;
 								selStart++;
+								selEnd++;
 								i++;
 								if (cursorPos != null && newCursorIndex == -1)
 								{
@@ -312,6 +340,15 @@ namespace Brivizo.Text
 								string valBeforeIndex = chunk.Chunk.Substring(0, selStart - i);
 								double beforeWidth = WordWrap.Measure(font, valBeforeIndex, size, scale: scale, kerning: kerning);
 								newSelStart = new Vector2(beforeWidth, curHeight);
+							}
+							if (selEnd == i)
+							{
+								newSelEnd = new Vector2(0, curHeight);
+							}
+							else if (selEnd > i && selEnd < i + chunk.Chunk.Length)
+							{
+								double beforeWidth = WordWrap.Measure(font, chunk.Chunk.Substring(0, selEnd - i), size, scale: scale, kerning: kerning);
+								newSelEnd = new Vector2(beforeWidth, curHeight);
 							}
 
 							if (cursorPos != null &&
@@ -361,6 +398,10 @@ namespace Brivizo.Text
 			if (selStart == builder.Length)
 			{
 				newSelStart = new Vector2(maxWidth - curMaxWidth, curHeight);
+			}
+			if (selEnd == builder.Length)
+			{
+				newSelEnd = new Vector2(maxWidth - curMaxWidth, curHeight);
 			}
 
 			// A cursor below every line goes to the end of the raw string.

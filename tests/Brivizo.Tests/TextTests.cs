@@ -319,10 +319,13 @@ namespace Brivizo.Tests
             var font = LoadTrueType(SansFile);
             const string text = "the quick brown fox jumps over the lazy dog";
 
-            var wrapped = WordWrap.WrapString(text, font, 16, 100, kerning: false);
+            var wrapped = WordWrap.WrapString(text, font, 16, 100, kerning: false, selStart: 4, selEnd: text.Length);
 
             var lines = wrapped.Wrapped.Split('\n');
             Assert.True(lines.Length > 2);
+            // A selection from "quick" to the end ends after the last line's last glyph.
+            Assert.Equal(SumAdvances(font, lines[^1], 16), wrapped.SelEndPos.X, 3);
+            Assert.True(wrapped.SelEndPos.Y > wrapped.SelStartPos.Y);
             Assert.Equal(text, wrapped.Wrapped.Replace("\n", ""));
             foreach (var line in lines)
             {
