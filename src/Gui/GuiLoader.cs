@@ -134,157 +134,171 @@ namespace Brivizo.Gui
             OnReload?.Invoke(this);
 
             // Watching is turned off during the compile so the generator's own writes do not mark
-            // the gui as changed again. It stays off if any step below throws.
+            // the gui as changed again. It is turned back on however the load ends.
             WatchFiles(false);
-            lock (compileLock)
+            try
             {
-                // The old observer is disposed before compiling. After a failed compile, Observer
-                // is null until a later load succeeds.
-                if (observer != null)
+                lock (compileLock)
                 {
-                    observer.Dispose();
-                    observer = null;
-                }
-
-                if (assemblies.Count == 0)
-                {
-                    throw new InvalidOperationException("Error reloading gui: no referenced assemblies");
-                }
-
-                if (guiNamespace.IsNullOrEmpty())
-                {
-                    throw new InvalidOperationException("Gui namespace was null or empty");
-                }
-
-                // Create a list of code files to refresh by checking against the last modified date of .cs files against .ui files, and don't forget any loose .cs files
-                List<string> files = new List<string>();
-                List<string> dependentFiles = new List<string>();
-
-                // A changed external file forces the .ui of every .cs file that depends on it to
-                // be regenerated, even when the timestamps look current.
-                foreach (var file in changedExtFiles)
-                {
-                    if (watchedFiles.TryGetValue(file, out var dependents))
+                    // The old observer is disposed before compiling. After a failed compile, Observer
+                    // is null until a later load succeeds.
+                    if (observer != null)
                     {
-                        foreach (var d in dependents)
+                        observer.Dispose();
+                        observer = null;
+                    }
+
+                    if (assemblies.Count == 0)
+                    {
+                        throw new InvalidOperationException("Error reloading gui: no referenced assemblies");
+                    }
+
+                    if (guiNamespace.IsNullOrEmpty())
+                    {
+                        throw new InvalidOperationException("Gui namespace was null or empty");
+                    }
+
+                    // Create a list of code files to refresh by checking against the last modified date of .cs files against .ui files, and don't forget any loose .cs files
+                    List<string> files = new List<string>();
+                    List<string> dependentFiles = new List<string>();
+
+                    // A changed external file forces the .ui or .flow of every .cs file that depends
+                    // on it to be regenerated once, even when the timestamps look current.
+                    foreach (var file in changedExtFiles)
+                    {
+                        if (watchedFiles.TryGetValue(file, out var dependents))
                         {
-                            string path = RemoveExtension(d) + ".ui";
-                            files.Add(path);
-                            dependentFiles.Add(path);
+                            foreach (var d in dependents)
+                            {
+                                string path = RemoveExtension(d) + ".ui";
+                                if (!File.Exists(path))
+                                    path = RemoveExtension(d) + ".flow";
+                                if (File.Exists(path) && !files.Contains(path))
+                                {
+                                    files.Add(path);
+                                    dependentFiles.Add(path);
+                                }
+                            }
                         }
                     }
-                }
-                // Changed files are cleared before the compile. A failed compile will not retry
-                // them unless they change again.
-                changedExtFiles.Clear();
+                    // Changed files are cleared before the compile. A failed compile will not retry
+                    // them unless they change again.
+                    changedExtFiles.Clear();
 
-                foreach(string file in Directory.EnumerateFiles(guiPath, "*.ui", SearchOption.AllDirectories))
-                {
-                    string csFile = RemoveExtension(file) + ".cs";
-                    // A .ui file is regenerated when its .cs is missing, older than the .ui, or
-                    // older than the generator. For example, a .cs written at 10:00 with the .ui
-                    // saved at 10:05 is rebuilt.
-                    if (generateAll || !File.Exists(csFile) || File.GetLastWriteTimeUtc(csFile) < File.GetLastWriteTimeUtc(file) || File.GetLastWriteTimeUtc(csFile) < compilerModified)
+                    foreach(string file in Directory.EnumerateFiles(guiPath, "*.ui", SearchOption.AllDirectories))
                     {
-                        if (!files.Contains(file))
+                        string csFile = RemoveExtension(file) + ".cs";
+                        // A .ui file is regenerated when its .cs is missing, older than the .ui, or
+                        // older than the generator. For example, a .cs written at 10:00 with the .ui
+                        // saved at 10:05 is rebuilt.
+                        if (generateAll || !File.Exists(csFile) || File.GetLastWriteTimeUtc(csFile) < File.GetLastWriteTimeUtc(file) || File.GetLastWriteTimeUtc(csFile) < compilerModified)
+                        {
+                            if (!files.Contains(file))
+                            {
+                                files.Add(file);
+                                dependentFiles.Add(csFile);
+                            }
+                        }
+                    }
+                    foreach (string file in Directory.EnumerateFiles(guiPath, "*.flow", SearchOption.AllDirectories))
+                    {
+                        string csFile = RemoveExtension(file) + ".cs";
+                        if (generateAll || !File.Exists(csFile) || File.GetLastWriteTimeUtc(csFile) < File.GetLastWriteTimeUtc(file) || File.GetLastWriteTimeUtc(csFile) < compilerModified)
+                        {
+                            if (!files.Contains(file))
+                            {
+                                files.Add(file);
+                                dependentFiles.Add(csFile);
+                            }
+                        }
+                    }
+                    foreach (var file in Directory.EnumerateFiles(guiPath, "*.cs", SearchOption.AllDirectories))
+                    {
+                        string uiFile = RemoveExtension(file) + ".ui";
+                        string flowFile = RemoveExtension(file) + ".flow";
+                        if (!files.Contains(uiFile) && !files.Contains(flowFile))
                         {
                             files.Add(file);
-                            dependentFiles.Add(csFile);
+                            dependentFiles.Add(file);
                         }
                     }
-                }
-                foreach (string file in Directory.EnumerateFiles(guiPath, "*.flow", SearchOption.AllDirectories))
-                {
-                    string csFile = RemoveExtension(file) + ".cs";
-                    if (generateAll || !File.Exists(csFile) || File.GetLastWriteTimeUtc(csFile) < File.GetLastWriteTimeUtc(file) || File.GetLastWriteTimeUtc(csFile) < compilerModified)
-                    {
-                        if (!files.Contains(file))
-                        {
-                            files.Add(file);
-                            dependentFiles.Add(csFile);
-                        }
-                    }
-                }
-                foreach (var file in Directory.EnumerateFiles(guiPath, "*.cs", SearchOption.AllDirectories))
-                {
-                    string uiFile = RemoveExtension(file) + ".ui";
-                    string flowFile = RemoveExtension(file) + ".flow";
-                    if (!files.Contains(uiFile) && !files.Contains(flowFile))
-                    {
-                        files.Add(file);
-                        dependentFiles.Add(file);
-                    }
-                }
 
-                try
-                {
-                    // Compile the files in the list and any .cs files with a matching .ui file and get the Assembly containing user compiled code,
-                    this.assembly = GuiCompiler.FromFiles(contextType.FullName, guiNamespace, assemblies, namespaces, files);
-                }
-                catch(Exception e)
-                {
-                    // When a handler is set, the error is swallowed and the previous assembly
-                    // stays in use for the steps below.
-                    if (OnCompileError != null)
-                        OnCompileError.Invoke(e);
-                    else
-                        throw;
-                }
+                    try
+                    {
+                        // Compile the files in the list and any .cs files with a matching .ui file and get the Assembly containing user compiled code,
+                        this.assembly = GuiCompiler.FromFiles(contextType.FullName, guiNamespace, assemblies, namespaces, files);
+                    }
+                    catch(Exception e)
+                    {
+                        // When a handler is set, the error is swallowed and the previous assembly
+                        // stays in use for the steps below. With no previous assembly there is
+                        // nothing to load.
+                        if (OnCompileError != null)
+                            OnCompileError.Invoke(e);
+                        else
+                            throw;
+                        if (assembly == null)
+                            return;
+                    }
 
-                // Get any .cs files and gather their manifest files, watch these for changes and track what code files depends on them just like .ui files themselves
+                    // Get any .cs files and gather their manifest files, watch these for changes and track what code files depends on them just like .ui files themselves
                 
-                Widget.GuiAssembly = assembly;
-                // Both the widget and flow runtimes are pointed at the newly compiled assembly.
-                FlowLang.FlowState.Assembly = assembly;
+                    Widget.GuiAssembly = assembly;
+                    // Both the widget and flow runtimes are pointed at the newly compiled assembly.
+                    FlowLang.FlowState.Assembly = assembly;
 
-                var newWatchedFiles = new Dictionary<string, HashSet<string>>();
-                foreach (var file in dependentFiles)
-                {
-                    AddManifestFiles(file, newWatchedFiles);
-                }
-                // The contents are replaced in place instead of assigning a new dictionary.
-                watchedFiles.Clear();
-                foreach (var kvp in newWatchedFiles)
-                {
-                    watchedFiles.Add(kvp.Key, kvp.Value);
-                }
-                bool observerStart = false;
-                // Every type with the entry-point attribute has its Main called. If there are
-                // several, the last one's observer is kept and the earlier ones are never
-                // disposed.
-                foreach (Type type in assembly.ExportedTypes)
-                {
-                    if (type.GetAttribute<GuiEntryPointAttribute>() != null)
+                    var newWatchedFiles = new Dictionary<string, HashSet<string>>();
+                    foreach (var file in dependentFiles)
                     {
-                        MethodInfo method = type.GetMethod("Main");
-
-                        object observerObj;
-                        try
-                        {
-                            observerObj = method.Invoke(null, new object[] { context });
-                        }
-                        catch (TargetInvocationException e)
-                        {
-                            throw e.InnerException; // unpack TargetInvocationException so that the real reason the constructor fails elsewhere gets printed
-                        }
-                        observer = observerObj as TObserver;
-                        if (observer == null)
-                            throw new InvalidCastException("Gui entry point was called but did not return object of type " + typeof(TObserver).FullName);
-                        observerStart = true;
+                        AddManifestFiles(file, newWatchedFiles);
                     }
-                }
-                if (!observerStart)
-                {
-                    throw new TypeReflectionException("Could not find gui entry point");
-                }
-                else
-                {
-                    // changed is cleared only after an entry point is found, so a failed load is
-                    // retried on the next Reload.
-                    changed = false;
+                    // The contents are replaced in place instead of assigning a new dictionary.
+                    watchedFiles.Clear();
+                    foreach (var kvp in newWatchedFiles)
+                    {
+                        watchedFiles.Add(kvp.Key, kvp.Value);
+                    }
+                    bool observerStart = false;
+                    // Every type with the entry-point attribute has its Main called. If there are
+                    // several, the last one's observer is kept and the earlier ones are never
+                    // disposed.
+                    foreach (Type type in assembly.ExportedTypes)
+                    {
+                        if (type.GetAttribute<GuiEntryPointAttribute>() != null)
+                        {
+                            MethodInfo method = type.GetMethod("Main");
+
+                            object observerObj;
+                            try
+                            {
+                                observerObj = method.Invoke(null, new object[] { context });
+                            }
+                            catch (TargetInvocationException e)
+                            {
+                                throw e.InnerException; // unpack TargetInvocationException so that the real reason the constructor fails elsewhere gets printed
+                            }
+                            observer = observerObj as TObserver;
+                            if (observer == null)
+                                throw new InvalidCastException("Gui entry point was called but did not return object of type " + typeof(TObserver).FullName);
+                            observerStart = true;
+                        }
+                    }
+                    if (!observerStart)
+                    {
+                        throw new TypeReflectionException("Could not find gui entry point");
+                    }
+                    else
+                    {
+                        // changed is cleared only after an entry point is found, so a failed load is
+                        // retried on the next Reload.
+                        changed = false;
+                    }
                 }
             }
-            WatchFiles(true);
+            finally
+            {
+                WatchFiles(true);
+            }
             OnReloaded?.Invoke(this);
         }
 

@@ -364,6 +364,30 @@ namespace DynGui
             Assert.Equal("one", TitleOf(manager.Instance));
         }
 
+        [Fact]
+        public void DynamicGuiWhoseFirstCompileFailsReportsItAndLoadsOnceMended()
+        {
+            var folder = new TempFolder(Path.GetTempPath());
+            disposables.Add(folder);
+            string file = Path.Combine(folder.FullPath, "Gui.cs");
+            System.IO.File.WriteAllText(file, DynamicGuiSource.Replace("new Gui(game);", "new Gui(game)"));
+            var loader = new GuiLoader<IGameObserver>(game, typeof(GameContainer), folder.FullPath, "DynGui");
+            disposables.Add(loader);
+            loader.Assemblies = new List<string>(GuiManager<IGameObserver, GameContainer>.DefaultReferences);
+            loader.Namespaces = new List<string>(GuiManager<IGameObserver, GameContainer>.DefaultNamespaces);
+            var errors = new List<Exception>();
+            loader.OnCompileError = errors.Add;
+
+            loader.LoadGui();
+            Assert.Single(errors);
+            Assert.Null(loader.Observer);
+
+            // The watchers are on again, so the mended file is picked up.
+            System.IO.File.WriteAllText(file, DynamicGuiSource.Replace("VERSION", "two"));
+            WaitUntil(() => loader.Observer != null, loader.Reload, "no reload after the mend", 20);
+            Assert.Equal("two", TitleOf(loader.Observer));
+        }
+
         /// <summary>
         /// What the FlowLang generator emits for a flow: a view class per state, and a static
         /// Initialize that pushes the first view.
