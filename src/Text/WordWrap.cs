@@ -229,7 +229,7 @@ namespace Brivizo.Text
 
 						curHeight += newlineHeight;
 						builder.Append('\n');
-						// selStart and i both move forward by one so they stay in wrapped-text
+						// selStart, selEnd and i move forward by one so they stay in wrapped-text
 						// coordinates after the inserted '\n'.
 						selStart++;
 						selEnd++;
